@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace talviZo
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,1 @@
+namespace PvDotNet { public class PvSystem { } }

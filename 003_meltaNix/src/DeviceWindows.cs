@@ -111,7 +111,7 @@ namespace meltaNix
 			{
 				Text = _deviceInfo.ModelName + "_" + _deviceInfo.SerialNumber;
 			}
-			else if (_setupData.Role == Role.ControllerAndDataReceiver)
+			else if (_setupData.Role == Role.Both)
 			{
 				Text = _deviceInfo.ModelName + "_" + _deviceInfo.SerialNumber + "(Controller and data receiver)";
 			}
@@ -167,7 +167,7 @@ namespace meltaNix
 			{
 				_device = new PvDeviceGEV();
 				PvDeviceGEV gevDevice = _device as PvDeviceGEV;
-				if (_setupData.Role == Role.ControllerAndDataReceiver)
+				if (_setupData.Role == Role.Both)
 				{
 					_device.Connect(_deviceInfo.ConnectionID);
 
@@ -446,7 +446,7 @@ namespace meltaNix
 			}
 			catch (PvException ex)
 			{
-				if (ex.Result.Code == PvResult.Code.Access_Denied)
+				if (ex.Result.Code == PvResultCode.ACCESS_DENIED)
 				{
 					MessageBox.Show("The device is probably already in use.", Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}

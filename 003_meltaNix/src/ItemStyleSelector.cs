@@ -18,7 +18,7 @@ namespace meltaNix
         }
 
         /// <summary>
-        /// Interface and InterfaceU3V nodes get InterfaceStyle and every other Node gets
+        /// InterfaceGEV and InterfaceU3V nodes get InterfaceStyle and every other Node gets
         /// DeviceStyle. Items that are not Nodes fall back to the default selection.
         /// </summary>
         public override System.Windows.Style SelectStyle(
@@ -28,7 +28,7 @@ namespace meltaNix
             Node node = item as Node;
             if (node != null)
             {
-                if (node.ItemType == ItemType.Interface || node.ItemType == ItemType.InterfaceU3V)
+                if (node.ItemType == ItemType.InterfaceGEV || node.ItemType == ItemType.InterfaceU3V)
                 {
                     return InterfaceStyle;
                 }

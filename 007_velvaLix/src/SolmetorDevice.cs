@@ -378,8 +378,8 @@ namespace velvaLix
         {
             if (CameraEvent != null)
             {
-                // Only invalid-port errors are forwarded, and only while someone is subscribed.
-                if (e.EventType == PortErrorType.Port_InvalidPort)
+                // Only port errors are forwarded, and only while someone is subscribed.
+                if (e.EventType == PortEventType.Error)
                 {
                     CameraEvent?.Invoke(
                         this,
@@ -583,7 +583,7 @@ namespace velvaLix
             // The name is looked up first on the device and then on the stream, and the node is
             // looked up first in Parameters and then in StreamParameters.
             var deviceParameter = _device.Parameters.GetInteger(aParameter.Name) ?? (PvGenInteger)_stream.Parameters.GetInteger(aParameter.Name);
-            var deviceChild = _parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name);
+            var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
             deviceChild.IsAvailable = deviceParameter.IsAvailable;
@@ -609,7 +609,7 @@ namespace velvaLix
         private void UpdateEnumParam(PvGenParameter aParameter)
         {
             var deviceParameter = _device.Parameters.GetEnum(aParameter.Name) ?? (PvGenEnum)_stream.Parameters.GetEnum(aParameter.Name);
-            var deviceChild = _parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name);
+            var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
             deviceChild.IsAvailable = deviceParameter.IsAvailable;
@@ -624,7 +624,7 @@ namespace velvaLix
                 foreach (PvGenEnumEntry ee in deviceParameter)
                 {
                     if (ee.IsAvailable)
-                        enumList.Add(new EnumEntry((int)ee.ValueInt, ee.DisplayName, ee.ValueString, ee.Description, ee.Visibility));
+                        enumList.Add(new EnumEntry((int)ee.ValueInt, ee.DisplayName, ee.ValueString, ee.Description, (Visibilitys)ee.Visibility));
                 }
                 deviceChild.EnumEntries = enumList;
             }
@@ -638,7 +638,7 @@ namespace velvaLix
         private void UpdateBooleanParam(PvGenParameter aParameter)
         {
             var deviceParameter = _device.Parameters.GetBoolean(aParameter.Name) ?? (PvGenBoolean)_stream.Parameters.GetBoolean(aParameter.Name);
-            var deviceChild = _parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name);
+            var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
             deviceChild.IsAvailable = deviceParameter.IsAvailable;
@@ -655,7 +655,7 @@ namespace velvaLix
         private void UpdateCommandParam(PvGenParameter aParameter)
         {
             var deviceParameter = _device.Parameters.GetCommand(aParameter.Name) ?? (PvGenCommand)_stream.Parameters.GetCommand(aParameter.Name);
-            var deviceChild = _parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name);
+            var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
             deviceChild.IsAvailable = deviceParameter.IsAvailable;
@@ -672,7 +672,7 @@ namespace velvaLix
         private void UpdateFloatParam(PvGenParameter aParameter)
         {
             var deviceParameter = _device.Parameters.GetFloat(aParameter.Name) ?? (PvGenFloat)_stream.Parameters.GetFloat(aParameter.Name);
-            var deviceChild = _parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name);
+            var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
             deviceChild.IsAvailable = deviceParameter.IsAvailable;
@@ -707,7 +707,7 @@ namespace velvaLix
             param.IsAvailable = pvGenParam.IsAvailable;
             param.Description = pvGenParam.Description;
             param.DisplayName = pvGenParam.DisplayName;
-            param.Visibility = pvGenParam.Visibility;
+            param.Visibility = (Visibilitys)pvGenParam.Visibility;
         }
 
         private static ParamRepresentation ConvertRepresentation(PvGenRepresentation representation)
@@ -800,7 +800,7 @@ namespace velvaLix
             {
                 var ee = pvGenParam.GetEntryByIndex(i);
                 if (ee.IsAvailable)
-                    list.Add(new EnumEntry((int)ee.ValueInt, ee.DisplayName, ee.ValueString, ee.Description, ee.Visibility));
+                    list.Add(new EnumEntry((int)ee.ValueInt, ee.DisplayName, ee.ValueString, ee.Description, (Visibilitys)ee.Visibility));
             }
             return list;
         }
@@ -952,7 +952,7 @@ namespace velvaLix
                         _cvtBuffer = new PvBuffer();
                         _cvtBuffer.Image.Alloc((uint)_width, (uint)_height, PvPixelType.BGR8);
                         _lConverter = new PvBufferConverter();
-                        _lConverter.BayerFilter = BayerInterpolation;
+                        _lConverter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
                     }
                     break;
                 default:
@@ -1541,7 +1541,7 @@ namespace velvaLix
                             {
                                 // The BayerFilter is set again on every frame, so a change to
                                 // BayerInterpolation during a grab takes effect on these formats.
-                                _lConverter.BayerFilter = BayerInterpolation;
+                                _lConverter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
                                 _lConverter.Convert(aBuffer, _cvtBuffer);
                                 bitmap = SolmetorUtil.CreateBitmap((IntPtr)_cvtBuffer.DataPointer, _width, _height, 3, _width * 3);
                             }
@@ -1685,7 +1685,7 @@ namespace velvaLix
 
         private static bool IsExportableParameter(PvGenParameter parameter, Visibilitys visibilitys)
         {
-            return parameter.IsVisible(visibilitys)
+            return parameter.IsVisible((PvGenVisibility)visibilitys)
                 && parameter.IsAvailable
                 && parameter.IsReadable
                 && parameter.IsWritable;

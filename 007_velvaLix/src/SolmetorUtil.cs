@@ -589,13 +589,13 @@ namespace velvaLix
 
                 // 결과 RawImage 만들기
                 return new RawImage(
-                    imageData: resultData,
-                    width: (int)convertedBuffer.Image.Width,
-                    height: (int)convertedBuffer.Image.Height,
-                    channels: 1,
-                    dataSize: dataSize,
-                    step: (int)convertedBuffer.Image.Width,
-                    pixelFormat: "Mono8"
+                    RawImageData: resultData,
+                    Width: (int)convertedBuffer.Image.Width,
+                    Height: (int)convertedBuffer.Image.Height,
+                    Channels: 1,
+                    BufferSize: dataSize,
+                    Step: (int)convertedBuffer.Image.Width,
+                    PixelFormat: "Mono8"
                 );
             }
             finally
@@ -759,13 +759,13 @@ namespace velvaLix
 
                 // 결과 RawImage 만들기
                 return new RawImage(
-                    imageData: resultData,
-                    width: (int)convertedBuffer.Image.Width,
-                    height: (int)convertedBuffer.Image.Height,
-                    channels: 1,
-                    dataSize: dataSize,
-                    step: (int)convertedBuffer.Image.Width,
-                    pixelFormat: "Mono8"
+                    RawImageData: resultData,
+                    Width: (int)convertedBuffer.Image.Width,
+                    Height: (int)convertedBuffer.Image.Height,
+                    Channels: 1,
+                    BufferSize: dataSize,
+                    Step: (int)convertedBuffer.Image.Width,
+                    PixelFormat: "Mono8"
                 );
             }
             finally
@@ -914,7 +914,7 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
                 // ---------------------------------------------------------
-                converter.BayerFilter = bayerInterpolation;
+                converter.BayerFilter = (PvBayerFilterType)bayerInterpolation;
                 // BayerFilter must be set before Convert. A new converter is created on every
                 // call, so the choice never carries over between calls.
                 converter.Convert(inBuffer, convertedBuffer);
@@ -935,13 +935,13 @@ namespace velvaLix
 
                 // 새로운 RawImage 생성
                 return new RawImage(
-                    imageData: resultData,
-                    width: (int)convertedBuffer.Image.Width,
-                    height: (int)convertedBuffer.Image.Height,
-                    channels: 3,
-                    dataSize: dataSize,
-                    step: (int)convertedBuffer.Image.Width * 3,
-                    pixelFormat: "BGR8Packed"
+                    RawImageData: resultData,
+                    Width: (int)convertedBuffer.Image.Width,
+                    Height: (int)convertedBuffer.Image.Height,
+                    Channels: 3,
+                    BufferSize: dataSize,
+                    Step: (int)convertedBuffer.Image.Width * 3,
+                    PixelFormat: "BGR8Packed"
                 );
             }
             finally
@@ -1086,7 +1086,7 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
                 // ---------------------------------------------------------
-                converter.BayerFilter = bayerInterpolation;
+                converter.BayerFilter = (PvBayerFilterType)bayerInterpolation;
                 // Set before Convert, on a converter that lives only for this call.
                 converter.Convert(inBuffer, convertedBuffer);
 
@@ -1106,13 +1106,13 @@ namespace velvaLix
 
                 // 새로운 RawImage 생성
                 return new RawImage(
-                    imageData: resultData,
-                    width: (int)convertedBuffer.Image.Width,
-                    height: (int)convertedBuffer.Image.Height,
-                    channels: 3,
-                    dataSize: dataSize,
-                    step: (int)convertedBuffer.Image.Width * 3,
-                    pixelFormat: "RGB8Packed"
+                    RawImageData: resultData,
+                    Width: (int)convertedBuffer.Image.Width,
+                    Height: (int)convertedBuffer.Image.Height,
+                    Channels: 3,
+                    BufferSize: dataSize,
+                    Step: (int)convertedBuffer.Image.Width * 3,
+                    PixelFormat: "RGB8Packed"
                 );
             }
             finally
@@ -1222,13 +1222,13 @@ namespace velvaLix
 
                 // 변환된 데이터를 RawImage 객체로 생성
                 return new RawImage(
-                    imageData: bgrData,          // 변환된 배열
-                    width: rawImage.Width,       // 폭/높이는 그대로
-                    height: rawImage.Height,     // 높이도 그대로
-                    channels: outputChannels,    // 출력 채널 수
-                    dataSize: dataSize,          // 배열 크기
-                    step: newStep,               // 1행당 Width*채널 수 바이트
-                    pixelFormat: outputPixelFormat
+                    RawImageData: bgrData,          // 변환된 배열
+                    Width: rawImage.Width,       // 폭/높이는 그대로
+                    Height: rawImage.Height,     // 높이도 그대로
+                    Channels: outputChannels,    // 출력 채널 수
+                    BufferSize: dataSize,          // 배열 크기
+                    Step: newStep,               // 1행당 Width*채널 수 바이트
+                    PixelFormat: outputPixelFormat
                 );
             }
             finally
@@ -1334,13 +1334,13 @@ namespace velvaLix
 
                 // 변환된 데이터를 RawImage 객체로 생성
                 return new RawImage(
-                    imageData: bgrData,          // 변환된 배열
-                    width: rawImage.Width,       // 폭/높이는 그대로
-                    height: rawImage.Height,     // 높이도 그대로
-                    channels: outputChannels,    // 출력 채널 수
-                    dataSize: dataSize,          // 배열 크기
-                    step: newStep,               // 1행당 Width*채널 수 바이트
-                    pixelFormat: outputPixelFormat
+                    RawImageData: bgrData,          // 변환된 배열
+                    Width: rawImage.Width,       // 폭/높이는 그대로
+                    Height: rawImage.Height,     // 높이도 그대로
+                    Channels: outputChannels,    // 출력 채널 수
+                    BufferSize: dataSize,          // 배열 크기
+                    Step: newStep,               // 1행당 Width*채널 수 바이트
+                    PixelFormat: outputPixelFormat
                 );
             }
             finally
@@ -1426,13 +1426,13 @@ namespace velvaLix
                 );
 
                 return new RawImage(
-                    imageData: resultData,
-                    width: (int)convertedBuffer.Image.Width,
-                    height: (int)convertedBuffer.Image.Height,
-                    channels: 3,
-                    dataSize: dataSize,
-                    step: (int)convertedBuffer.Image.Width * 3,
-                    pixelFormat: "RGB8Packed"
+                    RawImageData: resultData,
+                    Width: (int)convertedBuffer.Image.Width,
+                    Height: (int)convertedBuffer.Image.Height,
+                    Channels: 3,
+                    BufferSize: dataSize,
+                    Step: (int)convertedBuffer.Image.Width * 3,
+                    PixelFormat: "RGB8Packed"
                 );
             }
             finally
@@ -1516,13 +1516,13 @@ namespace velvaLix
                 );
 
                 return new RawImage(
-                    imageData: resultData,
-                    width: (int)convertedBuffer.Image.Width,
-                    height: (int)convertedBuffer.Image.Height,
-                    channels: 3,
-                    dataSize: dataSize,
-                    step: (int)convertedBuffer.Image.Width * 3,
-                    pixelFormat: "BGR8Packed"
+                    RawImageData: resultData,
+                    Width: (int)convertedBuffer.Image.Width,
+                    Height: (int)convertedBuffer.Image.Height,
+                    Channels: 3,
+                    BufferSize: dataSize,
+                    Step: (int)convertedBuffer.Image.Width * 3,
+                    PixelFormat: "BGR8Packed"
                 );
             }
             finally

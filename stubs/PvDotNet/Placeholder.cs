@@ -1,1 +1,0 @@
-namespace PvDotNet { public class PvSystem { } }

@@ -166,7 +166,7 @@ namespace LanviNo
                 // stringSize goes in as the buffer capacity (255 bytes) and comes back as the byte
                 // count the driver wrote. That count decides how much of the buffer is decoded.
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetNetworkAdapterName(this.adapterPtr, str, ref stringSize);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get network adapter name: {0}", ret));
                 }
@@ -196,7 +196,7 @@ namespace LanviNo
                 byte[] str = new Byte[stringSize];
 
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetNetworkAdapterUniqueId(this.adapterPtr, str, ref stringSize);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get network adapter unique ID: {0}", ret));
                 }
@@ -223,7 +223,7 @@ namespace LanviNo
                 byte[] str = new Byte[stringSize];
 
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetNetworkAdapterConnectionID(this.adapterPtr, str, ref stringSize);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get network adapter connection ID: {0}", ret));
                 }
@@ -250,7 +250,7 @@ namespace LanviNo
                 byte[] str = new Byte[stringSize];
 
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetNetworkAdapterMACAddress(this.adapterPtr, str, ref stringSize);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get network adapter MAC address: {0}", ret));
                 }
@@ -274,7 +274,7 @@ namespace LanviNo
             {
                 bool needed = false;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)IsNetworkAdapterRebootNeeded(this.adapterPtr, ref needed);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to check if reboot is needed: {0}", ret));
                 }
@@ -298,7 +298,7 @@ namespace LanviNo
             {
                 bool installed = false;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)IsEBusDriverInstalled(this.adapterPtr, ref installed);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to check if EBus driver is installed: {0}", ret));
                 }
@@ -323,7 +323,7 @@ namespace LanviNo
                 {
                     return false;
                 }
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to set driver enabled state: {0}", ret));
                 }
@@ -349,7 +349,7 @@ namespace LanviNo
                 {
                     return false;
                 }
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get driver enabled state: {0}", ret));
                 }
@@ -374,7 +374,7 @@ namespace LanviNo
                 {
                     return true;
                 }
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to show device properties dialog: {0}", ret));
                 }
@@ -399,7 +399,7 @@ namespace LanviNo
                 {
                     return true;
                 }
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to show device properties dialog: {0}", ret));
                 }
@@ -417,7 +417,7 @@ namespace LanviNo
             try
             {
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)SetDynamicIpAddress(this.adapterPtr);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to set dynamic IP address: {0}", ret));
                 }
@@ -435,7 +435,7 @@ namespace LanviNo
             try
             {
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)SetStaticIpAddress(this.adapterPtr, ip, subnet);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to set static IP address: {0}", ret));
                 }
@@ -465,7 +465,7 @@ namespace LanviNo
                 // subnetList's.
                 UInt32 count = (UInt32)ipList.Length;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)SetStaticIpAddresses(this.adapterPtr, ipList, subnetList, count);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to set static IP addresses: {0}", ret));
                 }
@@ -491,7 +491,7 @@ namespace LanviNo
                 // only fills in the count. A failure here throws before any unmanaged memory is
                 // allocated.
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetIpAddresses(this.adapterPtr, IntPtr.Zero, IntPtr.Zero, ref count);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get IP addresses: {0}", ret));
                 }
@@ -514,7 +514,7 @@ namespace LanviNo
             try
             {
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetIpAddresses(this.adapterPtr, out ipListPtr, out subnetListPtr, ref count);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get IP addresses: {0}", ret));
                 }
@@ -554,7 +554,7 @@ namespace LanviNo
             {
                 bool available = false;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)IsJumboPacketAvailable(this.adapterPtr, ref available);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to check if Jumbo Packet is available: {0}", ret));
                 }
@@ -577,7 +577,7 @@ namespace LanviNo
             {
                 bool enabled = false;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetJumboPacketEnabled(this.adapterPtr, ref enabled);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get Jumbo Packet enabled state: {0}", ret));
                 }
@@ -595,7 +595,7 @@ namespace LanviNo
             try
             {
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)SetJumboPacketEnabled(this.adapterPtr, enabled);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to set Jumbo Packet enabled state: {0}", ret));
                 }
@@ -617,7 +617,7 @@ namespace LanviNo
             {
                 UInt32 value = 0;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetJumboPacketValue(this.adapterPtr, ref value);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get Jumbo Packet value: {0}", ret));
                 }
@@ -636,7 +636,7 @@ namespace LanviNo
             {
                 bool available = false;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)IsReceiveBuffersAvailable(this.adapterPtr, ref available);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to check if receive buffers are available: {0}", ret));
                 }
@@ -660,7 +660,7 @@ namespace LanviNo
             try
             {
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetReceiveBuffersValues(this.adapterPtr, ref defVal, ref minVal, ref maxVal);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get receive buffers values: {0}", ret));
                 }
@@ -682,7 +682,7 @@ namespace LanviNo
             try
             {
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)SetReceiveBuffersValue(this.adapterPtr, val);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to set receive buffers value: {0}", ret));
                 }
@@ -701,7 +701,7 @@ namespace LanviNo
             {
                 UInt32 value = 0;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetReceiveBuffersValue(this.adapterPtr, ref value);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get receive buffers value: {0}", ret));
                 }
@@ -720,7 +720,7 @@ namespace LanviNo
             {
                 bool isAv = false;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)IsTransmitBuffersAvailable(this.adapterPtr, ref isAv);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to check if transmit buffers are available: {0}", ret));
                 }
@@ -742,7 +742,7 @@ namespace LanviNo
             {
                 UInt32 defVal = 0, minVal = 0, maxVal = 0;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetTransmitBuffersValues(this.adapterPtr, ref defVal, ref minVal, ref maxVal);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get transmit buffers values: {0}", ret));
                 }
@@ -763,7 +763,7 @@ namespace LanviNo
             try
             {
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)SetTransmitBuffersValue(this.adapterPtr, val);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to set transmit buffers value: {0}", ret));
                 }
@@ -782,7 +782,7 @@ namespace LanviNo
             {
                 UInt32 value = 0;
                 SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)GetTransmitBuffersValue(this.adapterPtr, ref value);
-                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_SUCCESS)
+                if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to get transmit buffers value: {0}", ret));
                 }

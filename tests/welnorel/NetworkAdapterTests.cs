@@ -1,0 +1,126 @@
+using System;
+using LanviNo;
+using Xunit;
+
+namespace Program.Tests.WelnoRel
+{
+    [Collection("driverLib")]
+    public class NetworkAdapterTests : IDisposable
+    {
+        private readonly SolmetorDriverManager manager = new SolmetorDriverManager();
+        private readonly SolmetorNetworkAdapter first, second;
+
+        public NetworkAdapterTests()
+        {
+            var adapters = manager.GetNetworkAdapters();
+            first = adapters[0];
+            second = adapters[1];
+        }
+
+        public void Dispose() => manager.Dispose();
+
+        private static void AssertIps(SolmetorNetworkAdapter adapter, string[] ips, string[] subnets)
+        {
+            var (gotIps, gotSubnets) = adapter.GetIpAddresses();
+            Assert.Equal(ips, gotIps);
+            Assert.Equal(subnets, gotSubnets);
+        }
+
+        [Fact]
+        public void ReadsIdentity()
+        {
+            Assert.Equal("Ethernet", first.Name);
+            Assert.Equal(@"PCI\VEN_8086&DEV_1533\0001", first.GetUniqueId());
+            Assert.Equal("{6A1C0E20-5B7D-4F3A-9C11-2B8E4D0A7F01}", first.ConnectionID);
+            Assert.Equal("00-E0-4C-68-01-02", second.GetMacAddress());
+        }
+
+        [Fact]
+        public void SetsStaticAndDynamicAddresses()
+        {
+            Assert.True(first.SetStaticIpAddress("10.20.30.40", "255.0.0.0"));
+            AssertIps(first, new[] { "10.20.30.40" }, new[] { "255.0.0.0" });
+
+            Assert.True(first.SetStaticIpAddresses(new[] { "10.0.0.5", "10.0.1.5" }, new[] { "255.255.255.0", "255.255.0.0" }));
+            AssertIps(first, new[] { "10.0.0.5", "10.0.1.5" }, new[] { "255.255.255.0", "255.255.0.0" });
+
+            // Without a DHCP server the address is link-local, from the last two MAC bytes.
+            second.SetStaticIpAddress("10.9.9.9", "255.0.0.0");
+            Assert.True(second.SetDynamicIpAddress());
+            AssertIps(second, new[] { "169.254.1.2" }, new[] { "255.255.0.0" });
+        }
+
+        [Fact]
+        public void RejectsBadAddresses()
+        {
+            Assert.Throws<ArgumentException>(() => first.SetStaticIpAddresses(new[] { "10.0.0.5" }, new string[0]));
+            Assert.Contains("INVALID_PARAMETER", Assert.Throws<Exception>(() => first.SetStaticIpAddress("10.0.0.300", "255.0.0.0")).Message);
+            Assert.Contains("INVALID_PARAMETER", Assert.Throws<Exception>(() => first.SetStaticIpAddresses(new string[0], new string[0])).Message);
+        }
+
+        [Fact]
+        public void SwitchesJumboPackets()
+        {
+            Assert.True(first.IsJumboPacketAvailable());
+            Assert.True(first.SetJumboPacketEnabled(true));
+            Assert.True(first.GetJumboPacketEnabled());
+            Assert.Equal(9014u, first.GetJumboPacketValue());
+            first.SetJumboPacketEnabled(false);
+            Assert.Equal(1514u, first.GetJumboPacketValue());
+
+            Assert.False(second.IsJumboPacketAvailable());
+            Assert.Contains("NOT_SUPPORTED", Assert.Throws<Exception>(() => second.SetJumboPacketEnabled(true)).Message);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void SetsBuffersWithinRange(bool receive)
+        {
+            Func<SolmetorNetworkAdapter, bool> available = a => receive ? a.IsReceiveBuffersAvailable() : a.IsTransmitBuffersAvailable();
+            Func<SolmetorNetworkAdapter, (uint, uint, uint)> values = a => receive ? a.GetReceiveBuffersValues() : a.GetTransmitBuffersValues();
+            Func<SolmetorNetworkAdapter, uint, bool> set = (a, v) => receive ? a.SetReceiveBuffersValue(v) : a.SetTransmitBuffersValue(v);
+            Func<SolmetorNetworkAdapter, uint> get = a => receive ? a.GetReceiveBuffersValue() : a.GetTransmitBuffersValue();
+
+            Assert.True(available(first));
+            Assert.Equal((512u, 80u, 2048u), values(first));
+            Assert.True(set(first, 1024));
+            Assert.Equal(1024u, get(first));
+            Assert.Contains("INVALID_PARAMETER", Assert.Throws<Exception>(() => set(first, 4096)).Message);
+            Assert.Equal(1024u, get(first));
+
+            Assert.False(available(second));
+            Assert.Contains("NOT_SUPPORTED", Assert.Throws<Exception>(() => get(second)).Message);
+        }
+
+        [Fact]
+        public void DriverEnabledFollowsFilterDriver()
+        {
+            manager.RemoveFilterDriver();
+            Assert.False(first.IsEBusDriverInstalled());
+            Assert.False(first.SetDriverEnabled(true));     // NOT_INITIALIZED reads as false
+            Assert.False(first.GetDriverEnabled());
+
+            manager.InstallFilterDriver();
+            Assert.True(first.IsEBusDriverInstalled());
+            Assert.True(first.IsRebootNeeded());
+            Assert.True(first.GetDriverEnabled());
+            Assert.True(first.SetDriverEnabled(false));
+            Assert.False(first.GetDriverEnabled());
+            manager.RemoveFilterDriver();
+        }
+
+        [Fact]
+        public void ZeroPointerGivesFallbacksAndDialogsAreUnsupported()
+        {
+            var none = new SolmetorNetworkAdapter(IntPtr.Zero);
+            Assert.Null(none.Name);
+            Assert.Null(none.GetDriverEnabled());
+            Assert.Equal((null, null), none.GetIpAddresses());
+            Assert.Equal(0u, none.GetJumboPacketValue());
+            Assert.False(none.ShowDevicePropertiesDialog(IntPtr.Zero));
+
+            Assert.Contains("NOT_SUPPORTED", Assert.Throws<Exception>(() => first.ShowIPv4PropertiesDialog(IntPtr.Zero)).Message);
+        }
+    }
+}

@@ -138,7 +138,7 @@ namespace welnoRel
             return value == null ? value : value.Replace("\"", string.Empty);
         }
         
-        private bool CheckAllowedApp(string name)
+        internal bool CheckAllowedApp(string name)
         {
             Console.WriteLine("CheckAllowedApp " + name);
             try
@@ -172,7 +172,7 @@ namespace welnoRel
             }
         }
 
-        private void AddAllowedApp(string name, string filePath)
+        internal void AddAllowedApp(string name, string filePath)
         {
             try
             {
@@ -206,7 +206,7 @@ namespace welnoRel
             }
         }
 
-        private void RemoveAllowedApp(string name)
+        internal void RemoveAllowedApp(string name)
         {
             try
             {

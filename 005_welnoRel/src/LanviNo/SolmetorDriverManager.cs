@@ -147,7 +147,8 @@ namespace LanviNo
         public List<SolmetorNetworkAdapter> GetNetworkAdapters()
         {
             List<SolmetorNetworkAdapter> adapters = new List<SolmetorNetworkAdapter>();
-            for (UInt32 i = 0; i < GetNetworkAdapterCount(); i++)
+            UInt32 count = GetNetworkAdapterCount();
+            for (UInt32 i = 0; i < count; i++)
             {
                 Check(GetNetworkAdapter(i, out IntPtr ptr), "get network adapter " + i);
                 adapters.Add(new SolmetorNetworkAdapter(ptr));

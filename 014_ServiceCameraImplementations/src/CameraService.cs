@@ -187,7 +187,7 @@ namespace Service.Camera.Implementations
             catch (Exception ex)
             {
                 // This runs from the exit event, so failures are logged here rather than rethrown.
-                this._eventAggregator.GetEvent<WriteSystemLogEvent>().Publish(new LogData(LogType.EXCEPTION, "", ex, false));
+                this._eventAggregator.GetEvent<WriteSystemLogEvent>().Publish(new LogData(LogType.Error, "", ex, false));
             }
 
         }
@@ -219,9 +219,9 @@ namespace Service.Camera.Implementations
             item.SrcImage = new Mat(height, width, MatType.CV_8UC1);
 
 
-            // BGR and Colorize produce 3 bytes per pixel, e.g. 640x480 needs 921,600 bytes; other
-            // modes need 307,200.
-            if (polarizedImageProcessingMode == PolarizedImageProcessingMode.BGR || polarizedImageProcessingMode == PolarizedImageProcessingMode.Colorize)
+            // Pseudo colour and direction of polarization produce 3 bytes per pixel, e.g. 640x480
+            // needs 921,600 bytes; other modes need 307,200.
+            if (polarizedImageProcessingMode == PolarizedImageProcessingMode.AopPseudoProc || polarizedImageProcessingMode == PolarizedImageProcessingMode.DirectionOfPolarizationProc)
             {
                 item.Output_bufferSize = (uint)(width * height * 3);
             }
@@ -297,7 +297,7 @@ namespace Service.Camera.Implementations
                 int cvtImageWidth = rawImage.Width;
                 string cvtPixelFormat = "Mono8";
 
-                if (polarizedProcessingMode == PolarizedImageProcessingMode.BGR || polarizedProcessingMode == PolarizedImageProcessingMode.Colorize)
+                if (polarizedProcessingMode == PolarizedImageProcessingMode.AopPseudoProc || polarizedProcessingMode == PolarizedImageProcessingMode.DirectionOfPolarizationProc)
                 {
                     stride = 3;
                     cvtImageWidth = rawImage.Width * 3;

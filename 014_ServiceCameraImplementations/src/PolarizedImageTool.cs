@@ -89,7 +89,7 @@ namespace Service.Camera.Implementations
         {
             try
             {
-                this.ProcessingMode = PolarizedImageProcessingMode.AOP;
+                this.ProcessingMode = PolarizedImageProcessingMode.AopProc;
                 this.IsCalcStorks = false;
                 this.IsCalcAop = false;
                 this.IsCalcDolp = false;
@@ -243,25 +243,25 @@ namespace Service.Camera.Implementations
                 procImg = null;
                 switch (this.ProcessingMode)
                 {
-                    case PolarizedImageProcessingMode.AOP:
+                    case PolarizedImageProcessingMode.AopProc:
                         procImg = this.GetAop();
                         break;
-                    case PolarizedImageProcessingMode.Pseudo:
+                    case PolarizedImageProcessingMode.AopPseudoProc:
                         procImg = this.GetAopPseudo();
                         break;
-                    case PolarizedImageProcessingMode.DOLP:
+                    case PolarizedImageProcessingMode.DolpProc:
                         procImg = this.GetDolp();
                         break;
-                    case PolarizedImageProcessingMode.Intensity:
+                    case PolarizedImageProcessingMode.IntensityProc:
                         procImg = this.GetIntensity();
                         break;
-                    case PolarizedImageProcessingMode.ExtractedReflection:
+                    case PolarizedImageProcessingMode.ExtractedReflectionProc:
                         procImg = this.GetExtractedReflection();
                         break;
-                    case PolarizedImageProcessingMode.RemoveReflection:
+                    case PolarizedImageProcessingMode.RemoveReflectionProc:
                         procImg = this.GetRemoveReflection();
                         break;
-                    case PolarizedImageProcessingMode.DirectionOfPolarization:
+                    case PolarizedImageProcessingMode.DirectionOfPolarizationProc:
                         procImg = this.GetDirectionOfPolarization();
                         break;
                     default:

@@ -307,6 +307,9 @@ namespace PvDotNet
         public void SetEnumValue(string aName, long aValue) => Find<PvGenEnum>(aName).SetValue(aValue);
         public void ExecuteCommand(string aName) => Find<PvGenCommand>(aName).Execute();
 
+        /// <summary>Drops cached values: every feature announces an update so its readers read it again.</summary>
+        public void InvalidateCache() => _parameters.ForEach(p => p.RaiseUpdate());
+
         public IEnumerator<PvGenParameter> GetEnumerator() => _parameters.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -154,7 +154,7 @@ namespace PvDotNet
 
         /// <summary>
         /// Takes the device for a connection. Control access is exclusive: a second controller is
-        /// refused with IN_USE. Read-only access may share the device.
+        /// refused with IN_USE (ACCESS_DENIED on USB3). Read-only access may share the device.
         /// </summary>
         public void Connect(PvDevice aDevice, PvAccessType aAccess)
         {
@@ -165,7 +165,7 @@ namespace PvDotNet
                 if (aAccess == PvAccessType.ReadOnly)
                     return;
                 if (Controller != null)
-                    throw new PvException(PvResultCode.IN_USE, "The device is probably already in use.");
+                    throw new PvException(IsGEV ? PvResultCode.IN_USE : PvResultCode.ACCESS_DENIED, "The device is probably already in use.");
                 Controller = aDevice;
             }
         }

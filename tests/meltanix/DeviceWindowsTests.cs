@@ -127,6 +127,7 @@ namespace Program.Tests.meltanix
                     Assert.Equal(aPacketSize, device.GetIntegerValue("GevSCPSPacketSize"));
                 Assert.True(Find<Button>(window, "btnPlay").Enabled);
                 Assert.False(Find<Button>(window, "btnStop").Enabled);
+                Assert.False(ShowsFrame(window));
 
                 PlayUntilFramesRise(window);
                 Assert.True(PumpUntil(() => ShowsFrame(window)), "no frame on the display");
@@ -195,7 +196,19 @@ namespace Program.Tests.meltanix
         [InlineData("{6B29FC40-CA47-1067-B31D-00DD010662DA}")]
         public void JumboSizeIsUnknownWithoutAnAdapterEntry(string aInstanceId)
         {
-            Assert.Null(MainWindow.JumboReader.GetJumboPacketBytesByInstanceId(aInstanceId));
+            // Mono has no WPF: the first load of JumboReader's enclosing MainWindow fails on its
+            // WPF base class, and the nested class loads on the next try.
+            try
+            {
+                Jumbo(aInstanceId);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+            }
+            Assert.Null(Jumbo(aInstanceId));
         }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static long? Jumbo(string aInstanceId) => MainWindow.JumboReader.GetJumboPacketBytesByInstanceId(aInstanceId);
     }
 }

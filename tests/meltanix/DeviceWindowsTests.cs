@@ -140,16 +140,18 @@ namespace Program.Tests.meltanix
             });
         }
 
-        [Fact]
-        public void ControllerStartsWhatAMulticastDataReceiverShows()
+        [Theory]
+        [InlineData(StreamDestination.UnicastAutomatic, "")]
+        [InlineData(StreamDestination.Multicast, "(Controller - 239.192.1.1:1042)")]
+        public void ControllerStartsWhatADataReceiverShows(StreamDestination aDestination, string aTitleEnd)
         {
             OnUiThread(() =>
             {
                 var camera = Camera(PvDeviceInfoType.GEV);
-                var controller = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.Controller, StreamDestination = StreamDestination.Multicast });
-                var receiver = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.DataReceiver, StreamDestination = StreamDestination.Multicast });
-                Assert.Contains("(Controller - 239.192.1.1:1042)", controller.Text);
-                Assert.Contains("(Data receiver - 239.192.1.1:1042)", receiver.Text);
+                var controller = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.Controller, StreamDestination = aDestination });
+                var receiver = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.DataReceiver, StreamDestination = aDestination });
+                Assert.EndsWith(camera.SerialNumber + aTitleEnd, controller.Text);
+                Assert.EndsWith(camera.SerialNumber + aTitleEnd.Replace("Controller", "Data receiver"), receiver.Text);
                 Assert.Single(Find<TabControl>(controller, "tabControl1").TabPages.Cast<TabPage>(), p => p.Text == "Device control");
                 Assert.Single(Find<TabControl>(receiver, "tabControl1").TabPages.Cast<TabPage>(), p => p.Text == "Image stream control");
                 Assert.False(Find<Button>(receiver, "btnPlay").Enabled);

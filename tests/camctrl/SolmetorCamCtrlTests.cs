@@ -17,19 +17,6 @@ namespace Program.Tests.CamCtrl
     {
         private readonly SolmetorCamCtrl cam = new SolmetorCamCtrl();
 
-        [DllImport("libdl.so.2")]
-        private static extern IntPtr dlopen(string file, int mode);
-
-        static SolmetorCamCtrlTests()
-        {
-            // xunit runs shadow copies of the assemblies, away from the stand-in library in the
-            // output folder. Loaded from there first, Mono's DllImport finds it by its soname.
-            if (Environment.OSVersion.Platform == PlatformID.Unix)
-            {
-                dlopen(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libsolmetorCamCtrl.so"), 2);
-            }
-        }
-
         public void Dispose() => cam.Dispose();
 
         private int Open(uint index = 0)

@@ -295,7 +295,6 @@ static int open_dev(uint32_t n, int *h, int access, const char *mcast, uint32_t 
     for (int k = 0; k < NDEV; k++)
         if (!devs[k].open) {
             Dev *d = &devs[k];
-            memset(d, 0, sizeof *d);
             *d = (Dev){ .open = 1, .control = control, .log = log, .cam = c, .timeout = 3000, .nbuf = 8 };
             c->ctrl |= control;
             *h = k;

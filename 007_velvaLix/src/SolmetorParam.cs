@@ -227,7 +227,7 @@ namespace velvaLix
             get
             {
                 EnsureIntegerType();
-                return (long)Value;
+                return Convert.ToInt64(Value);
             }
 
             set

@@ -59,8 +59,9 @@ namespace velvaLix
                 throw new ArgumentNullException(nameof(value));
             }
 
-            // Each cast unboxes, so value must already be exactly the boxed type named. For
-            // example, a boxed long for Integer or a boxed int for Short throws
+            // Integer, Enum and Float values are converted, so the boxed long and double that
+            // IntValue and FloatValue store are accepted. The other casts unbox, so value must
+            // already be exactly the boxed type named; a boxed int for Short throws
             // InvalidCastException.
             switch (type)
             {
@@ -72,13 +73,13 @@ namespace velvaLix
                     return (byte[])value;
                 case ParamType.Integer:
                 case ParamType.Enum:
-                    return BitConverter.GetBytes((int)value);
+                    return BitConverter.GetBytes(Convert.ToInt32(value));
                 case ParamType.String:
                     return Encoding.UTF8.GetBytes((string)value);
                 case ParamType.Short:
                     return BitConverter.GetBytes((short)value);
                 case ParamType.Float:
-                    return BitConverter.GetBytes((float)value);
+                    return BitConverter.GetBytes(Convert.ToSingle(value));
                 case ParamType.Struct:
                     return (byte[])value;
                 default:

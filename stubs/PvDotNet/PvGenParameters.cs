@@ -307,6 +307,14 @@ namespace PvDotNet
         public void SetEnumValue(string aName, long aValue) => Find<PvGenEnum>(aName).SetValue(aValue);
         public void ExecuteCommand(string aName) => Find<PvGenCommand>(aName).Execute();
 
+        /// <summary>Nothing is cached here: every read goes to the camera, so this only tells the listeners to read again.</summary>
+        public PvResult InvalidateCache()
+        {
+            foreach (var p in _parameters)
+                p.RaiseUpdate();
+            return new PvResult(PvResultCode.OK);
+        }
+
         public IEnumerator<PvGenParameter> GetEnumerator() => _parameters.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -164,8 +164,9 @@ namespace PvDotNet
                     throw new PvException(PvResultCode.NETWORK_CONFIG_ERROR, $"The device at {IP} is not reachable from its network adapter's subnet.");
                 if (aAccess == PvAccessType.ReadOnly)
                     return;
+                // A busy GigE camera answers IN_USE; a busy USB3 device is refused by the host (ACCESS_DENIED).
                 if (Controller != null)
-                    throw new PvException(PvResultCode.IN_USE, "The device is probably already in use.");
+                    throw new PvException(IsGEV ? PvResultCode.IN_USE : PvResultCode.ACCESS_DENIED, "The device is probably already in use.");
                 Controller = aDevice;
             }
         }

@@ -260,10 +260,10 @@ namespace velvaLix
         private static SolmetorParam CreateIntegerParam(JObject jParam, string name, AccessMode accessMode)
         {
             // Value, Min, Max and Inc are all required for Integer nodes.
-            var param = new SolmetorParam(name, ParamType.Integer, ParseInt(jParam, JsonValueKey), accessMode);
-            param.Min = ParseInt(jParam, "Min");
-            param.Max = ParseInt(jParam, "Max");
-            param.Inc = ParseInt(jParam, "Inc");
+            var param = new SolmetorParam(name, ParamType.Integer, ParseLong(jParam, JsonValueKey), accessMode);
+            param.Min = ParseLong(jParam, "Min");
+            param.Max = ParseLong(jParam, "Max");
+            param.Inc = ParseLong(jParam, "Inc");
             return param;
         }
 
@@ -430,6 +430,11 @@ namespace velvaLix
             // Invariant culture makes the text parse the same under any machine locale. A missing
             // key throws NullReferenceException.
             return int.Parse(obj[key].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        private static long ParseLong(JObject obj, string key)
+        {
+            return long.Parse(obj[key].ToString(), System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static double ParseDouble(JObject obj, string key)

@@ -182,7 +182,7 @@ namespace PvDotNet
             lock (_free)
             {
                 if (_free.Count == 0)
-                    return new PvResult(PvResultCode.BUFFER_TOO_SMALL, "Every buffer of the pipeline is held by the application.");
+                    return new PvResult(PvResultCode.STATE_ERROR, "Every buffer of the pipeline is held by the application.");
                 buffer = _free.Dequeue();
             }
             var frame = camera.WaitFrame(aTimeout, () => !_started, out var width, out var height, out var type);
@@ -289,9 +289,11 @@ namespace PvDotNet
             {
                 PvBuffer buffer = null;
                 var operation = new PvResult(PvResultCode.OK);
-                if (!aPipeline.RetrieveNextBuffer(ref buffer, 100, ref operation).IsOK)
+                var result = aPipeline.RetrieveNextBuffer(ref buffer, 100, ref operation);
+                if (!result.IsOK)
                 {
-                    if (!aPipeline.IsStarted)
+                    // A timeout has already waited; a pipeline not started yet (or out of buffers) has not.
+                    if (result.Code != PvResultCode.TIMEOUT)
                         Thread.Sleep(10);
                     continue;
                 }

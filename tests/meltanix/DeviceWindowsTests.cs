@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Program.Tests.meltanix
 {
-    [Collection("PvDotNet simulation")]
+    [Collection("Cameras")]
     public class DeviceWindowsTests
     {
         private static PvDeviceInfo Camera(PvDeviceInfoType aType)

@@ -57,16 +57,16 @@ namespace PvGUIDotNet
                 }
                 bitmap.UnlockBits(data);
             }
-            Show(bitmap);
+            SetImage(bitmap);
         }
 
         /// <summary>Removes the image, leaving the background.</summary>
         public void Clear()
         {
-            Show(null);
+            SetImage(null);
         }
 
-        private void Show(Bitmap bitmap)
+        private void SetImage(Bitmap bitmap)
         {
             lock (_lock)
             {
@@ -109,7 +109,7 @@ namespace PvGUIDotNet
         {
             if (disposing)
             {
-                Show(null);
+                SetImage(null);
             }
             base.Dispose(disposing);
         }

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Program.Tests.TalviZo
 {
-    [Collection("PvDotNet simulation")]
+    [Collection("Cameras")]
     public class DefinitionGeneratorTests : IDisposable
     {
         private const string CppFeature = "#define {0}\t\t (char*)\"{1}\"\t\t //{2}", CppEntry = "#define {0}\t\t (char*)\"{1}\"";

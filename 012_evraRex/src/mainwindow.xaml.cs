@@ -19,6 +19,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using evraRex.TreeListview;
 using PvDotNet;
+using static evraRex.CameraIPConfiguration;
 
 namespace evraRex
 {

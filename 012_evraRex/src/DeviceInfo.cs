@@ -32,7 +32,7 @@ namespace evraRex
                 State = DeviceInfoState.AlreadyOpen;
             else
                 State = DeviceInfoState.Success;
-            Cam_StrIpConfiguration = info.IsPersistentEnabled ? "Persistent" : info.IsDHCPEnabled ? "DHCP" : "LLA";
+            Cam_StrIpConfiguration = info.IsPersistentIPEnabled ? "Persistent" : info.IsDHCPEnabled ? "DHCP" : "LLA";
         }
 
         public string Name { get; set; }

@@ -128,6 +128,7 @@ namespace PvDotNet
             Version = aCamera.Version;
             ManufacturerInfo = aCamera.Vendor + " " + aCamera.Model;
             IsConfigurationValid = aCamera.IsConfigurationValid;
+            IsOpenAccessible = aCamera.Controller == null;
             ConnectionID = aCamera.ConnectionID;
             InterfaceName = aCamera.Interface;
         }
@@ -143,6 +144,8 @@ namespace PvDotNet
         public string Version { get; }
         public string ManufacturerInfo { get; }
         public bool IsConfigurationValid { get; }
+        /// <summary>False while another connection controls the device.</summary>
+        public bool IsOpenAccessible { get; }
         public string ConnectionID { get; }
         public string UniqueID => ConnectionID;
         public string InterfaceName { get; }
@@ -159,12 +162,17 @@ namespace PvDotNet
             IPAddress = aCamera.IP;
             SubnetMask = aCamera.Mask;
             DefaultGateway = aCamera.Gateway;
+            IsDHCPEnabled = aCamera.State.Get("GevCurrentIPConfigurationDHCP")?.Stored is true;
+            IsPersistentIPEnabled = aCamera.State.Get("GevCurrentIPConfigurationPersistentIP")?.Stored is true;
         }
 
         public string MACAddress { get; }
         public string IPAddress { get; }
         public string SubnetMask { get; }
         public string DefaultGateway { get; }
+        /// <summary>The IP configuration schemes the camera reports as enabled.</summary>
+        public bool IsDHCPEnabled { get; }
+        public bool IsPersistentIPEnabled { get; }
     }
 
     public class PvDeviceInfoU3V : PvDeviceInfo

@@ -247,7 +247,7 @@ namespace PvDotNet
         private void Reset()
         {
             Acquiring = StreamEnabled = false;
-            if (Value("GevCurrentIPConfigurationPersistent") is true)
+            if (Value("GevCurrentIPConfigurationPersistentIP") is true)
                 SetIPConfiguration(Simulation.ToAddress(Value("GevPersistentIPAddress")) ?? IP,
                     Simulation.ToAddress(Value("GevPersistentSubnetMask")) ?? Mask, Simulation.ToAddress(Value("GevPersistentDefaultGateway")) ?? Gateway);
             var controller = Controller;

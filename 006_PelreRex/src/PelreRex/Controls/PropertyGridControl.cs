@@ -417,7 +417,7 @@ namespace PelreRex.Controls
         }
 
         /// <summary>
-        /// Levels are cumulative. Operator shows only Operator parameters, Mentor adds Mentor
+        /// Levels are cumulative. Beginner shows only Beginner parameters, Expert adds Expert
         /// parameters, and Guru shows every parameter whose own IsVisible is true. Nodes whose Tag
         /// is not a SolmetorParam keep their previous visibility.
         /// </summary>
@@ -430,26 +430,26 @@ namespace PelreRex.Controls
                 if (_tree.Model == null)
                     return;
 
-                if (this.ParamVisibility == Visibilitys.Operator)
+                if (this.ParamVisibility == Visibilitys.Beginner)
                 {
                     foreach (var child in this._tree.Root.AllChildren)
                     {
                         var param = child.Tag as SolmetorParam;
 
                         if (param != null)
-                            child.IsVisible = param.IsVisible && param.Visibility == Visibilitys.Operator;
+                            child.IsVisible = param.IsVisible && param.Visibility == Visibilitys.Beginner;
                     }
                 }
                 // 오퍼레이터 + 멘토 상태
-                else if (this.ParamVisibility == Visibilitys.Mentor)
+                else if (this.ParamVisibility == Visibilitys.Expert)
                 {
                     foreach (var child in this._tree.Root.AllChildren)
                     {
                         var param = child.Tag as SolmetorParam;
 
                         if (param != null)
-                            child.IsVisible = param.IsVisible && (param.Visibility == Visibilitys.Operator ||
-                                                            param.Visibility == Visibilitys.Mentor);
+                            child.IsVisible = param.IsVisible && (param.Visibility == Visibilitys.Beginner ||
+                                                            param.Visibility == Visibilitys.Expert);
                     }
                 }
                 // 오퍼레이터 + 멘토 + 구루 상태
@@ -692,10 +692,10 @@ namespace PelreRex.Controls
             var container = GetListViewItem(editNode);
             // 파라미터가 Action이거나 Representation이 Command, Enumeration이면 버튼에 포커스
 
-            if (param.Type == ParamType.ACTION ||
-                param.Representation == ParamRepresentation.COMMAND || param.Representation == ParamRepresentation.ENUMERATION)
+            if (param.Type == ParamType.Command || param.Type == ParamType.Enum)
             {
-                FindVisualChild<Button>(container).Focus();
+                // A command's editor is a button, an enumeration's a combo box.
+                ((Control)FindVisualChild<Button>(container) ?? FindVisualChild<ComboBox>(container)).Focus();
             }
         }
 
@@ -764,13 +764,13 @@ namespace PelreRex.Controls
             string accessMode = string.Empty;
             switch (param.AccessMode)
             {
-                case AccessMode.RO:
+                case AccessMode.ReadOnly:
                     accessMode = "[RO] Read Only";
                     break;
-                case AccessMode.WO:
+                case AccessMode.WriteOnly:
                     accessMode = "[WO] Write Only";
                     break;
-                case AccessMode.RW:
+                case AccessMode.ReadWrite:
                     accessMode = "[RW] Read and Write";
                     break;
             }
@@ -1028,6 +1028,14 @@ namespace PelreRex.Controls
             // The description is rebuilt from SelectedParam on every selection change.
             DescriptionDocument = CreateDescriptionDocument();
         }
+        /// <summary>
+        /// Runs the command of the row whose Execute button was clicked.
+        /// </summary>
+        private void CommandButtonClick(object sender, RoutedEventArgs e)
+        {
+            ((sender as FrameworkElement)?.DataContext as ICommandParam)?.Excute();
+        }
+
         /// <summary>
         /// 트리 아이템을 클릭했을 때 발생하는 이벤트 핸들러
         /// </summary>

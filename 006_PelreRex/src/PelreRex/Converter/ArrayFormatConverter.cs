@@ -1,5 +1,6 @@
 using PelreRex;
 using PelreRex.Controls;
+using ByteArrayEditor = PelreRex.Controls.ByteArrayEditor;
 using System;
 using System.Globalization;
 using System.Windows.Data;

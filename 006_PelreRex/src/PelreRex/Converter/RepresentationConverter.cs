@@ -24,14 +24,14 @@ namespace PelreRex.Converter
                 {
                     if (strParam.Equals("HexaDecimal"))
                     {
-                        if (type == ParamRepresentation.HEXA)
+                        if (type == ParamRepresentation.HexNumber)
                             return true;
                         else
                             return false;
                     }
                     else if (strParam.Equals("Decimal"))
                     {
-                        if (type == ParamRepresentation.DECIMAL)
+                        if (type == ParamRepresentation.PureValue)
                             return true;
                         else
                             return false;
@@ -47,23 +47,23 @@ namespace PelreRex.Converter
         {
             var strParam = parameter as string;
             // Only two formats exist, so an unchecked button maps to the other one, e.g.
-            // unchecking HexaDecimal yields DECIMAL.
+            // unchecking HexaDecimal yields PureValue.
             if (strParam != null && value is bool)
             {
                 bool isChecked = (bool) value;
                 if (strParam.Equals("HexaDecimal"))
                 {
                     if (isChecked)
-                        return ParamRepresentation.HEXA;
+                        return ParamRepresentation.HexNumber;
                     else
-                        return ParamRepresentation.DECIMAL;
+                        return ParamRepresentation.PureValue;
                 }
                 else if (strParam.Equals("Decimal"))
                 {
                     if (isChecked)
-                        return ParamRepresentation.DECIMAL;
+                        return ParamRepresentation.PureValue;
                     else
-                        return ParamRepresentation.HEXA;
+                        return ParamRepresentation.HexNumber;
                 }
             }
 

@@ -10,7 +10,7 @@ namespace UI.Core.Extensions
     {
     }
 
-    public class Triggers : System.Collections.Generic.List<TriggerBase>
+    public class Triggers : System.Collections.Generic.List<Microsoft.Xaml.Behaviors.TriggerBase>
     {
     }
 

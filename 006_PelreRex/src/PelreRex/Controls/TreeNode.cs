@@ -103,8 +103,8 @@ namespace PelreRex.Controls
         private IEnumerable<TreeNode> Block() => _isExpanded ? new[] { this }.Concat(RowsBelow()) : new[] { this };
 
         /// <summary>
-        /// Where this node's row is, or goes: after the parent's row and the blocks of the visible
-        /// siblings before it.
+        /// Where this node's row is, or goes: after the parent's row (the root has none, so -1)
+        /// and the blocks of the visible siblings before it.
         /// </summary>
         private int RowIndex()
         {

@@ -420,7 +420,8 @@ namespace Service.Camera.Implementations
 
                 var recordFileName = this.GetRecordFileName(serialNumber);
 
-                var outputPath = string.Format(outputFolder + "\\" + recordFileName);
+                // The native writer gets the path as is, so it is joined with the platform's separator.
+                var outputPath = System.IO.Path.Combine(outputFolder, recordFileName);
 
                 cvtVideoWriter.VideoWriter = new VideoWriter(outputPath, FourCC.DIVX, fps, new OpenCvSharp.Size(frameWidth, frameHeight), isColor);
 

@@ -505,7 +505,7 @@ namespace UI.RibbonMenu.ViewModels
             // 선택된 DeviceNode에 대해서만 Action 실행
             if (null != DeviceNode)
             {
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.Grab, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.ContinuousGrab, CommandTarget = DeviceNode.Name });
             }
         }
 
@@ -514,7 +514,7 @@ namespace UI.RibbonMenu.ViewModels
             // 선택된 DeviceNode에 대해서만 Action 실행
             if (null != DeviceNode)
             {
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.SWGrab, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.SoftwareGrab, CommandTarget = DeviceNode.Name });
             }
         }
 
@@ -618,9 +618,9 @@ namespace UI.RibbonMenu.ViewModels
             if (null != DeviceNode)
             {
                 DeviceNode.Data["GridOverlayRow"] = GridOverlayRow;
-                // Row, column and the check box all publish the same GridOverlay command. The
+                // Row, column and the check box all publish the same GridControl command. The
                 // receiver has to read all three values from Data.
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.GridOverlay, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.GridControl, CommandTarget = DeviceNode.Name });
             }
         }
 
@@ -630,7 +630,7 @@ namespace UI.RibbonMenu.ViewModels
             if (null != DeviceNode)
             {
                 DeviceNode.Data["GridOverlayColumn"] = GridOverlayColumn;
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.GridOverlay, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.GridControl, CommandTarget = DeviceNode.Name });
             }
         }
 
@@ -640,7 +640,7 @@ namespace UI.RibbonMenu.ViewModels
             if (null != DeviceNode)
             {
                 DeviceNode.Data["GridOverlayIsChecked"] = GridOverlayIsChecked;
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.GridOverlay, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.GridControl, CommandTarget = DeviceNode.Name });
             }
         }
 
@@ -659,9 +659,9 @@ namespace UI.RibbonMenu.ViewModels
                 }
 
                 DeviceNode.Data["BrightnessOverlayOffset"] = BrightnessOverlayOffset;
-                // All three brightness handlers publish BrightnessOverlay, so the receiver reads
+                // All three brightness handlers publish BrightnessControl, so the receiver reads
                 // offset, size and check state from Data.
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.BrightnessOverlay, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.BrightnessControl, CommandTarget = DeviceNode.Name });
             }
         }
 
@@ -679,7 +679,7 @@ namespace UI.RibbonMenu.ViewModels
                 }
 
                 DeviceNode.Data["BrightnessOverlaySize"] = BrightnessOverlaySize;
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.BrightnessOverlay, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.BrightnessControl, CommandTarget = DeviceNode.Name });
             }
         }
 
@@ -689,7 +689,7 @@ namespace UI.RibbonMenu.ViewModels
             if (null != DeviceNode)
             {
                 DeviceNode.Data["BrightnessOverlayIsChecked"] = BrightnessOverlayIsChecked;
-                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.BrightnessOverlay, CommandTarget = DeviceNode.Name });
+                _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.BrightnessControl, CommandTarget = DeviceNode.Name });
             }
         }
 

@@ -502,14 +502,14 @@ namespace UI.FeatureView.ViewModels
         }
 
         /// <summary>
-        /// Only ParameterValueChanged is logged. Data that is not a string leaves the message
+        /// Only PortError is logged. Data that is not a string leaves the message
         /// suffix empty.
         /// </summary>
         private void OnCameraEvent(object sender, CameraEventArgs e)
         {
             try
             {
-                if (e.Event == CameraEventType.ParameterValueChanged)
+                if (e.Event == CameraEventType.PortError)
                 {
                     _logService.Write(LogType.Error, $"[{_deviceNode?.Name}] {e.Data as string}");
                 }
@@ -697,7 +697,7 @@ namespace UI.FeatureView.ViewModels
                 }
                 else
                 {
-                    velvaLix.SolmetorParam rootParam = new velvaLix.SolmetorParam("root", velvaLix.ParamType.Command, null, velvaLix.AccessMode.RO);
+                    velvaLix.SolmetorParam rootParam = new velvaLix.SolmetorParam("root", velvaLix.ParamType.Command, null, velvaLix.AccessMode.ReadOnly);
                     foreach (IParam node in _solmetorDevice.Parameters.GetContainsParamNodes(SearchText))
                     {
                         if (node.Type != velvaLix.ParamType.Command)

@@ -92,8 +92,8 @@ namespace UI.FeatureView.ViewModels
                 if (_deviceNode?.Name == node.Name) return;
                 _deviceNode = node;
 
-                if (_deviceNode.Type == DeviceNodeType.GigE
-                    || _deviceNode.Type == DeviceNodeType.U3V)
+                if (_deviceNode.Type == DeviceNodeType.GigEDev
+                    || _deviceNode.Type == DeviceNodeType.U3VDev)
                 {
                     GigEU3VToolBar = Visibility.Visible;
                     CXPToolBar = Visibility.Collapsed;
@@ -103,7 +103,7 @@ namespace UI.FeatureView.ViewModels
                     // view it held.
                     OnGigEU3VDeviceClick();
                 }
-                else if (_deviceNode.Type == DeviceNodeType.CXP)
+                else if (_deviceNode.Type == DeviceNodeType.CXPDev)
                 {
                     GigEU3VToolBar = Visibility.Collapsed;
                     CXPToolBar = Visibility.Visible;

@@ -11,8 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using UI.Core.Events;
-using UI.Core.Events.Type;
-using UI.Core.Types;
 
 namespace UI.FeatureView.ViewModels
 {
@@ -20,7 +18,7 @@ namespace UI.FeatureView.ViewModels
     /// Stream-parameter panel for the selected device. It supports browsing, filtering by
     /// visibility level and searching, and refreshes once a second while grabbing.
     /// </summary>
-    internal class StreamFeatureViewControlViewModel : BindableBase
+    internal partial class StreamFeatureViewControlViewModel : BindableBase
     {
         #region Variables Declaration
         private readonly IEventAggregator _eventAggregator;
@@ -188,8 +186,8 @@ namespace UI.FeatureView.ViewModels
         {
             try
             {
-                // Only ErrorInfo events are logged; all other camera events are ignored.
-                if (e.Event == velvaLix.CameraEventType.ErrorInfo)
+                // Only Error events are logged; all other camera events are ignored.
+                if (e.Event == velvaLix.CameraEventType.Error)
                 {
                     _logService.Write(LogType.Error, $"[{_deviceNode?.Name}] {e.Data as string}");
                 }
@@ -338,18 +336,16 @@ namespace UI.FeatureView.ViewModels
             {
                 switch (commandData.CommandType)
                 {
-                    // Single-frame and continuous grabs start the periodic refresh; Grab,
-                    // StreamDisconnect and LiveStop stop it.
-                    case CommandType.Grab1f:
-                    case CommandType.GrabContinuous:
+                    // Software-triggered and continuous grabs start the periodic refresh;
+                    // GrabStop stops it.
+                    case CommandType.SoftwareGrab:
+                    case CommandType.ContinuousGrab:
                         {
                             _timerRefresh.Start();
                         }
                         break;
 
-                    case CommandType.Grab:
-                    case CommandType.StreamDisconnect:
-                    case CommandType.LiveStop:
+                    case CommandType.GrabStop:
                         {
                             _timerRefresh.Stop();
                         }

@@ -363,12 +363,12 @@ namespace UI.DisplayView.ViewModels
                 {
                     // In this view both Grab and Stop end grabbing; grabbing starts only when the
                     // view is navigated to.
-                    case CommandType.ToolbarGrab: DegreeGrabStop(); break;
-                    case CommandType.ToolbarStop: DegreeGrabStop(); break;
-                    case CommandType.ToolbarSave: SaveDisplayImage(); break;
-                    case CommandType.ToolbarSaveAs: SaveReceiveImage(); break;
-                    case CommandType.ToolbarRotateLeft: LeftRotateImage(); break;
-                    case CommandType.ToolbarRotateRight: RightRotateImage(); break;
+                    case CommandType.GrabStop: DegreeGrabStop(); break;
+                    case CommandType.PolarizationStop: DegreeGrabStop(); break;
+                    case CommandType.DisplaySave: SaveDisplayImage(); break;
+                    case CommandType.ReceiveSave: SaveReceiveImage(); break;
+                    case CommandType.LeftRotate: LeftRotateImage(); break;
+                    case CommandType.RightRotate: RightRotateImage(); break;
                 }
             }
             catch (Exception ex)
@@ -414,7 +414,7 @@ namespace UI.DisplayView.ViewModels
                 _showImageThread.IsBackground = true;
                 _showImageThread.Start();
 
-                _solmetorDevice.GrabMode = GrabMode.Continuous;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
                 int height = (int)(_solmetorDevice.Parameters.GetParamNode("Height") as IIntParam).IntValue;
 
@@ -469,7 +469,7 @@ namespace UI.DisplayView.ViewModels
                         UpdateDeviceNodeData("ImageIsEnable", true);
                         CreateOverlays(width);
 
-                        _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.OriginImageSize, CommandTarget = _deviceNode.Name });
+                        _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.ZoomOrigin, CommandTarget = _deviceNode.Name });
                     }
                     catch (Exception) { }
                 }));

@@ -120,7 +120,7 @@ namespace UI.DisplayView.ViewModels
                 _tokens.Add(_eventAggregator.GetEvent<ClosedLayoutDocumentEvent>().Subscribe(OnLayoutClosed, filter => { return filter.Contains(_deviceNode.Name); }));
                 _tokens.Add(_eventAggregator.GetEvent<RibbonCommandEvent>().Subscribe(OnRibbonCommand, filter => { return filter.CommandTarget.Contains(_deviceNode.Name); }));
                 _tokens.Add(_eventAggregator.GetEvent<ExitApplicationEvent>().Subscribe(OnExitApplication));
-                _logService.Write(LogType.Information, "Open : " + _deviceNode.Name);               
+                _logService.Write(LogType.Info, "Open : " + _deviceNode.Name);               
                 _timerFrameInfo = new System.Timers.Timer();
                 _timerFrameInfo.Interval = 100;
                 _timerFrameInfo.Elapsed += TimerFrameInfo_Elapsed;
@@ -184,8 +184,8 @@ namespace UI.DisplayView.ViewModels
             {
                 switch (e.Event)
                 {
-                    case CameraEventType.ReceiveImage:
-                        if (_solmetorDevice.ReceiveImageType == ReceiveImageType.IMAGE)
+                    case CameraEventType.NewImage:
+                        if (_solmetorDevice.ReceiveImageType == ReceiveImageType.RawImage)
                         {
                             var image = _solmetorDevice.GetImage() as RawImage;
                             if (IsDegreeMode)
@@ -204,21 +204,21 @@ namespace UI.DisplayView.ViewModels
                                 }
                             }
                         }
-                        else if (_solmetorDevice.ReceiveImageType == ReceiveImageType.SNAPSHOT)
+                        else if (_solmetorDevice.ReceiveImageType == ReceiveImageType.Bitmap)
                         {
-                            // In snapshot mode the image is fetched and discarded. This view only
-                            // keeps frames received as IMAGE.
+                            // In Bitmap mode the image is fetched and discarded. This view only
+                            // keeps frames received as RawImage.
                             _solmetorDevice.GetImage();
                         }
                         // The acquisition-mode checks run after every received frame, including
-                        // discarded snapshot frames.
+                        // discarded Bitmap frames.
                         var acquisitionMode = (_solmetorDevice.Parameters.GetParamNode("AcquisitionMode") as IEnumParam).EnumStrValue;
                         if (acquisitionMode == "Continuous")
                         {
                             // In software-trigger mode each received frame fires the next trigger,
                             // so one trigger is always outstanding. SoftwareGrab only sends the
                             // first one.
-                            if (_solmetorDevice.GrabMode == GrabMode.SOFTWARE_TRIGGER)
+                            if (_solmetorDevice.GrabMode == GrabMode.SoftwareTrigger)
                             {
                                 (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Excute();
                             }
@@ -261,17 +261,17 @@ namespace UI.DisplayView.ViewModels
                                     }
                                 }));
                             }
-                            else if (_solmetorDevice.GrabMode == GrabMode.SOFTWARE_TRIGGER)
+                            else if (_solmetorDevice.GrabMode == GrabMode.SoftwareTrigger)
                             {
                                 (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Excute();
                             }                          
                         }
                         break;
-                    case CameraEventType.LinkError:
+                    case CameraEventType.Disconnected:
                         _logService.Write(LogType.Error, "Link Error : " + _deviceNode.Name);
                         _eventAggregator.GetEvent<CloseLayoutDocumentEvent>().Publish(_deviceNode.Name);
                         break;
-                    case CameraEventType.Message:
+                    case CameraEventType.Error:
                         string message = e.Data as string;
                         _logService.Write(LogType.Error, message);
                         break;
@@ -457,7 +457,7 @@ namespace UI.DisplayView.ViewModels
                 _deviceNode.Data["ReceiveImageIsEnable"] = false;
                 _deviceNode.Data["RecordIsEnable"] = true;
                 _deviceNode.Data["IsNoDisplay"] = false;
-                _logService.Write(LogType.Information, "Close : " + _deviceNode.Name);
+                _logService.Write(LogType.Info, "Close : " + _deviceNode.Name);
             }
             catch (Exception ex)
             {
@@ -493,59 +493,58 @@ namespace UI.DisplayView.ViewModels
                 if (IsDegreeMode) return;
                 switch (commandData.CommandType)
                 {
-                    case CommandType.ContinuousGrabCommand:
+                    case CommandType.ContinuousGrab:
                         ContinuousGrab();
                         break;
-                    case CommandType.SoftwareTriggerGrabCommand:
+                    case CommandType.SoftwareGrab:
                         SoftwareGrab();
                         break;
-                    case CommandType.GrabStopCommand:
-                    case CommandType.TriggerStopCommand:
+                    case CommandType.GrabStop:
                         GrabStop();
                         break;
-                    case CommandType.NoDisplayCommand:
+                    case CommandType.NoDisplay:
                         NoDisplay();
                         break;
-                    case CommandType.SaveDisplayImageCommand:
+                    case CommandType.DisplaySave:
                         SaveDisplayImage();
                         break;
-                    case CommandType.SaveReceiveImageCommand:
+                    case CommandType.ReceiveSave:
                         SaveReceiveImage();
                         break;
-                    case CommandType.LeftRotateImageCommand:
+                    case CommandType.LeftRotate:
                         LeftRotateImage();
                         break;
-                    case CommandType.RightRotateImageCommand:
+                    case CommandType.RightRotate:
                         RightRotateImage();
                         break;
-                    case CommandType.DrawGridControlCommand:
+                    case CommandType.GridControl:
                         DrawGridControl();
                         break;
-                    case CommandType.DrawBrightnessControlCommand:
+                    case CommandType.BrightnessControl:
                         DrawBrightnessControl();
                         break;
-                    case CommandType.RecordStartCommand:
+                    case CommandType.RecordStart:
                         RecordStart();
                         break;
-                    case CommandType.RecordStopCommand:
+                    case CommandType.RecordStop:
                         RecordStop();
                         break;                    
-                    case CommandType.PolarizationIntensityGrabCommand:
+                    case CommandType.PolarizationIntensity:
                         PolarizationIntensityGrab();
                         break;
-                    case CommandType.PolarizationAopGrabCommand:
+                    case CommandType.PolarizationAop:
                         PolarizationAopGrab();
                         break;
-                    case CommandType.PolarizationAopPseudoGrabCommand:
+                    case CommandType.PolarizationAopPseudo:
                         PolarizationAopPseudoGrab();
                         break;
-                    case CommandType.PolarizationDolpGrabCommand:
+                    case CommandType.PolarizationDolp:
                         PolarizationDolpGrab();
                         break;
-                    case CommandType.PolarizationRemoveReflectionGrabCommand:
+                    case CommandType.PolarizationRemoveReflection:
                         PolarizationRemoveReflectionGrab();
                         break;
-                    case CommandType.PolarizationDirectionOfPolarizationGrabCommand:
+                    case CommandType.PolarizationDirectionOfPolarization:
                         PolarizationDirectionOfPolarizationGrab();
                         break;
                 }
@@ -606,7 +605,7 @@ namespace UI.DisplayView.ViewModels
                     // In these two polarization modes the display is 3-channel whatever the camera
                     // format is. In the other polarization modes it follows the camera format
                     // below.
-                    if (_polarizedImageProcessingMode == PolarizedImageProcessingMode.AopPseudoColor || _polarizedImageProcessingMode == PolarizedImageProcessingMode.DirectionAngle)
+                    if (_polarizedImageProcessingMode == PolarizedImageProcessingMode.AopPseudoProc || _polarizedImageProcessingMode == PolarizedImageProcessingMode.DirectionOfPolarizationProc)
                     {
                         return PixelFormats.Bgr24;
                     }
@@ -772,7 +771,7 @@ namespace UI.DisplayView.ViewModels
                 CreateWriteableImage();
                 // GrabMode and NumberOfBuffers are set before GrabStart so the grab starts with
                 // them. BufferCount comes from the device node data.
-                _solmetorDevice.GrabMode = GrabMode.CONTINUOUS;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();  
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -799,7 +798,7 @@ namespace UI.DisplayView.ViewModels
                     _cameraService.CreatePolarizationImage(_deviceNode.Data["SerialNumber"].ToString(), width, height, _polarizedImageProcessingMode);
                 }
                 CreateWriteableImage();
-                _solmetorDevice.GrabMode = GrabMode.SOFTWARE_TRIGGER;
+                _solmetorDevice.GrabMode = GrabMode.SoftwareTrigger;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -832,7 +831,7 @@ namespace UI.DisplayView.ViewModels
                 _cameraService.VideoClose(_deviceNode.Data["SerialNumber"].ToString());
                 UpdateDeviceNodeData("RecordIsEnable", true);
                 // For a software-trigger grab, TriggerMode is switched off after stopping.
-                if (_solmetorDevice.GrabMode == GrabMode.SOFTWARE_TRIGGER)
+                if (_solmetorDevice.GrabMode == GrabMode.SoftwareTrigger)
                 {                    
                     (_solmetorDevice.Parameters.GetParamNode("TriggerMode") as IEnumParam).EnumStrValue = "Off";
                 }
@@ -1438,12 +1437,12 @@ namespace UI.DisplayView.ViewModels
             try
             {
                 ClearImageData();
-                _polarizedImageProcessingMode = PolarizedImageProcessingMode.Intensity;
+                _polarizedImageProcessingMode = PolarizedImageProcessingMode.IntensityProc;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
                 int height = (int)(_solmetorDevice.Parameters.GetParamNode("Height") as IIntParam).IntValue;
                 _cameraService.CreatePolarizationImage(_deviceNode.Data["SerialNumber"].ToString(), width, height, _polarizedImageProcessingMode);
                 CreateWriteableImage();
-                _solmetorDevice.GrabMode = GrabMode.CONTINUOUS;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -1462,12 +1461,12 @@ namespace UI.DisplayView.ViewModels
             try
             {
                 ClearImageData();
-                _polarizedImageProcessingMode = PolarizedImageProcessingMode.AopGrayScale;
+                _polarizedImageProcessingMode = PolarizedImageProcessingMode.AopProc;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
                 int height = (int)(_solmetorDevice.Parameters.GetParamNode("Height") as IIntParam).IntValue;
                 _cameraService.CreatePolarizationImage(_deviceNode.Data["SerialNumber"].ToString(), width, height, _polarizedImageProcessingMode);
                 CreateWriteableImage();
-                _solmetorDevice.GrabMode = GrabMode.CONTINUOUS;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -1486,12 +1485,12 @@ namespace UI.DisplayView.ViewModels
             try
             {
                 ClearImageData();
-                _polarizedImageProcessingMode = PolarizedImageProcessingMode.AopPseudoColor;
+                _polarizedImageProcessingMode = PolarizedImageProcessingMode.AopPseudoProc;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
                 int height = (int)(_solmetorDevice.Parameters.GetParamNode("Height") as IIntParam).IntValue;
                 _cameraService.CreatePolarizationImage(_deviceNode.Data["SerialNumber"].ToString(), width, height, _polarizedImageProcessingMode);
                 CreateWriteableImage();
-                _solmetorDevice.GrabMode = GrabMode.CONTINUOUS;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -1510,12 +1509,12 @@ namespace UI.DisplayView.ViewModels
             try
             {
                 ClearImageData();
-                _polarizedImageProcessingMode = PolarizedImageProcessingMode.DolpGrayScale;
+                _polarizedImageProcessingMode = PolarizedImageProcessingMode.DolpProc;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
                 int height = (int)(_solmetorDevice.Parameters.GetParamNode("Height") as IIntParam).IntValue;
                 _cameraService.CreatePolarizationImage(_deviceNode.Data["SerialNumber"].ToString(), width, height, _polarizedImageProcessingMode);
                 CreateWriteableImage();
-                _solmetorDevice.GrabMode = GrabMode.CONTINUOUS;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -1534,12 +1533,12 @@ namespace UI.DisplayView.ViewModels
             try
             {
                 ClearImageData();
-                _polarizedImageProcessingMode = PolarizedImageProcessingMode.RemoveReflection;
+                _polarizedImageProcessingMode = PolarizedImageProcessingMode.RemoveReflectionProc;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
                 int height = (int)(_solmetorDevice.Parameters.GetParamNode("Height") as IIntParam).IntValue;
                 _cameraService.CreatePolarizationImage(_deviceNode.Data["SerialNumber"].ToString(), width, height, _polarizedImageProcessingMode);
                 CreateWriteableImage();
-                _solmetorDevice.GrabMode = GrabMode.CONTINUOUS;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -1558,12 +1557,12 @@ namespace UI.DisplayView.ViewModels
             try
             {
                 ClearImageData();
-                _polarizedImageProcessingMode = PolarizedImageProcessingMode.DirectionAngle;
+                _polarizedImageProcessingMode = PolarizedImageProcessingMode.DirectionOfPolarizationProc;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
                 int height = (int)(_solmetorDevice.Parameters.GetParamNode("Height") as IIntParam).IntValue;
                 _cameraService.CreatePolarizationImage(_deviceNode.Data["SerialNumber"].ToString(), width, height, _polarizedImageProcessingMode);
                 CreateWriteableImage();
-                _solmetorDevice.GrabMode = GrabMode.CONTINUOUS;
+                _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 _solmetorDevice.NumberOfBuffers = Convert.ToUInt32(_deviceNode.Data["BufferCount"]);
                 _solmetorDevice.GrabStart();
                 _convertThread = new Thread(new ThreadStart(ConvertImage));
@@ -1654,35 +1653,35 @@ namespace UI.DisplayView.ViewModels
                 if (navigationContext.Parameters.ContainsKey("CommandType"))
                 {
                     var commandType = navigationContext.Parameters.GetValue<CommandType>("CommandType");
-                    if (commandType == CommandType.ContinuousGrabCommand)
+                    if (commandType == CommandType.ContinuousGrab)
                     {
                         ContinuousGrab();
                     }
-                    else if (commandType == CommandType.SoftwareTriggerGrabCommand)
+                    else if (commandType == CommandType.SoftwareGrab)
                     {
                         SoftwareGrab();
                     }
-                    else if (commandType == CommandType.PolarizationIntensityGrabCommand)
+                    else if (commandType == CommandType.PolarizationIntensity)
                     {
                         PolarizationIntensityGrab();
                     }
-                    else if (commandType == CommandType.PolarizationAopGrabCommand)
+                    else if (commandType == CommandType.PolarizationAop)
                     {
                         PolarizationAopGrab();
                     }
-                    else if (commandType == CommandType.PolarizationAopPseudoGrabCommand)
+                    else if (commandType == CommandType.PolarizationAopPseudo)
                     {
                         PolarizationAopPseudoGrab();
                     }
-                    else if (commandType == CommandType.PolarizationDolpGrabCommand)
+                    else if (commandType == CommandType.PolarizationDolp)
                     {
                         PolarizationDolpGrab();
                     }
-                    else if (commandType == CommandType.PolarizationRemoveReflectionGrabCommand)
+                    else if (commandType == CommandType.PolarizationRemoveReflection)
                     {
                         PolarizationRemoveReflectionGrab();
                     }
-                    else if (commandType == CommandType.PolarizationDirectionOfPolarizationGrabCommand)
+                    else if (commandType == CommandType.PolarizationDirectionOfPolarization)
                     {
                         PolarizationDirectionOfPolarizationGrab();
                     }

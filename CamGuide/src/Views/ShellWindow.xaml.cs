@@ -35,6 +35,8 @@ namespace CamGuide.Views
             _eventAggregator.GetEvent<AddLayoutDocumentEvent>().Subscribe(node => Dispatcher.BeginInvoke(new Action(() => OpenDocument(node))));
             _eventAggregator.GetEvent<CloseLayoutDocumentEvent>().Subscribe(name => Dispatcher.BeginInvoke(new Action(() => CloseDocument(name))));
             _eventAggregator.GetEvent<RibbonCommandEvent>().Subscribe(data => Dispatcher.BeginInvoke(new Action(() => OnRibbonCommand(data))));
+            _eventAggregator.GetEvent<ActiveFeatureLayoutEvent>().Subscribe(name => Dispatcher.BeginInvoke(new Action(() =>
+                _features.SelectedItem = _features.Items.OfType<TabItem>().FirstOrDefault(t => (string)t.Tag == name))));
             Closed += (s, e) => _eventAggregator.GetEvent<ExitApplicationEvent>().Publish();
         }
 
@@ -54,11 +56,13 @@ namespace CamGuide.Views
                 ContentControl region = new ContentControl();
                 RegionManager.SetRegionName(region, node.Name);
                 document = new TabItem { Header = header, Content = region, Tag = node };
-                _documents.Items.Add(document);
 
+                // The display view opens the camera here, before the document is selected, so the
+                // views that follow the selection find the device open.
                 NavigationParameters parameters = new NavigationParameters();
                 parameters.Add("DeviceNode", node);
                 _regionManager.RequestNavigate(node.Name, ContentNames.DisplayViewContent, parameters);
+                _documents.Items.Add(document);
             }
             document.IsSelected = true;
         }

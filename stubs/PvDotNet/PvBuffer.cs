@@ -89,7 +89,6 @@ namespace PvDotNet
 
         public PvImage Image { get; }
         public PvPayloadType PayloadType { get; internal set; }
-        public ulong BlockID { get; internal set; }
         public uint Size { get; private set; }
         public byte* DataPointer => Image.DataPointer;
         internal byte* Owned => (byte*)_memory;

@@ -103,9 +103,6 @@ namespace PvDotNet
 
     public class PvDeviceGEV : PvDevice
     {
-        public string StreamDestinationIPAddress { get; private set; }
-        public ushort StreamDestinationPort { get; private set; }
-
         /// <summary>Sets a GigE camera's address by its MAC address (a ForceIP); the next Find reports it.</summary>
         public static void SetIPConfiguration(string aMACAddress, string aIPAddress, string aSubnetMask, string aDefaultGateway)
         {
@@ -118,8 +115,6 @@ namespace PvDotNet
         {
             Parameters.SetIntegerValue("GevSCDA", Simulation.ToNumber(aIPAddress));
             Parameters.SetIntegerValue("GevSCPHostPort", aPort);
-            StreamDestinationIPAddress = aIPAddress;
-            StreamDestinationPort = aPort;
             return new PvResult(PvResultCode.OK);
         }
     }

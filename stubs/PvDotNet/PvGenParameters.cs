@@ -52,7 +52,6 @@ namespace PvDotNet
         public string Name { get; }
         public string DisplayName { get; }
         public string Description { get; }
-        public string ToolTip => Description;
         public string Category { get; }
         public PvGenType Type { get; }
         public PvGenVisibility Visibility { get; }
@@ -126,14 +125,12 @@ namespace PvDotNet
             Stored = (double?)aSpec["value"] ?? 0.0;
             Min = (double?)aSpec["min"] ?? double.MinValue;
             Max = (double?)aSpec["max"] ?? double.MaxValue;
-            Unit = (string)aSpec["unit"] ?? "";
             Representation = (PvGenRepresentation)Enum.Parse(typeof(PvGenRepresentation), (string)aSpec["representation"] ?? "Linear");
         }
 
         public double Value { get => Convert.ToDouble(Read()); set => SetValue(value); }
         public double Min { get; }
         public double Max { get; }
-        public string Unit { get; }
         public PvGenRepresentation Representation { get; }
 
         public void SetValue(double aValue)
@@ -297,7 +294,6 @@ namespace PvDotNet
         public bool GetBooleanValue(string aName) => Find<PvGenBoolean>(aName).Value;
         public string GetStringValue(string aName) => Find<PvGenString>(aName).Value;
         public string GetEnumValueAsString(string aName) => Find<PvGenEnum>(aName).ValueString;
-        public long GetEnumValueAsInt(string aName) => Find<PvGenEnum>(aName).ValueInt;
 
         public void SetIntegerValue(string aName, long aValue) => Find<PvGenInteger>(aName).SetValue(aValue);
         public void SetFloatValue(string aName, double aValue) => Find<PvGenFloat>(aName).SetValue(aValue);

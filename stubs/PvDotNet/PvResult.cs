@@ -35,7 +35,6 @@ namespace PvDotNet
         public PvResultCode Code { get; }
         public string Description { get; }
         public bool IsOK => Code == PvResultCode.OK;
-        public bool IsFailure => !IsOK;
         public string CodeString => Code.ToString();
 
         public override string ToString() => Description.Length > 0 ? CodeString + ": " + Description : CodeString;

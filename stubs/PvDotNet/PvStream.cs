@@ -208,7 +208,6 @@ namespace PvDotNet
 
             aBuffer = buffer;
             buffer.PayloadType = PvPayloadType.Image;
-            buffer.BlockID = (ulong)frame;
             buffer.Image.Set(width, height, type);
             if (buffer.Size < payload)
             {

@@ -22,7 +22,6 @@ namespace PvDotNet
         /// <summary>Milliseconds Find waits for devices to answer; a simulated device answers after its "responseMs".</summary>
         public uint DetectionTimeout { get; set; } = 1500;
 
-        public uint InterfaceCount => (uint)_interfaces.Count;
         public uint DeviceCount => (uint)_interfaces.Sum(i => i.DeviceCount);
 
         public PvResult Find()
@@ -63,7 +62,6 @@ namespace PvDotNet
 
         public string Name { get; }
         public string DisplayID { get; }
-        public string UniqueID => Name;
         public PvInterfaceType Type { get; }
         public uint DeviceCount => (uint)_devices.Count;
 
@@ -126,7 +124,6 @@ namespace PvDotNet
             SerialNumber = aCamera.Serial;
             UserDefinedName = aCamera.UserName;
             Version = aCamera.Version;
-            ManufacturerInfo = aCamera.Vendor + " " + aCamera.Model;
             IsConfigurationValid = aCamera.IsConfigurationValid;
             IsOpenAccessible = aCamera.Controller == null;
             ConnectionID = aCamera.ConnectionID;
@@ -142,12 +139,10 @@ namespace PvDotNet
         public string SerialNumber { get; }
         public string UserDefinedName { get; }
         public string Version { get; }
-        public string ManufacturerInfo { get; }
         public bool IsConfigurationValid { get; }
         /// <summary>False while another connection controls the device.</summary>
         public bool IsOpenAccessible { get; }
         public string ConnectionID { get; }
-        public string UniqueID => ConnectionID;
         public string InterfaceName { get; }
         public string DisplayID => VendorName + " " + ModelName + " (" + SerialNumber + ")";
 

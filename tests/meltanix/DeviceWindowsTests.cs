@@ -15,6 +15,9 @@ namespace Program.Tests.meltanix
     [Collection("Cameras")]
     public class DeviceWindowsTests
     {
+        // A multicast group of the tests' own, not SetupData's default.
+        private const string Group = "239.255.10.1";
+
         private static PvDeviceInfo Camera(PvDeviceInfoType aType)
         {
             using (var system = new PvSystem())
@@ -119,7 +122,7 @@ namespace Program.Tests.meltanix
             {
                 var camera = Camera(aType);
                 var open = new Dictionary<string, bool>();
-                var window = Open(camera, open, new SetupData { Role = Role.Both, StreamDestination = aDestination }, aJumbo);
+                var window = Open(camera, open, new SetupData { Role = Role.Both, StreamDestination = aDestination, IpAddress = Group }, aJumbo);
                 Assert.True(open[camera.SerialNumber]);
                 Assert.Equal(aDestination == StreamDestination.Multicast, window.Text.EndsWith("(Controller and data receiver)"));
                 var device = ((PvGUIDotNet.PvGenBrowserControl)Find<TabControl>(window, "tabControl1").TabPages[0].Controls[0]).GenParameterArray;
@@ -142,14 +145,14 @@ namespace Program.Tests.meltanix
 
         [Theory]
         [InlineData(StreamDestination.UnicastAutomatic, "")]
-        [InlineData(StreamDestination.Multicast, "(Controller - 239.192.1.1:1042)")]
+        [InlineData(StreamDestination.Multicast, "(Controller - " + Group + ":1042)")]
         public void ControllerStartsWhatADataReceiverShows(StreamDestination aDestination, string aTitleEnd)
         {
             OnUiThread(() =>
             {
                 var camera = Camera(PvDeviceInfoType.GEV);
-                var controller = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.Controller, StreamDestination = aDestination });
-                var receiver = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.DataReceiver, StreamDestination = aDestination });
+                var controller = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.Controller, StreamDestination = aDestination, IpAddress = Group });
+                var receiver = Open(camera, new Dictionary<string, bool>(), new SetupData { Role = Role.DataReceiver, StreamDestination = aDestination, IpAddress = Group });
                 Assert.EndsWith(camera.SerialNumber + aTitleEnd, controller.Text);
                 Assert.EndsWith(camera.SerialNumber + aTitleEnd.Replace("Controller", "Data receiver"), receiver.Text);
                 Assert.Single(Find<TabControl>(controller, "tabControl1").TabPages.Cast<TabPage>(), p => p.Text == "Device control");

@@ -502,7 +502,8 @@ namespace UI.FeatureView.ViewModels
         }
 
         /// <summary>
-        /// Only PortError is logged. Data that is not a string leaves the message
+        /// Only PortError is logged: it carries the port's message when a parameter value cannot be
+        /// written or read, or a parameter update fails. Data that is not a string leaves the message
         /// suffix empty.
         /// </summary>
         private void OnCameraEvent(object sender, CameraEventArgs e)
@@ -697,7 +698,7 @@ namespace UI.FeatureView.ViewModels
                 }
                 else
                 {
-                    velvaLix.SolmetorParam rootParam = new velvaLix.SolmetorParam("root", velvaLix.ParamType.Command, null, velvaLix.AccessMode.ReadOnly);
+                    velvaLix.SolmetorParam rootParam = new velvaLix.SolmetorParam("root", velvaLix.ParamType.Category, null, velvaLix.AccessMode.ReadOnly);
                     foreach (IParam node in _solmetorDevice.Parameters.GetContainsParamNodes(SearchText))
                     {
                         if (node.Type != velvaLix.ParamType.Command)

@@ -18,7 +18,9 @@ namespace UI.FeatureView.ViewModels
 {
     using Visibilitys = velvaLix.Visibilitys;
     /// <summary>
-    /// The panel's JSON import and export, through the open device (the rest is in the .2 file).
+    /// The panel's JSON import and export of the open device's stream parameters (the rest is in
+    /// the .2 file). The stream's parameter tree is written whole by JsonParser and read back onto
+    /// the live tree node for node, so a file from a camera with other stream parameters is refused.
     /// </summary>
     internal partial class StreamFeatureViewControlViewModel : BindableBase
     {
@@ -44,10 +46,10 @@ namespace UI.FeatureView.ViewModels
                 if (_solmetorDevice == null) { return; }
 
                 string selectedFile = FileDialog.OpenFileDialog("Json file (*.json)|*.json");
-                // A null or empty path ends here without touching the device.
+                // A null or empty path ends here without touching the stream.
                 if (string.IsNullOrEmpty(selectedFile)) { return; }
 
-                _solmetorDevice.ImportJson(selectedFile);
+                (_solmetorDevice.StreamParameters as SolmetorParam).ApplyParameterAllFromIParam(JsonParser.LoadParam(selectedFile));
             }
             catch (Exception ex)
             {
@@ -64,7 +66,8 @@ namespace UI.FeatureView.ViewModels
                 string selectedFile = FileDialog.SaveFileDialog("Json file (*.json)|*.json");
                 if (string.IsNullOrEmpty(selectedFile)) { return; }
 
-                _solmetorDevice.ExportJson(selectedFile);
+                // No visibility argument is passed here, whereas the device panel passes Guru.
+                JsonParser.SaveParam(_solmetorDevice.StreamParameters, selectedFile);
             }
             catch(Exception ex)
             {

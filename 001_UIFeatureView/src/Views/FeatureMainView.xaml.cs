@@ -9,7 +9,8 @@ namespace UI.FeatureView.Views
     public partial class FeatureMainView : UserControl
     {
         /// <summary>
-        /// Code-behind only loads the XAML; the layout is an empty Grid.
+        /// Code-behind only loads the XAML: the toolbar of the selected device's interface over
+        /// FeatureViewRegion, which FeatureMainViewModel navigates.
         /// </summary>
         public FeatureMainView()
         {

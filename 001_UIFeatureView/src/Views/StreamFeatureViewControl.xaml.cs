@@ -41,8 +41,8 @@ namespace UI.FeatureView.Views
             {   // 상위 Feature 화면 활성화 요청
                 _eventAggregator.GetEvent<ActiveFeatureLayoutEvent>().Publish("StreamFeatureViewContent");
 
-                // The box shares ToolBarIsEnabled, so it is focused only while a stream is
-                // selected.
+                // The box is disabled until a device is selected, and focus is only requested once
+                // it is enabled.
                 if (_searchBox.IsEnabled)
                 {   //단축키 검색창
                     _searchBox.Focus();

@@ -1,11 +1,13 @@
 using CamGuide.Core.Data;
 using CamGuide.Core.Events;
+using Prism.Commands;
 using Prism.Events;
 using Prism.Regions;
 using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using UI.Core.Events;
 
 namespace CamGuide.Views
@@ -30,13 +32,23 @@ namespace CamGuide.Views
             _rows = _panes.RowDefinitions.Select(r => r.Height).ToArray();
 
             _regionManager.RegisterViewWithRegion(RegionNames.DeviceViewRegion, typeof(DeviceView));
+            _regionManager.RegisterViewWithRegion(RegionNames.DescriptionViewRegion, typeof(DescriptionView));
+            _regionManager.RegisterViewWithRegion(RegionNames.LogViewRegion, typeof(LogView));
             // Publishers may be on other threads (a lost camera closes its document), and the
             // navigation for a polarization command must run after every view has seen that command.
             _eventAggregator.GetEvent<AddLayoutDocumentEvent>().Subscribe(node => Dispatcher.BeginInvoke(new Action(() => OpenDocument(node))));
             _eventAggregator.GetEvent<CloseLayoutDocumentEvent>().Subscribe(name => Dispatcher.BeginInvoke(new Action(() => CloseDocument(name))));
             _eventAggregator.GetEvent<RibbonCommandEvent>().Subscribe(data => Dispatcher.BeginInvoke(new Action(() => OnRibbonCommand(data))));
-            _eventAggregator.GetEvent<ActiveFeatureLayoutEvent>().Subscribe(name => Dispatcher.BeginInvoke(new Action(() =>
-                _features.SelectedItem = _features.Items.OfType<TabItem>().FirstOrDefault(t => (string)t.Tag == name))));
+            // A feature view asks for its pane in the UI thread and then focuses its search box, so the
+            // pane comes forward (and is laid out) before the publisher goes on.
+            _eventAggregator.GetEvent<ActiveFeatureLayoutEvent>().Subscribe(name =>
+            {
+                _features.SelectedItem = _features.Items.OfType<TabItem>().FirstOrDefault(t => (string)t.Tag == name);
+                _features.UpdateLayout();
+            });
+            // Search shortcuts: Ctrl+F the device parameters, Ctrl+Shift+F the stream parameters.
+            InputBindings.Add(new KeyBinding(new DelegateCommand(() => _eventAggregator.GetEvent<SearchDeviceParameterEvent>().Publish()), Key.F, ModifierKeys.Control));
+            InputBindings.Add(new KeyBinding(new DelegateCommand(() => _eventAggregator.GetEvent<SearchStreamParameterEvent>().Publish()), Key.F, ModifierKeys.Control | ModifierKeys.Shift));
             Closed += (s, e) => _eventAggregator.GetEvent<ExitApplicationEvent>().Publish();
         }
 

@@ -128,10 +128,10 @@ namespace Program.Tests.Features
             stream.ApplyParameterAllFromIParam(JsonParser.LoadParam(file));
 
             Assert.Equal(saved, pending.IntValue);
-            // The USB3 camera's stream has no resend configuration.
-            _cameras.CameraOpen("EV0002");
-            var other = (SolmetorParam)_cameras.SolmetorDevices["EV0002"].StreamParameters;
-            Assert.Throws<InvalidOperationException>(() => other.ApplyParameterAllFromIParam(JsonParser.LoadParam(file)));
+            // The USB3 camera's stream has no resend configuration. (Opened without CameraService, whose
+            // polarization service for this model would load OpenCV's GTK 3 next to WinForms' GTK 2.)
+            using (var other = Program.Tests.velvaLix.CameraTests.Open("EV0002"))
+                Assert.Throws<InvalidOperationException>(() => ((SolmetorParam)other.StreamParameters).ApplyParameterAllFromIParam(JsonParser.LoadParam(file)));
         }
 
         [Theory]

@@ -1,4 +1,5 @@
 using CamGuide.ViewModels;
+using System.Windows;
 using System.Windows.Controls;
 
 namespace CamGuide.Views
@@ -14,5 +15,8 @@ namespace CamGuide.Views
             InitializeComponent();
             DataContext = viewModel;
         }
+
+        // A button with a command does not close its dialog by IsCancel, so the click closes it.
+        private void ForceIp_Click(object sender, RoutedEventArgs e) => Window.GetWindow(this).Close();
     }
 }

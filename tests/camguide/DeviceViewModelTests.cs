@@ -93,11 +93,11 @@ namespace Program.Tests.CamGuide
         }
 
         [Fact]
-        public void CameraDiscoveryEventRefreshesTheTree()
+        public void RefreshRediscoversThroughCameraDiscoveryEvent()
         {
             explorer.Nodes.Clear();
 
-            events.GetEvent<CameraDiscoveryEvent>().Publish();
+            explorer.RefreshCommand.Execute(null);
 
             Assert.Equal(2, explorer.Nodes.Count);
         }

@@ -45,7 +45,8 @@ namespace CamGuide.ViewModels
             set { SetProperty(ref _forceIpAddress, value); }
         }
 
-        public ICommand RefreshCommand => new DelegateCommand(Refresh);
+        /// <summary>Asks for a new discovery through CameraDiscoveryEvent, which this view model handles.</summary>
+        public ICommand RefreshCommand => new DelegateCommand(() => _eventAggregator.GetEvent<CameraDiscoveryEvent>().Publish());
 
         public ICommand ForceIpCommand => new DelegateCommand(ForceIp);
 

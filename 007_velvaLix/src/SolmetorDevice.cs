@@ -620,13 +620,13 @@ namespace velvaLix
                 IList<EnumEntry> enumList = new List<EnumEntry>();
                 // The entry list is rebuilt from scratch with only the entries that are currently
                 // available.
-                deviceChild.EnumEntries.Clear();
                 foreach (PvGenEnumEntry ee in deviceParameter)
                 {
                     if (ee.IsAvailable)
                         enumList.Add(new EnumEntry((int)ee.ValueInt, ee.DisplayName, ee.ValueString, ee.Description, (Visibilitys)ee.Visibility));
                 }
                 deviceChild.EnumEntries = enumList;
+                deviceChild.NotifyPropertyChanged("EnumEntries");
             }
             else if (deviceParameter.IsAvailable && deviceChild.AccessMode == AccessMode.WriteOnly)
                 deviceChild.IsLocked = false;

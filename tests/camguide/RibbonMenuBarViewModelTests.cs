@@ -5,6 +5,7 @@ using CamGuide.Core.Data.Types;
 using Prism.Events;
 using UI.Core.Events;
 using UI.RibbonMenu.ViewModels;
+using velvaLix;
 using Xunit;
 
 namespace Program.Tests.CamGuide
@@ -138,6 +139,8 @@ namespace Program.Tests.CamGuide
             Assert.Equal(3d, ribbon.GridOverlayRow);
             Assert.Equal("/videos", ribbon.RecordPath);
             Assert.Equal(8, ribbon.BufferCount);
+            // A new document's Bayer default is the bilinear (3x3) interpolation.
+            Assert.Equal(BayerInterpolation.Filter3X3, ribbon.SelectedBayerInterpolation);
         }
 
         [Theory]

@@ -8,6 +8,7 @@ using CamGuide.Core.Events;
 using CamGuide.ViewModels;
 using PelreRex.Controls;
 using Prism.Events;
+using Prism.Regions;
 using Program.Tests.CamGuide;
 using Service.Camera.Implementations;
 using UI.Core.Events;
@@ -40,11 +41,12 @@ namespace Program.Tests.Features
         public void Dispose() => _events.GetEvent<ExitApplicationEvent>().Publish();
 
         /// <summary>Selects the document of the camera as the explorer builds its node.</summary>
-        private void Select(string serial)
+        private DeviceNode Select(string serial)
         {
             var node = new DeviceNode(DeviceNodeType.GigEDev, serial, _cameras.CameraInfos.Single(i => i.SerialNumber == serial));
             node.Data["SerialNumber"] = serial;
             _events.GetEvent<SelectLayoutDocumentEvent>().Publish(node);
+            return node;
         }
 
         private static string[] Rows(ParameterModel model) =>
@@ -83,6 +85,25 @@ namespace Program.Tests.Features
             Assert.Null(device.ParamterModel);
             Assert.Null(stream.ParamterModel);
             Assert.False(device.ToolBarIsEnabled || stream.ToolBarIsEnabled);
+        }
+
+        /// <summary>
+        /// The Stream button's view is built after the document was selected and learns the device
+        /// from the navigation, as FeatureMainViewModel hands it over (that view model and the region
+        /// manager need WPF, which Mono lacks, so the test navigates as they do).
+        /// </summary>
+        [Fact]
+        public void StreamPanelBuiltAfterTheSelectionTakesTheNodeItIsNavigatedWith()
+        {
+            var node = Select("EV0003");
+            var panel = new StreamFeatureViewControlViewModel(_events, _cameras, _log);
+
+            panel.OnNavigatedTo(new NavigationContext(new NavigationParameters { { "DeviceNode", node } }));
+
+            Assert.True(panel.IsNavigationTarget(null));
+            Assert.True(panel.ToolBarIsEnabled);
+            Assert.Equal(_device.StreamParameters.Children.Select(c => c.Name), Rows(panel.ParamterModel));
+            Assert.Empty(_log.Messages);
         }
 
         [Fact]

@@ -72,6 +72,26 @@ namespace Program.Tests.velvaLix
         }
 
         [Fact]
+        public void AnEnumWriteAnnouncesItsNewEntriesAndLeavesTheListHandedOutWhole()
+        {
+            using (var device = Open("EV0003"))
+            {
+                var gainAuto = (SolmetorParam)device.Parameters.GetParamNode("GainAuto");
+                var shown = gainAuto.EnumEntries;
+                var announced = new System.Collections.Generic.List<string>();
+                gainAuto.PropertyChanged += (s, e) => announced.Add(e.PropertyName);
+
+                gainAuto.EnumStrValue = "Continuous";
+                gainAuto.EnumStrValue = "Off";
+
+                Assert.Equal(new[] { "Off", "Once", "Continuous" }, shown.Select(e => e.FeatureName));
+                Assert.Contains("EnumEntries", announced);
+                Assert.NotSame(shown, gainAuto.EnumEntries);
+                Assert.Equal(shown.Select(e => e.FeatureName), gainAuto.EnumEntries.Select(e => e.FeatureName));
+            }
+        }
+
+        [Fact]
         public void ParameterTreeWalksSearchesAndClonesByVisibility()
         {
             using (var device = Open("EV0003"))

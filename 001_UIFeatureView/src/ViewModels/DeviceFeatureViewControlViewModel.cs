@@ -12,6 +12,7 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Mvvm;
+using Prism.Regions;
 using Service.Core.Interfaces.Camera;
 using Service.Core.Interfaces.Log;
 using Service.Core.Types.Log;
@@ -25,7 +26,7 @@ namespace UI.FeatureView.ViewModels
     /// exposure, white balance or contrast auto mode is not Off, it polls those values every 300
     /// ms.
     /// </summary>
-    internal class DeviceFeatureViewControlViewModel : BindableBase
+    internal class DeviceFeatureViewControlViewModel : BindableBase, INavigationAware
     {
         private readonly IEventAggregator _eventAggregator;
         private readonly ICameraService _cameraService;
@@ -719,5 +720,23 @@ namespace UI.FeatureView.ViewModels
         private void OnRibbonCommand(CommandData commandData)
         {
         }
+
+        #region INavigationAware
+        /// <summary>
+        /// One instance serves every navigation; the selected node arrives under the key
+        /// "DeviceNode" and is taken as a selected document is.
+        /// </summary>
+        public bool IsNavigationTarget(NavigationContext navigationContext) => true;
+
+        public void OnNavigatedFrom(NavigationContext navigationContext)
+        {
+        }
+
+        public void OnNavigatedTo(NavigationContext navigationContext)
+        {
+            if (navigationContext.Parameters.GetValue<DeviceNode>("DeviceNode") is DeviceNode node)
+                ChangeDeviceNode(node);
+        }
+        #endregion
     }
 }

@@ -3,6 +3,7 @@ using PelreRex.Controls;
 using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
+using Prism.Regions;
 using Service.Core.Interfaces.Camera;
 using Service.Core.Interfaces.Log;
 using Service.Core.Types.Log;
@@ -18,7 +19,7 @@ namespace UI.FeatureView.ViewModels
     /// Stream-parameter panel for the selected device. It supports browsing, filtering by
     /// visibility level and searching, and refreshes once a second while grabbing.
     /// </summary>
-    internal partial class StreamFeatureViewControlViewModel : BindableBase
+    internal partial class StreamFeatureViewControlViewModel : BindableBase, INavigationAware
     {
         #region Variables Declaration
         private readonly IEventAggregator _eventAggregator;
@@ -356,6 +357,24 @@ namespace UI.FeatureView.ViewModels
             {
                 _logService.Write(LogType.Error, $"[{_deviceNode?.Name}]", ex);
             }
+        }
+        #endregion
+
+        #region INavigationAware
+        /// <summary>
+        /// One instance serves every navigation; the selected node arrives under the key
+        /// "DeviceNode" and is taken as a selected document is.
+        /// </summary>
+        public bool IsNavigationTarget(NavigationContext navigationContext) => true;
+
+        public void OnNavigatedFrom(NavigationContext navigationContext)
+        {
+        }
+
+        public void OnNavigatedTo(NavigationContext navigationContext)
+        {
+            if (navigationContext.Parameters.GetValue<DeviceNode>("DeviceNode") is DeviceNode node)
+                ChangeDeviceNode(node);
         }
         #endregion
     }

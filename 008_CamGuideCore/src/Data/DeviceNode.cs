@@ -131,7 +131,7 @@ public class DeviceNode : BindableBase
                 this.Data["RecordFPS"] = 30d;
                 this.Data["RecordPath"] = @"C:\Users\Public\Videos";
                 this.Data["BufferCount"] = 4;
-                this.Data["BayerInterpolation"] = BayerInterpolation.FilterSimple;
+                this.Data["BayerInterpolation"] = BayerInterpolation.Filter3X3;
             }
             catch (Exception)
             {

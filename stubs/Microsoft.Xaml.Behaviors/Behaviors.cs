@@ -148,11 +148,6 @@ namespace Microsoft.Xaml.Behaviors
         {
         }
 
-        public EventTrigger(string eventName)
-        {
-            EventName = eventName;
-        }
-
         public string EventName { get; set; }
 
         protected override void OnAttached()

@@ -34,8 +34,6 @@ namespace PvDotNet
 
         internal SimCamera Camera => _camera ?? throw new PvException(PvResultCode.NOT_CONNECTED, "The device is not connected.");
 
-        public void Connect(PvDeviceInfo aDeviceInfo, PvAccessType aAccess = PvAccessType.Control) => Connect(aDeviceInfo.Camera, aAccess);
-
         public void Connect(string aConnectionID, PvAccessType aAccess = PvAccessType.Control) =>
             Connect(Simulation.Instance.FindCamera(aConnectionID), aAccess);
 

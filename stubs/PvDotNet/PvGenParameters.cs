@@ -216,12 +216,10 @@ namespace PvDotNet
         }
 
         public string ValueString { get => (string)Read(); set => SetValue(value); }
-        public long ValueInt { get => GetEntryByName(ValueString).ValueInt; set => SetValue(value); }
         public long EntriesCount => _entries.Count;
 
         public PvGenEnumEntry GetEntryByIndex(long aIndex) => _entries[(int)aIndex];
         public PvGenEnumEntry GetEntryByName(string aName) => _entries.FirstOrDefault(e => e.ValueString == aName);
-        public PvGenEnumEntry GetEntryByValue(long aValue) => _entries.FirstOrDefault(e => e.ValueInt == aValue);
 
         public void SetValue(string aValue)
         {
@@ -230,9 +228,6 @@ namespace PvDotNet
                 throw new PvException(PvResultCode.INVALID_PARAMETER, $"{Name}: '{aValue}' is not an available entry.");
             Write(entry.ValueString);
         }
-
-        public void SetValue(long aValue) =>
-            SetValue(GetEntryByValue(aValue)?.ValueString ?? throw new PvException(PvResultCode.INVALID_PARAMETER, $"{Name}: no entry has value {aValue}."));
 
         public IEnumerator<PvGenEnumEntry> GetEnumerator() => _entries.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -291,7 +286,6 @@ namespace PvDotNet
 
         public long GetIntegerValue(string aName) => Find<PvGenInteger>(aName).Value;
         public double GetFloatValue(string aName) => Find<PvGenFloat>(aName).Value;
-        public bool GetBooleanValue(string aName) => Find<PvGenBoolean>(aName).Value;
         public string GetStringValue(string aName) => Find<PvGenString>(aName).Value;
         public string GetEnumValueAsString(string aName) => Find<PvGenEnum>(aName).ValueString;
 
@@ -300,7 +294,6 @@ namespace PvDotNet
         public void SetBooleanValue(string aName, bool aValue) => Find<PvGenBoolean>(aName).SetValue(aValue);
         public void SetStringValue(string aName, string aValue) => Find<PvGenString>(aName).SetValue(aValue);
         public void SetEnumValue(string aName, string aValue) => Find<PvGenEnum>(aName).SetValue(aValue);
-        public void SetEnumValue(string aName, long aValue) => Find<PvGenEnum>(aName).SetValue(aValue);
         public void ExecuteCommand(string aName) => Find<PvGenCommand>(aName).Execute();
 
         /// <summary>Nothing is cached here: every read goes to the camera, so this only tells the listeners to read again.</summary>

@@ -30,7 +30,6 @@ namespace PvDotNet
         }
 
         public PvGenParameterArray Parameters { get; private set; }
-        public bool IsOpen => Camera != null;
 
         public virtual PvResult Open(PvDeviceInfo aDeviceInfo)
         {
@@ -255,7 +254,6 @@ namespace PvDotNet
         private PvThreadPriority _priority = PvThreadPriority.Normal;
 
         public bool IsRunning => _thread != null && _thread.IsAlive;
-        public long FrameCount { get; private set; }
 
         public PvThreadPriority Priority
         {
@@ -298,7 +296,6 @@ namespace PvDotNet
                 }
                 if (operation.IsOK)
                 {
-                    FrameCount++;
                     OnBufferRetrieved?.Invoke(this, buffer);
                     OnBufferDisplay?.Invoke(this, buffer);
                 }
@@ -322,6 +319,9 @@ namespace PvDotNet
             return new PvResult(PvResultCode.OK);
         }
 
-        public void ResetStatistics() => FrameCount = 0;
+        /// <summary>This display thread keeps no statistics of its own.</summary>
+        public void ResetStatistics()
+        {
+        }
     }
 }

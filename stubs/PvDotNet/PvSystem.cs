@@ -22,8 +22,6 @@ namespace PvDotNet
         /// <summary>Milliseconds Find waits for devices to answer; a simulated device answers after its "responseMs".</summary>
         public uint DetectionTimeout { get; set; } = 1500;
 
-        public uint DeviceCount => (uint)_interfaces.Sum(i => i.DeviceCount);
-
         public PvResult Find()
         {
             _interfaces.Clear();
@@ -37,8 +35,6 @@ namespace PvDotNet
 
         private IEnumerable<PvDeviceInfo> Answering(Simulation aSim, string aInterface) =>
             aSim.Cameras.Where(c => c.Interface == aInterface && c.ResponseMs <= DetectionTimeout).Select(PvDeviceInfo.Create);
-
-        public PvInterface GetInterface(uint aIndex) => _interfaces[(int)aIndex];
 
         public IEnumerator<PvInterface> GetEnumerator() => _interfaces.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -91,15 +87,11 @@ namespace PvDotNet
             MACAddress = aSpec.MAC;
             IPConfigurations = new List<PvIPConfiguration> { new PvIPConfiguration(aSpec.IP, aSpec.Mask) };
             DefaultGateway = aSpec.Gateway;
-            Description = aSpec.DisplayID;
         }
 
         public string MACAddress { get; }
         public List<PvIPConfiguration> IPConfigurations { get; }
-        public string IPAddress => IPConfigurations[0].IPAddress;
-        public string SubnetMask => IPConfigurations[0].SubnetMask;
         public string DefaultGateway { get; }
-        public string Description { get; }
     }
 
     public class PvUSBHostController : PvInterface

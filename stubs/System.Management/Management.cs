@@ -29,8 +29,6 @@ namespace System.Management
             _objects = objects;
         }
 
-        public int Count => _objects.Count;
-
         public IEnumerator GetEnumerator() => _objects.GetEnumerator();
 
         public void Dispose()

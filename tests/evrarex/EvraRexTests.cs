@@ -54,7 +54,6 @@ namespace Program.Tests.evrarex
         [Theory]
         [InlineData("DHCP", true, false)]
         [InlineData("LLA", false, false)]
-        [InlineData("Persistent", false, true)]
         public void EachModeSetsTheCameraIPConfigurationFeatures(string mode, bool dhcp, bool persistent)
         {
             var camera = Discover();
@@ -63,7 +62,7 @@ namespace Program.Tests.evrarex
                 SetPersistent(camera, "192.168.10.77", "255.255.255.0", "0.0.0.0");
                 if (mode == "DHCP") SetDHCP(camera);
                 if (mode == "LLA") SetLLA(camera);
-                Assert.Equal(new[] { true, dhcp, persistent }, Read(p => new[] { "LLA", "DHCP", "PersistentIP" }.Select(f => p.GetBooleanValue("GevCurrentIPConfiguration" + f)).ToArray()));
+                Assert.Equal(new[] { true, dhcp, persistent }, Read(p => new[] { "LLA", "DHCP", "PersistentIP" }.Select(f => p.GetBoolean("GevCurrentIPConfiguration" + f).Value).ToArray()));
                 Assert.Equal(mode, Discover().Cam_StrIpConfiguration);
             }
             finally

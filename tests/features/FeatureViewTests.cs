@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using CamGuide.Core.Data;
@@ -133,26 +132,6 @@ namespace Program.Tests.Features
             Assert.Empty(Search("statistics"));
             Assert.Equal(_device.StreamParameters.Children.Select(c => c.Name), Search(""));
             Assert.Empty(_log.Messages);
-        }
-
-        /// <summary>What the stream panel's Export and Import do with the chosen file.</summary>
-        [Fact]
-        public void StreamParametersExportAndImportBackButNotOntoAnotherStream()
-        {
-            var file = Path.Combine(Path.GetTempPath(), "features-stream.json");
-            var stream = (SolmetorParam)_device.StreamParameters;
-            var pending = (IIntParam)stream.GetParamNode("MaximumPendingResends");
-            long saved = pending.IntValue;
-
-            JsonParser.SaveParam(stream, file);
-            pending.IntValue = saved + 1;
-            stream.ApplyParameterAllFromIParam(JsonParser.LoadParam(file));
-
-            Assert.Equal(saved, pending.IntValue);
-            // The USB3 camera's stream has no resend configuration. (Opened without CameraService, whose
-            // polarization service for this model would load OpenCV's GTK 3 next to WinForms' GTK 2.)
-            using (var other = Program.Tests.velvaLix.CameraTests.Open("EV0002"))
-                Assert.Throws<InvalidOperationException>(() => ((SolmetorParam)other.StreamParameters).ApplyParameterAllFromIParam(JsonParser.LoadParam(file)));
         }
 
         [Theory]

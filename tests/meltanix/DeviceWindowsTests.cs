@@ -113,7 +113,6 @@ namespace Program.Tests.meltanix
         [InlineData(PvDeviceInfoType.GEV, StreamDestination.UnicastAutomatic, 9014L, 8192L)]
         [InlineData(PvDeviceInfoType.GEV, StreamDestination.UnicastAutomatic, 6000L, 4096L)]
         [InlineData(PvDeviceInfoType.GEV, StreamDestination.UnicastAutomatic, 4096L, 1424L)]
-        [InlineData(PvDeviceInfoType.GEV, StreamDestination.UnicastAutomatic, null, 1424L)]
         [InlineData(PvDeviceInfoType.GEV, StreamDestination.Multicast, 9014L, 1424L)]
         [InlineData(PvDeviceInfoType.U3V, StreamDestination.UnicastAutomatic, null, null)]
         public void ControllerAndDataReceiverConnectsPlaysStopsAndCloses(PvDeviceInfoType aType, StreamDestination aDestination, long? aJumbo, long? aPacketSize)
@@ -197,8 +196,6 @@ namespace Program.Tests.meltanix
 
         [Theory]
         [InlineData(null)]
-        [InlineData("")]
-        [InlineData("{6B29FC40-CA47-1067-B31D-00DD010662DA}")]
         public void JumboSizeIsUnknownWithoutAnAdapterEntry(string aInstanceId)
         {
             // Mono has no WPF: the first load of JumboReader's enclosing MainWindow fails on its

@@ -35,15 +35,15 @@ namespace Program.Tests.Services
         }
 
         [Theory]
-        [InlineData("[A]\nno equals sign")]
-        [InlineData("key=before any section")]
-        [InlineData("[A]\nk=1\n[A]")]
-        [InlineData("[A]\nk=1\nk=2")]
-        public void MalformedFile_Throws(string content)
+        [InlineData("[A]\nno equals sign", typeof(ArgumentOutOfRangeException))]
+        [InlineData("key=before any section", typeof(KeyNotFoundException))]
+        [InlineData("[A]\nk=1\n[A]", typeof(ArgumentException))]
+        [InlineData("[A]\nk=1\nk=2", typeof(ArgumentException))]
+        public void MalformedFile_Throws(string content, Type expected)
         {
             File.WriteAllText(_path, content);
 
-            Assert.ThrowsAny<Exception>(() => Ini.ReadIniFile(_path));
+            Assert.Throws(expected, () => Ini.ReadIniFile(_path));
         }
     }
 }

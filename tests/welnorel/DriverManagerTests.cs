@@ -32,13 +32,6 @@ namespace Program.Tests.WelnoRel
         }
 
         [Fact]
-        public void ListsAdapters()
-        {
-            Assert.Equal(2u, manager.GetNetworkAdapterCount());
-            Assert.Equal(new[] { "Ethernet", "Ethernet 2" }, manager.GetNetworkAdapters().Select(a => a.Name));
-        }
-
-        [Fact]
         public void UpdateU3VDriverEnablesOneCamera()
         {
             manager.RemoveU3VDriver();

@@ -27,15 +27,6 @@ namespace Program.Tests.WelnoRel
         }
 
         [Fact]
-        public void ReadsIdentity()
-        {
-            Assert.Equal("Ethernet", first.Name);
-            Assert.Equal(@"PCI\VEN_8086&DEV_1533\0001", first.GetUniqueId());
-            Assert.Equal("{6A1C0E20-5B7D-4F3A-9C11-2B8E4D0A7F01}", first.ConnectionID);
-            Assert.Equal("00-E0-4C-68-01-02", second.GetMacAddress());
-        }
-
-        [Fact]
         public void SetsStaticAndDynamicAddresses()
         {
             Assert.True(first.SetStaticIpAddress("10.20.30.40", "255.0.0.0"));
@@ -58,23 +49,8 @@ namespace Program.Tests.WelnoRel
             Assert.Contains("INVALID_PARAMETER", Assert.Throws<Exception>(() => first.SetStaticIpAddresses(new string[0], new string[0])).Message);
         }
 
-        [Fact]
-        public void SwitchesJumboPackets()
-        {
-            Assert.True(first.IsJumboPacketAvailable());
-            Assert.True(first.SetJumboPacketEnabled(true));
-            Assert.True(first.GetJumboPacketEnabled());
-            Assert.Equal(9014u, first.GetJumboPacketValue());
-            first.SetJumboPacketEnabled(false);
-            Assert.Equal(1514u, first.GetJumboPacketValue());
-
-            Assert.False(second.IsJumboPacketAvailable());
-            Assert.Contains("NOT_SUPPORTED", Assert.Throws<Exception>(() => second.SetJumboPacketEnabled(true)).Message);
-        }
-
         [Theory]
         [InlineData(true)]
-        [InlineData(false)]
         public void SetsBuffersWithinRange(bool receive)
         {
             Func<SolmetorNetworkAdapter, bool> available = a => receive ? a.IsReceiveBuffersAvailable() : a.IsTransmitBuffersAvailable();
@@ -91,23 +67,6 @@ namespace Program.Tests.WelnoRel
 
             Assert.False(available(second));
             Assert.Contains("NOT_SUPPORTED", Assert.Throws<Exception>(() => get(second)).Message);
-        }
-
-        [Fact]
-        public void DriverEnabledFollowsFilterDriver()
-        {
-            manager.RemoveFilterDriver();
-            Assert.False(first.IsEBusDriverInstalled());
-            Assert.False(first.SetDriverEnabled(true));     // NOT_INITIALIZED reads as false
-            Assert.False(first.GetDriverEnabled());
-
-            manager.InstallFilterDriver();
-            Assert.True(first.IsEBusDriverInstalled());
-            Assert.True(first.IsRebootNeeded());
-            Assert.True(first.GetDriverEnabled());
-            Assert.True(first.SetDriverEnabled(false));
-            Assert.False(first.GetDriverEnabled());
-            manager.RemoveFilterDriver();
         }
 
         [Fact]

@@ -84,11 +84,5 @@ namespace Prism.Commands
         public override void Execute(object parameter) => _execute((T)parameter);
 
         public override bool CanExecute(object parameter) => _canExecute((T)parameter);
-
-        public DelegateCommand<T> ObservesProperty<TP>(Expression<Func<TP>> propertyExpression)
-        {
-            ObservesPropertyInternal(propertyExpression);
-            return this;
-        }
     }
 }

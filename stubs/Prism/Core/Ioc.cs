@@ -13,8 +13,6 @@ namespace Prism.Ioc
 
     public interface IContainerRegistry
     {
-        IContainerRegistry Register(Type from, Type to);
-
         IContainerRegistry RegisterSingleton(Type from, Type to);
 
         IContainerRegistry RegisterInstance(Type type, object instance);
@@ -39,12 +37,6 @@ namespace Prism.Ioc
             RegisterInstance(typeof(IContainerProvider), this);
             RegisterInstance(typeof(IContainerRegistry), this);
             RegisterInstance(typeof(IContainerExtension), this);
-        }
-
-        public IContainerRegistry Register(Type from, Type to)
-        {
-            lock (_factories) _factories[from] = () => Create(to);
-            return this;
         }
 
         /// <summary>The instance is built on the first resolve and shared afterwards.</summary>
@@ -83,9 +75,6 @@ namespace Prism.Ioc
     public static class ContainerExtensions
     {
         public static T Resolve<T>(this IContainerProvider provider) => (T)provider.Resolve(typeof(T));
-
-        public static IContainerRegistry Register<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom =>
-            registry.Register(typeof(TFrom), typeof(TTo));
 
         public static IContainerRegistry RegisterSingleton<TFrom, TTo>(this IContainerRegistry registry) where TTo : TFrom =>
             registry.RegisterSingleton(typeof(TFrom), typeof(TTo));

@@ -49,24 +49,18 @@ namespace Program.Tests.WelnoRel
             Assert.Contains("INVALID_PARAMETER", Assert.Throws<Exception>(() => first.SetStaticIpAddresses(new string[0], new string[0])).Message);
         }
 
-        [Theory]
-        [InlineData(true)]
-        public void SetsBuffersWithinRange(bool receive)
+        [Fact]
+        public void SetsReceiveBuffersWithinRange()
         {
-            Func<SolmetorNetworkAdapter, bool> available = a => receive ? a.IsReceiveBuffersAvailable() : a.IsTransmitBuffersAvailable();
-            Func<SolmetorNetworkAdapter, (uint, uint, uint)> values = a => receive ? a.GetReceiveBuffersValues() : a.GetTransmitBuffersValues();
-            Func<SolmetorNetworkAdapter, uint, bool> set = (a, v) => receive ? a.SetReceiveBuffersValue(v) : a.SetTransmitBuffersValue(v);
-            Func<SolmetorNetworkAdapter, uint> get = a => receive ? a.GetReceiveBuffersValue() : a.GetTransmitBuffersValue();
+            Assert.True(first.IsReceiveBuffersAvailable());
+            Assert.Equal((512u, 80u, 2048u), first.GetReceiveBuffersValues());
+            Assert.True(first.SetReceiveBuffersValue(1024));
+            Assert.Equal(1024u, first.GetReceiveBuffersValue());
+            Assert.Contains("INVALID_PARAMETER", Assert.Throws<Exception>(() => first.SetReceiveBuffersValue(4096)).Message);
+            Assert.Equal(1024u, first.GetReceiveBuffersValue());
 
-            Assert.True(available(first));
-            Assert.Equal((512u, 80u, 2048u), values(first));
-            Assert.True(set(first, 1024));
-            Assert.Equal(1024u, get(first));
-            Assert.Contains("INVALID_PARAMETER", Assert.Throws<Exception>(() => set(first, 4096)).Message);
-            Assert.Equal(1024u, get(first));
-
-            Assert.False(available(second));
-            Assert.Contains("NOT_SUPPORTED", Assert.Throws<Exception>(() => get(second)).Message);
+            Assert.False(second.IsReceiveBuffersAvailable());
+            Assert.Contains("NOT_SUPPORTED", Assert.Throws<Exception>(() => second.GetReceiveBuffersValue()).Message);
         }
 
         [Fact]

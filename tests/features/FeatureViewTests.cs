@@ -86,6 +86,26 @@ namespace Program.Tests.Features
             Assert.False(device.ToolBarIsEnabled || stream.ToolBarIsEnabled);
         }
 
+        [Fact]
+        public void PanelsSwitchBetweenAnOpenCameraAndADocumentWhoseCameraIsNotOpen()
+        {
+            var device = new DeviceFeatureViewControlViewModel(_events, _cameras, _log);
+            var stream = new StreamFeatureViewControlViewModel(_events, _cameras, _log);
+
+            Select("EV0001");
+            Select("EV0003");
+
+            Assert.Equal(_device.StreamParameters.Children.Select(c => c.Name), Rows(stream.ParamterModel));
+            Assert.True(device.ToolBarIsEnabled && stream.ToolBarIsEnabled);
+
+            Select("EV0001");
+
+            Assert.Null(device.ParamterModel);
+            Assert.Null(stream.ParamterModel);
+            Assert.False(device.ToolBarIsEnabled || stream.ToolBarIsEnabled);
+            Assert.Empty(_log.Messages);
+        }
+
         /// <summary>
         /// The Stream button's view is built after the document was selected and learns the device
         /// from the navigation, as FeatureMainViewModel hands it over (that view model and the region

@@ -454,7 +454,9 @@ namespace UI.FeatureView.ViewModels
                 _deviceNode = node;
 
 
-                if (!_cameraService.SolmetorDevices.ContainsKey(_deviceNode.Data["SerialNumber"].ToString())) { return; }
+                // An unknown device leaves nothing of the previous one shown: it is torn down as a
+                // close would do.
+                if (!_cameraService.SolmetorDevices.ContainsKey(_deviceNode.Data["SerialNumber"].ToString())) { ClosedDeviceNode(node.Name); return; }
 
                 _solmetorDevice = _cameraService.SolmetorDevices[_deviceNode.Data["SerialNumber"].ToString()];
                 _solmetorDevice.CameraEvent += OnCameraEvent;

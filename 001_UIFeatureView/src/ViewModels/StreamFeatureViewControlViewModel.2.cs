@@ -154,10 +154,14 @@ namespace UI.FeatureView.ViewModels
 
                 _deviceNode = node;
 
-                // Devices are looked up by the node's "SerialNumber". An unknown serial returns
-                // here with the timer stopped and the previous model still shown.
+                // Devices are looked up by the node's "SerialNumber". An unknown serial tears the
+                // previous device down as a close would do and clears the node with it, so the
+                // next switch never unhooks a missing device.
                 if (!_cameraService.SolmetorDevices.ContainsKey(_deviceNode.Data["SerialNumber"].ToString()))
+                {
+                    ClosedDeviceNode(node.Name);
                     return;
+                }
 
                 _solmetorDevice = _cameraService.SolmetorDevices[_deviceNode.Data["SerialNumber"].ToString()];
                 _solmetorDevice.CameraEvent += OnCameraEvent;
@@ -205,6 +209,8 @@ namespace UI.FeatureView.ViewModels
             {
                 if (_deviceNode != null && _deviceNode.Name == nodeName)
                 {
+                    // The next device starts the timer again only if it is grabbing.
+                    _timerRefresh.Stop();
                     if (_solmetorDevice != null)
                     {
                         // Detach before dropping the reference so the closed device no longer

@@ -34,9 +34,15 @@ namespace Program.Tests.Services
             Assert.True(File.Exists(_path));
         }
 
+        [Fact]
+        public void LineWithoutEqualsSign_IsSkipped()
+        {
+            File.WriteAllText(_path, "[A]\n; comment\nk=1");
+
+            Assert.Equal("1", Ini.ReadIniFile(_path)["A"]["k"]);
+        }
+
         [Theory]
-        [InlineData("[A]\nno equals sign", typeof(ArgumentOutOfRangeException))]
-        [InlineData("key=before any section", typeof(KeyNotFoundException))]
         [InlineData("[A]\nk=1\n[A]", typeof(ArgumentException))]
         [InlineData("[A]\nk=1\nk=2", typeof(ArgumentException))]
         public void MalformedFile_Throws(string content, Type expected)

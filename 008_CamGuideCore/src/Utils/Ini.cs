@@ -51,14 +51,22 @@ namespace CamGuide.Core.Utils
                         {
                             // This is a key-value pair in the current section
                             int equalIndex = line.IndexOf("=");
-                            // A line without '=' gives an index of -1, and Substring then throws.
-                            // The key keeps any spaces before '=', so "a = b" gives key "a " and
-                            // value " b".
-                            string key = line.Substring(0, equalIndex);
-                            string value = line.Substring(equalIndex + 1);
+                            // A line without '=', such as a comment, holds no pair and is skipped.
+                            if (equalIndex < 0)
+                            {
+                                continue;
+                            }
 
-                            // A pair before any header throws, because no section exists yet
-                            // unless an empty "[]" header came first. A repeated key also throws.
+                            // Spaces around '=' are dropped, so "a = b" gives key "a" and value "b".
+                            string key = line.Substring(0, equalIndex).Trim();
+                            string value = line.Substring(equalIndex + 1).Trim();
+
+                            // Pairs before any header go to the section with the empty name, as
+                            // an empty "[]" header would give. A repeated key throws.
+                            if (!iniData.ContainsKey(currentSection))
+                            {
+                                iniData.Add(currentSection, new Dictionary<string, string>());
+                            }
                             iniData[currentSection].Add(key, value);
                         }
                     }
@@ -76,8 +84,8 @@ namespace CamGuide.Core.Utils
         {
             try
             {
-                // Passing false overwrites the whole file. A trailing space in a value is lost
-                // when the file is read back, because ReadIniFile trims line ends.
+                // Passing false overwrites the whole file. Spaces around a key or value are lost
+                // when the file is read back, because ReadIniFile trims them.
                 using (var writer = new StreamWriter(filePath, false))
                 {
                     foreach (var section in iniData)

@@ -49,7 +49,8 @@ namespace UI.DisplayView.ViewModels
         private readonly AutoResetEvent _closeResetEvent = new AutoResetEvent(false);
         /// <summary>
         /// An AutoResetEvent clears itself when a WaitOne succeeds, so each Set ends one pass of
-        /// the convert loop and is not seen by a later convert thread.
+        /// the convert loop. A Set made with no convert thread waiting stays until
+        /// DegreeGrabStart resets it.
         /// </summary>
         private readonly AutoResetEvent _convertResetEvent = new AutoResetEvent(false);
         private readonly object _receiveLock = new object();
@@ -140,13 +141,13 @@ namespace UI.DisplayView.ViewModels
                 _displayTimer.Interval = 33;
                 _displayTimer.Elapsed += DisplayTimer_Elapsed;
 
-                // The filters use Contains, so any payload that contains this device name is
-                // handled here.
+                // The filters take only this device's exact name, so a device whose name
+                // contains this one is not handled here.
                 _tokens.Add(_eventAggregator.GetEvent<ClosedLayoutDocumentEvent>()
-                    .Subscribe((filter) => { OnLayoutClosed(filter); }, (filter) => { return filter.Contains(_deviceNode.Name); }));
+                    .Subscribe((filter) => { OnLayoutClosed(filter); }, (filter) => { return filter == _deviceNode.Name; }));
 
                 _tokens.Add(_eventAggregator.GetEvent<RibbonCommandEvent>()
-                    .Subscribe((filter) => { OnRibbonCommand(filter); }, (filter) => { return filter.CommandTarget.Contains(_deviceNode.Name); }));
+                    .Subscribe((filter) => { OnRibbonCommand(filter); }, (filter) => { return filter.CommandTarget == _deviceNode.Name; }));
 
                 _tokens.Add(_eventAggregator.GetEvent<CamGuide.Core.Events.ExitApplicationEvent>()
                     .Subscribe(() => { OnExitApplication(); }));
@@ -385,7 +386,8 @@ namespace UI.DisplayView.ViewModels
                 // this field so a later start can proceed.
                 if (_showImageThread != null) return;
 
-                for (int i = 0; i < _rawImages.Count; i++)
+                // The count is read once, so every frame queued at the start is dropped.
+                for (int i = _rawImages.Count; i > 0; i--)
                 {
                     _rawImages.TryDequeue(out RawImage rawImage);
                 }
@@ -404,8 +406,9 @@ namespace UI.DisplayView.ViewModels
 
                 // DegreeGrabStop leaves this event signalled, so it must be reset before the new
                 // grab thread starts; otherwise the thread would see the signal and exit on its
-                // first pass.
+                // first pass. A second stop or a close leaves the convert event signalled alike.
                 _closeResetEvent.Reset();
+                _convertResetEvent.Reset();
                 CreateWriteableImage();
 
                 // The consumer thread starts before GrabStart so it is already polling the queue
@@ -471,7 +474,10 @@ namespace UI.DisplayView.ViewModels
 
                         _eventAggregator.GetEvent<RibbonCommandEvent>().Publish(new CommandData() { CommandType = CommandType.ZoomOrigin, CommandTarget = _deviceNode.Name });
                     }
-                    catch (Exception) { }
+                    catch (Exception ex)
+                    {
+                        _logService.Write(LogType.Error, $"[{_deviceNode?.Name}]", ex, false);
+                    }
                 }));
             }
             catch (Exception)

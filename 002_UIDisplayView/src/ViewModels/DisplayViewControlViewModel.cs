@@ -115,10 +115,10 @@ namespace UI.DisplayView.ViewModels
                 _cameraService.CameraOpen(_deviceNode.Data["SerialNumber"].ToString());
                 _solmetorDevice = _cameraService.SolmetorDevices[_deviceNode.Data["SerialNumber"].ToString()];
                 _solmetorDevice.CameraEvent += OnCameraEvent;
-                // Both filters use Contains on the device name, so a target string that holds
-                // several device names reaches each matching view.
-                _tokens.Add(_eventAggregator.GetEvent<ClosedLayoutDocumentEvent>().Subscribe(OnLayoutClosed, filter => { return filter.Contains(_deviceNode.Name); }));
-                _tokens.Add(_eventAggregator.GetEvent<RibbonCommandEvent>().Subscribe(OnRibbonCommand, filter => { return filter.CommandTarget.Contains(_deviceNode.Name); }));
+                // Both filters take only this device's exact name, so a device whose name contains
+                // this one is not handled here.
+                _tokens.Add(_eventAggregator.GetEvent<ClosedLayoutDocumentEvent>().Subscribe(OnLayoutClosed, filter => { return filter == _deviceNode.Name; }));
+                _tokens.Add(_eventAggregator.GetEvent<RibbonCommandEvent>().Subscribe(OnRibbonCommand, filter => { return filter.CommandTarget == _deviceNode.Name; }));
                 _tokens.Add(_eventAggregator.GetEvent<ExitApplicationEvent>().Subscribe(OnExitApplication));
                 _logService.Write(LogType.Info, "Open : " + _deviceNode.Name);               
                 _timerFrameInfo = new System.Timers.Timer();
@@ -446,6 +446,7 @@ namespace UI.DisplayView.ViewModels
                 _timerBrightness.Stop();
                 _displayTimer.Stop();
                 _solmetorDevice?.GrabStop();
+                RecordStop();
                 _cameraService.CameraClose(_deviceNode.Data["SerialNumber"].ToString());
                 foreach (SubscriptionToken token in _tokens)
                 {
@@ -825,11 +826,14 @@ namespace UI.DisplayView.ViewModels
                 _solmetorDevice.GrabStop();
                 _convertResetEvent.Set();
                 _convertThread?.Join();
+                // With no convert thread left to take it, the Set would stay and end the next
+                // grab's convert thread at once.
+                _convertResetEvent.Reset();
                 _displayTimer.Stop();
                 UpdateDeviceNodeData("GrabIsEanble", true);
-                // Stopping the grab also closes any open video writer and re-enables recording.
-                _cameraService.VideoClose(_deviceNode.Data["SerialNumber"].ToString());
-                UpdateDeviceNodeData("RecordIsEnable", true);
+                // Stopping the grab also ends any recording (the record thread before the video
+                // writer) and re-enables recording.
+                RecordStop();
                 // For a software-trigger grab, TriggerMode is switched off after stopping.
                 if (_solmetorDevice.GrabMode == GrabMode.SoftwareTrigger)
                 {                    
@@ -891,8 +895,9 @@ namespace UI.DisplayView.ViewModels
                 // format for which it returns empty saves nothing.
                 if (filters == "Image file (*.bmp; *.jpg; *.jpeg; *.png;)|*.bmp; *.jpg; *.jpeg; *.png;")
                 {                    
-                    // 8-bit formats are saved as an image built from the raw frame. Its channel
-                    // count picks Gray8 or Bgr24.
+                    // 8-bit formats are saved as an image built from the raw frame, RGB reordered
+                    // to BGR as for display. Its channel count picks Gray8 or Bgr24.
+                    image = SolmetorUtil.RGBToBGR(image);
                     WriteableBitmap saveBitmap = new WriteableBitmap(image.Width, image.Height, 96, 96, GetPixelFormat(image.Channels), null);
                     saveBitmap.WritePixels(new System.Windows.Int32Rect(0, 0, image.Width, image.Height), image.RawImageData, image.Step, 0);
                     string saveFilePath = FileDialog.SaveFileDialog(filters);
@@ -1120,9 +1125,10 @@ namespace UI.DisplayView.ViewModels
         {
             try
             {
-                // The branch depends on the camera's PixelFormat parameter. Mono is read as one
-                // byte per pixel; anything else is read as 3-byte BGR.
-                if ((_solmetorDevice.Parameters.GetParamNode("PixelFormat") as IEnumParam).EnumStrValue.Contains("Mono"))
+                // The branch depends on the converted frame's format, which is 3-byte BGR for
+                // some polarization modes of a mono camera. Mono is read as one byte per pixel;
+                // anything else, or no frame yet, as 3-byte BGR.
+                if (_receiveConvertImage?.PixelFormat.Contains("Mono") == true)
                 {                    
                     Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
                     {
@@ -1234,6 +1240,9 @@ namespace UI.DisplayView.ViewModels
                     {
                         image = _receiveConvertImage;
                     }
+                    if (image is null)
+                        return 0;
+
                     for (int j = (int)startX; j < (int)(startX + width); j++)
                     {
                         for (int k = (int)startY; k < (int)(startY + height); k++)
@@ -1687,7 +1696,10 @@ namespace UI.DisplayView.ViewModels
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                _logService.Write(LogType.Error, $"[{_deviceNode?.Name}]", ex);
+            }
         }
         #endregion     
     }

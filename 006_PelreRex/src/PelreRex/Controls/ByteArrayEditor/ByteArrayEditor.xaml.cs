@@ -37,7 +37,7 @@ namespace PelreRex.Controls.ByteArrayEditor
             set { SetValue(TextProperty, value); }
         }
 
-        public static readonly DependencyProperty ArraySourceProperty = DependencyProperty.Register("ArraySource", typeof(IEnumerable), typeof(ByteArrayEditor), new PropertyMetadata(null));
+        public static readonly DependencyProperty ArraySourceProperty = DependencyProperty.Register("ArraySource", typeof(IEnumerable), typeof(ByteArrayEditor), new PropertyMetadata(null, ArraySourceChanged));
 
         public static readonly DependencyProperty DisplayFormatProperty = DependencyProperty.Register("DisplayFormat", typeof(DisplayFormat), typeof(ByteArrayEditor), new PropertyMetadata(DisplayFormat.Decimal));
 
@@ -46,18 +46,18 @@ namespace PelreRex.Controls.ByteArrayEditor
         public IEnumerable ArraySource
         {
             get { return (IEnumerable)GetValue(ArraySourceProperty); }
-            set
-            {
-                // This setter runs only when code assigns through the property. Bindings and
-                // SetValue skip it, so DataTable is re-raised only in that case.
-                SetValue(ArraySourceProperty, value);
+            // Bindings and SetValue skip this setter; ArraySourceChanged re-raises DataTable.
+            set { SetValue(ArraySourceProperty, value); }
+        }
 
-                // Skipped while a grid edit is being written back, so the grid keeps its current
-                // table instead of reloading during the edit.
-                if (!isInsideArraySourceChanged)
-                {
-                    OnPropertyChanged("DataTable");
-                }
+        private static void ArraySourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var editor = (ByteArrayEditor)d;
+            // Skipped while a grid edit is being written back, so the grid keeps its current
+            // table instead of reloading during the edit.
+            if (!editor.isInsideArraySourceChanged)
+            {
+                editor.OnPropertyChanged("DataTable");
             }
         }
 
@@ -143,7 +143,8 @@ namespace PelreRex.Controls.ByteArrayEditor
                 // place.
                 byteSource[index] = e.Row["Value"];
                 isInsideArraySourceChanged = true;
-                ArraySource = byteSource;
+                // SetCurrentValue keeps a binding on ArraySource, which a local value would clear.
+                SetCurrentValue(ArraySourceProperty, byteSource);
                 isInsideArraySourceChanged = false;
             }
         }

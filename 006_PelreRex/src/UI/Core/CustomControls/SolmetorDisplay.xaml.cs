@@ -172,11 +172,13 @@ namespace UI.Core.CustomControls
         {
             InitializeComponent();
 
-            // The readouts are refreshed every 100 ms, up to ten times a second.
+            // The readouts are refreshed every 100 ms, up to ten times a second, while the
+            // control is loaded; a running timer would keep a removed control alive.
             Timer timer = new Timer();
             timer.Interval = 100;
             timer.Elapsed += Timer_Elapsed;
-            timer.Start();
+            Loaded += (s, e) => timer.Start();
+            Unloaded += (s, e) => timer.Stop();
 
             // These placeholder texts show until the first timer tick with an image replaces them.
             FrameInfo = "Frame Info.";
@@ -340,7 +342,8 @@ namespace UI.Core.CustomControls
             // end up with the children matching the collection's order.
             canvas_shapeOverlay.Children.Clear();
 
-            if (e.NewItems != null)
+            // A move lists the moved item in NewItems too, but it is not new.
+            if (e.NewItems != null && e.Action != NotifyCollectionChangedAction.Move)
             {
                 foreach (Shape newShapeOverlay in e.NewItems)
                 {

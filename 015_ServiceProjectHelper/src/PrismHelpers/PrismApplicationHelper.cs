@@ -155,7 +155,7 @@ public abstract class PrismApplicationHelper : Prism.DryIoc.PrismApplication
         }
         catch (Exception exForMutex) 
         {
-            MessageBox.Show("Application Start Error.", exForMutex.Message + exForMutex.StackTrace);
+            MessageBox.Show(exForMutex.Message + exForMutex.StackTrace, "Application Start Error.");
             Application.Current.Shutdown();
         }
     }

@@ -325,6 +325,11 @@ namespace UI.DisplayView.ViewModels
                         {
                             convertImage = SolmetorUtil.RGBToBGR(image);
                         }
+                        else if (image.PixelFormat.Contains("BGR"))
+                        {
+                            // Already in the display's Bgr24 order.
+                            convertImage = image;
+                        }
                         else if (image.PixelFormat.Contains("YUV422Packed"))
                         {
                             convertImage = SolmetorUtil.YUV422PackedToBGR(image);

@@ -351,7 +351,9 @@ namespace velvaLix
                 // This adds the same offset the read subtracts, so a requested Height of 480 is
                 // written as 486. The write goes straight to the register, skipping GenApi.
                 longValue += HEIGHT_OFFSET;
-                Device.WriteMemory(HEIGHT_REGISTER_ADDRESS, (byte*)&longValue, 8);
+                // The register is four bytes wide, as the read takes it; the low half of the long is
+                // written.
+                Device.WriteMemory(HEIGHT_REGISTER_ADDRESS, (byte*)&longValue, 4);
                 return;
             }
 

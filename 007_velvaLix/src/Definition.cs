@@ -125,7 +125,7 @@ namespace velvaLix
                 throw new System.IO.FileNotFoundException("LoadParam: File does not exist", filePath);
                 
             using (var file = System.IO.File.OpenText(filePath))
-            using (var reader = new JsonTextReader(file))
+            using (var reader = new JsonTextReader(file) { DateParseHandling = DateParseHandling.None })
             {
                 // The top-level JSON value must be an object. An array or scalar root fails this
                 // cast with InvalidCastException.
@@ -439,7 +439,9 @@ namespace velvaLix
 
         private static double ParseDouble(JObject obj, string key)
         {
-            return double.Parse(obj[key].ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            // The token's own number is taken; its text would follow the machine's culture, where
+            // 1.5 may read 1,5.
+            return (double)obj[key];
         }
 
         private static double ParseDoubleWithInfinity(JObject obj, string key, double infinity)

@@ -36,7 +36,12 @@ namespace velvaLix
                 if (classKey == null) return null;
                 foreach (var subKeyName in classKey.GetSubKeyNames())
                 {
-                    using (var nicKey = classKey.OpenSubKey(subKeyName))
+                    // Subkeys such as Properties deny read access to non-administrators; they
+                    // are skipped like an adapter that does not match.
+                    RegistryKey nicKey;
+                    try { nicKey = classKey.OpenSubKey(subKeyName); }
+                    catch (System.Security.SecurityException) { continue; }
+                    using (nicKey)
                     {
                         if (!IsTargetNic(nicKey, netCfgInstanceId)) continue;
 

@@ -809,7 +809,10 @@ namespace velvaLix
         {
             var name = pvGenParam.Name;
             var access = ResolveAccess(pvGenParam.IsWritable, pvGenParam.IsReadable, pvGenParam.IsAvailable, out var isLocked);
-            var value = pvGenParam.DisplayName;
+            // The selected entry's name, the form the port reads and writes.
+            var value = string.Empty;
+            if (pvGenParam.IsAvailable && pvGenParam.IsReadable)
+                value = pvGenParam.ValueString;
             var param = new SolmetorParam(name, ParamType.Enum, value, access)
             {
                 CommParamInfo = new CommParamInfo(name, ParamType.Enum, 0, 0, null),
@@ -983,6 +986,8 @@ namespace velvaLix
                 return;
 
             StopGrabSafely();
+            // The running grab's converter and buffer are freed before new ones are made.
+            DisposePvBuffer();
         }
 
         private void StopGrabSafely()
@@ -1312,7 +1317,10 @@ namespace velvaLix
             // A retrieved buffer that is not an image counts as a failure, even when the operation
             // result is OK.
             if (!operationResult.IsOK || buffer.PayloadType != PvPayloadType.Image)
+            {
+                _pipeline.ReleaseBuffer(buffer);
                 throw new PvException(operationResult);
+            }
 
             // The image is dispatched before ReleaseBuffer, while this call still owns the
             // buffer's memory.
@@ -1789,7 +1797,8 @@ namespace velvaLix
             ValidateJsonFile(fileName);
 
             var json = File.ReadAllText(fileName);
-            JObject root = JObject.Parse(json);
+            // Strings that look like dates stay strings, as they were exported.
+            JObject root = JsonConvert.DeserializeObject<JObject>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 
             // A file is accepted only when its ModelName matches the device's DeviceModelName
             // exactly, case-sensitive.
@@ -1957,7 +1966,8 @@ namespace velvaLix
 
             lock (_deviceLock)
             {
-                if (_device?.IsConnected ?? false)
+                // A device whose link dropped reports not connected, and is released all the same.
+                if (_device != null)
                 {
                     _device.OnLinkDisconnected -= OnLinkDisconnected;
 
@@ -2059,6 +2069,7 @@ namespace velvaLix
                 else
                     AddRawImage(isA040M30 ? buffer : aBuffer);
 
+                NewImageEvent?.Set();
                 CameraEvent?.Invoke(this, new CameraEventArgs(CameraEventType.NewImage, null));
 
                 if (buffer != null)

@@ -1194,14 +1194,19 @@ namespace velvaLix
             {
                 case ParamType.Integer:
                 case ParamType.Enum:
-                    int int_val = 0;
+                    long int_val = 0;
                     // Bytes are assembled little-endian, with field[0] lowest. Example: field
-                    // {0x34, 0x12} with BitShift 4 gives 0x1234 >> 4 = 0x123.
+                    // {0x34, 0x12} with BitShift 4 gives 0x1234 >> 4 = 0x123. The long holds
+                    // 8-byte fields, and a 4-byte field keeps the sign of the int the writer
+                    // stores. Integer is stored as a long and Enum as an int, as their getters
+                    // expect.
                     for (int i = field.Length - 1; i >= 0; i--)
                     {
-                        int_val |= field[i] << (i * 8);
+                        int_val |= (long)field[i] << (i * 8);
                     }
-                    return int_val >> bitShift;
+                    if (field.Length == 4)
+                        int_val = (int)int_val;
+                    return Type == ParamType.Enum ? (object)(int)(int_val >> bitShift) : int_val >> bitShift;
                 case ParamType.Boolean:
                     // Boolean and Byte entries look only at the first byte of the field.
                     return ((field[0] >> bitShift) & 1) != 0;

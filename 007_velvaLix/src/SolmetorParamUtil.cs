@@ -34,7 +34,7 @@ namespace velvaLix
                     // The last byte is left out, so the array is expected to end with one
                     // terminator byte; 5 bytes give a 4-byte string. An empty array makes the
                     // count -1, and GetString throws.
-                    return Encoding.Default.GetString(bytes, 0, bytes.Length - 1);
+                    return Encoding.UTF8.GetString(bytes, 0, bytes.Length - 1);
                 case ParamType.Short:
                     return BitConverter.ToInt16(bytes, 0);
                 case ParamType.Float:

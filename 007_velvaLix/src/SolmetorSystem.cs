@@ -101,9 +101,10 @@ namespace velvaLix
             }
 
             // Both caches are emptied first, so a camera that is no longer found drops out and
-            // indexes from an earlier call no longer apply.
+            // indexes from an earlier call no longer apply. The camera list is a new one, so a
+            // list returned earlier stays whole.
             s_deviceInfo.Clear();
-            s_list_camera_info.Clear();
+            s_list_camera_info = new List<ICameraInfo>();
 
             using (var system = new PvSystem())
             {
@@ -186,7 +187,7 @@ namespace velvaLix
             }
 
             s_deviceInfo.Clear();
-            s_list_camera_info.Clear();
+            s_list_camera_info = new List<ICameraInfo>();
 
             using (var system = new PvSystem())
             {

@@ -564,12 +564,12 @@ namespace velvaLix
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
-                }
 
-                // ---------------------------------------------------------
-                // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
-                // ---------------------------------------------------------
-                converter.Convert(inBuffer, convertedBuffer);
+                    // ---------------------------------------------------------
+                    // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
+                    // ---------------------------------------------------------
+                    converter.Convert(inBuffer, convertedBuffer);
+                }
 
                 // ---------------------------------------------------------
                 // 6) 변환된 이미지(Buffer -> RawImage)로 복사
@@ -734,12 +734,12 @@ namespace velvaLix
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
-                }
 
-                // ---------------------------------------------------------
-                // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
-                // ---------------------------------------------------------
-                converter.Convert(inBuffer, convertedBuffer);
+                    // ---------------------------------------------------------
+                    // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
+                    // ---------------------------------------------------------
+                    converter.Convert(inBuffer, convertedBuffer);
+                }
 
                 // ---------------------------------------------------------
                 // 6) 변환된 이미지(Buffer -> RawImage)로 복사
@@ -909,15 +909,15 @@ namespace velvaLix
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
-                }
 
-                // ---------------------------------------------------------
-                // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
-                // ---------------------------------------------------------
-                converter.BayerFilter = (PvBayerFilterType)bayerInterpolation;
-                // BayerFilter must be set before Convert. A new converter is created on every
-                // call, so the choice never carries over between calls.
-                converter.Convert(inBuffer, convertedBuffer);
+                    // ---------------------------------------------------------
+                    // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
+                    // ---------------------------------------------------------
+                    converter.BayerFilter = (PvBayerFilterType)bayerInterpolation;
+                    // BayerFilter must be set before Convert. A new converter is created on every
+                    // call, so the choice never carries over between calls.
+                    converter.Convert(inBuffer, convertedBuffer);
+                }
 
                 // ---------------------------------------------------------
                 // 6) 변환된 이미지(Buffer -> RawImage)로 복사
@@ -1081,14 +1081,14 @@ namespace velvaLix
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
-                }
 
-                // ---------------------------------------------------------
-                // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
-                // ---------------------------------------------------------
-                converter.BayerFilter = (PvBayerFilterType)bayerInterpolation;
-                // Set before Convert, on a converter that lives only for this call.
-                converter.Convert(inBuffer, convertedBuffer);
+                    // ---------------------------------------------------------
+                    // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
+                    // ---------------------------------------------------------
+                    converter.BayerFilter = (PvBayerFilterType)bayerInterpolation;
+                    // Set before Convert, on a converter that lives only for this call.
+                    converter.Convert(inBuffer, convertedBuffer);
+                }
 
                 // ---------------------------------------------------------
                 // 6) 변환된 이미지(Buffer -> RawImage)로 복사
@@ -1198,10 +1198,10 @@ namespace velvaLix
                         (UInt32)rawImage.Height,         // 이미지 높이
                         inputPixelType
                     );
-                }
 
-                // 실제 변환
-                converter.Convert(inputBuffer, outputBuffer);
+                    // 실제 변환
+                    converter.Convert(inputBuffer, outputBuffer);
+                }
 
                 // 4) 변환된 이미지(Buffer) → RawImage로 저장
                 //    PvBuffer에서 데이터를 빼내어 새 배열에 기록
@@ -1310,10 +1310,10 @@ namespace velvaLix
                         (UInt32)rawImage.Height,         // 이미지 높이
                         inputPixelType
                     );
-                }
 
-                // 실제 변환
-                converter.Convert(inputBuffer, outputBuffer);
+                    // 실제 변환
+                    converter.Convert(inputBuffer, outputBuffer);
+                }
 
                 // 4) 변환된 이미지(Buffer) → RawImage로 저장
                 //    PvBuffer에서 데이터를 빼내어 새 배열에 기록
@@ -1404,12 +1404,12 @@ namespace velvaLix
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         PvPixelType.PvPixelYUV422Packed);
-                }
 
-                // ---------------------------------------------------------
-                // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
-                // ---------------------------------------------------------
-                converter.Convert(inBuffer, convertedBuffer);
+                    // ---------------------------------------------------------
+                    // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
+                    // ---------------------------------------------------------
+                    converter.Convert(inBuffer, convertedBuffer);
+                }
 
                 // ---------------------------------------------------------
                 // 6) 변환된 이미지(Buffer -> RawImage)로 복사
@@ -1494,12 +1494,12 @@ namespace velvaLix
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         PvPixelType.PvPixelYUV422Packed);
-                }
 
-                // ---------------------------------------------------------
-                // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
-                // ---------------------------------------------------------
-                converter.Convert(inBuffer, convertedBuffer);
+                    // ---------------------------------------------------------
+                    // 5) 변환 수행: converter.Convert(inBuffer, convertedBuffer)
+                    // ---------------------------------------------------------
+                    converter.Convert(inBuffer, convertedBuffer);
+                }
 
                 // ---------------------------------------------------------
                 // 6) 변환된 이미지(Buffer -> RawImage)로 복사

@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using velvaLix;
 using Xunit;
 
@@ -22,6 +24,10 @@ namespace Program.Tests.velvaLix
             Assert.Equal(new[] { CameraInterface.GigE, CameraInterface.U3V, CameraInterface.GigE }, cameras.Select(c => c.CamInterface).ToArray());
             Assert.NotNull(cameras[0].InterfaceInfo);
             Assert.Null(cameras[1].InterfaceInfo);
+
+            // A later discovery leaves the list handed out as it was.
+            SolmetorSystem.GetAvailableCameraInformation();
+            Assert.Equal(new[] { "EV0001", "EV0002", "EV0003" }, cameras.Select(c => c.SerialNumber));
         }
 
         [Theory]
@@ -139,15 +145,31 @@ namespace Program.Tests.velvaLix
         public void JsonParserSavesAndLoadsAParameterTree()
         {
             var file = Path.Combine(Path.GetTempPath(), "velvaLix-tree.json");
-            using (var device = Open("EV0003"))
+            using (var device = Open("EV0001"))
             {
                 JsonParser.SaveParam(device.Parameters, file);
 
-                var loaded = JsonParser.LoadParam(file);
+                // A machine whose culture writes 1,5 loads the same numbers.
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                IParam loaded;
+                try { loaded = JsonParser.LoadParam(file); }
+                finally { Thread.CurrentThread.CurrentCulture = culture; }
 
                 Assert.Equal(((IIntParam)device.Parameters.GetParamNode("Width")).IntValue, ((IIntParam)loaded.GetParamNode("Width")).IntValue);
                 Assert.Equal("Continuous", ((IEnumParam)loaded.GetParamNode("AcquisitionMode")).EnumStrValue);
+                Assert.Equal(0.5, ((IFloatParam)loaded.GetParamNode("BalanceRatio")).MinF);
             }
+        }
+
+        [Fact]
+        public void AnEightByteStructEntryReadsWhole()
+        {
+            var record = new SolmetorParam("Record", ParamType.Struct, new byte[] { 1, 0, 0, 0, 1, 0, 0, 0 });
+            var counter = new SolmetorParam("Counter", ParamType.Integer, 0L) { StructEntryInfo = new StructEntryInfo(0, 8) };
+            record.AddChild(counter);
+
+            Assert.Equal(0x100000001L, counter.IntValue);
         }
 
         [Fact]

@@ -29,6 +29,7 @@ namespace Program.Tests.velvaLix
                     device.ExecuteTriggerSoftware();
                 }
                 Assert.True(received.WaitOne(3000));
+                Assert.True(device.NewImageEvent.WaitOne(3000));
                 device.GrabStop();
 
                 var image = device.GetImage();

@@ -423,6 +423,8 @@ namespace Service.Camera.Implementations
                 // The native writer gets the path as is, so it is joined with the platform's separator.
                 var outputPath = System.IO.Path.Combine(outputFolder, recordFileName);
 
+                // A writer left open by an earlier call is closed first, with its file.
+                cvtVideoWriter.VideoWriter?.Dispose();
                 cvtVideoWriter.VideoWriter = new VideoWriter(outputPath, FourCC.DIVX, fps, new OpenCvSharp.Size(frameWidth, frameHeight), isColor);
 
                 // IsOpened is false when the file cannot be created with this codec and path.

@@ -496,6 +496,8 @@ namespace Service.Camera.Implementations
                     this.procEnd[n] = new AutoResetEvent(false);
 
                     this.threadProcs[n] = new Thread(new ParameterizedThreadStart(this.ParalleProc));
+                    // Background workers let the process exit when Release was never called.
+                    this.threadProcs[n].IsBackground = true;
                     this.threadProcs[n].Start(n);
                 }
             }
@@ -663,7 +665,7 @@ namespace Service.Camera.Implementations
                 }
 
                 var intensity = new Mat();
-                intensity = (Mat)(this.S0 * 0.5);
+                this.S0.ConvertTo(intensity, MatType.CV_32FC1, 0.5, 0.0);
 
 
                 var subtMat = new Mat();
@@ -679,6 +681,7 @@ namespace Service.Camera.Implementations
                 Cv2.Resize(result, procImg, new Size(this.Width, this.Height), 0, 0, InterpolationFlags.Linear);
 
                 intensity.Dispose();
+                subtMat.Dispose();
                 result.Dispose();
                 lessThan0.Dispose();
 
@@ -983,11 +986,13 @@ namespace Service.Camera.Implementations
                 var sum = (Mat)(mat0 + mat1);
                 Cv2.Sqrt(sum, sqrt);
 
+                this.ReflectionImage?.Dispose();
                 this.ReflectionImage = (Mat)(sqrt * 0.5);
 
 
                 mat0.Dispose();
                 mat1.Dispose();
+                mat.Dispose();
                 sum.Dispose();
                 sqrt.Dispose();
 

@@ -49,10 +49,18 @@ namespace evraRex
         BitmapImage _image;
         /// <summary>
         /// Keyed by a running row index: each adapter is added, then the cameras under it, in tree
-        /// order. treeListView.SelectedIndex is used directly as a position in Values, so the two
-        /// orders must stay in step.
+        /// order. SelectedRow gives the selected row's position in Values.
         /// </summary>
         SortedList<int, DeviceInfo> deviceInfoList = new SortedList<int, DeviceInfo>();
+
+        /// <summary>
+        /// The selected node's position among all nodes in tree order, so rows hidden under a
+        /// collapsed adapter still count.
+        /// </summary>
+        int SelectedRow
+        {
+            get { return treeListView.Nodes.SelectMany(node => node.Nodes.Prepend(node)).ToList().IndexOf(treeListView.SelectedItem as TreeNode); }
+        }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -256,8 +264,7 @@ namespace evraRex
 
             WarningImage = null;
 
-            // SelectedIndex is read as a position in deviceInfoList, which holds every camera, so
-            // every adapter node is opened to show all camera rows.
+            // Every adapter node is opened to show all camera rows.
             foreach (var node in treeListView.Nodes)
             {
                 node.IsExpanded = true;
@@ -397,8 +404,8 @@ namespace evraRex
             {
                 rb_DHCP.IsEnabled = true;
                 rb_Persistent.IsEnabled = true;
-                // Relies on deviceInfoList being in tree row order.
-                DeviceInfo device = deviceInfoList.Values[treeListView.SelectedIndex];
+                // Relies on deviceInfoList being in tree order.
+                DeviceInfo device = deviceInfoList.Values[SelectedRow];
                 if (device.State == DeviceInfoState.NetworkAdaptor)
                 {
                     LabelContentNetInfo(device);
@@ -673,22 +680,22 @@ namespace evraRex
                 string ip = octet_ip0.Text + "." + octet_ip1.Text + "." + octet_ip2.Text + "." + octet_ip3.Text;
                 string subnet = octet_subnet0.Text + "." + octet_subnet1.Text + "." + octet_subnet2.Text + "." + octet_subnet3.Text;
                 string gateway = "0.0.0.0";
-                DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
+                DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
                 if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
                 {
-                    // The Caption in Win32_NetworkAdapterConfiguration carries an index prefix
-                    // before the adapter description, so a containment test is used. Every
-                    // IP-enabled adapter whose Caption contains the description is changed. These
-                    // WMI methods need administrator rights to take effect.
+                    // The SettingID in Win32_NetworkAdapterConfiguration is the adapter's Id, so
+                    // only the selected adapter is changed. These WMI methods need administrator
+                    // rights to take effect.
                     ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = 'True'");
-                    string nicInfoDescripion = deviceInfo.NIC_Description;
+                    string nicID = deviceInfo.NIC_ID;
                     foreach (ManagementObject adapter in searcher.Get())
                     {
-                        if (adapter["Caption"] != null && adapter["Caption"].ToString().Contains(nicInfoDescripion))
+                        if (adapter["SettingID"] != null && string.Equals(adapter["SettingID"].ToString(), nicID, StringComparison.OrdinalIgnoreCase))
                         {
+                            ManagementBaseObject result;
                             if (rb_DHCP.IsChecked == true)
                             {
-                                adapter.InvokeMethod("EnableDHCP", null, null);
+                                result = adapter.InvokeMethod("EnableDHCP", null, null);
                             }
                             else
                             {
@@ -697,7 +704,13 @@ namespace evraRex
                                 ManagementBaseObject enableStatic = adapter.GetMethodParameters("EnableStatic");
                                 enableStatic["IPAddress"] = new string[] { ip };
                                 enableStatic["SubnetMask"] = new string[] { subnet };
-                                adapter.InvokeMethod("EnableStatic", enableStatic, null);
+                                result = adapter.InvokeMethod("EnableStatic", enableStatic, null);
+                            }
+                            // 0 is done and 1 is done after a restart; any other code is a failure,
+                            // for example 91 without administrator rights.
+                            if ((uint)result["ReturnValue"] > 1)
+                            {
+                                throw new Exception("The network adapter information was not updated. (error " + result["ReturnValue"] + ")");
                             }
                         }
                     }
@@ -784,7 +797,7 @@ namespace evraRex
 
             try
             {
-                DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
+                DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
                 if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
                     return;
 
@@ -860,7 +873,7 @@ namespace evraRex
                     CreateNoWindow = true
                 };
 
-                Process process = Process.Start(startInfo);
+                using Process process = Process.Start(startInfo);
                 // Output is read to the end before WaitForExit, so a full redirected pipe cannot
                 // block the child process.
                 string output = process.StandardOutput.ReadToEnd();
@@ -886,7 +899,7 @@ namespace evraRex
                     CreateNoWindow = true
                 };
 
-                Process process = Process.Start(startInfo);
+                using Process process = Process.Start(startInfo);
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
 
@@ -995,7 +1008,7 @@ namespace evraRex
             string nicDescription = "";
             if (treeListView.SelectedIndex < 0)
                 return;
-            DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
+            DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
                 nicDescription = deviceInfo.Name;
@@ -1110,7 +1123,7 @@ namespace evraRex
             // Opens the Windows property sheet for the selected adapter through a shell namespace
             // path ending in NIC_ID, using the "properties" verb. The link is shown only for
             // adapter rows.
-            var nicID = deviceInfoList.Values[treeListView.SelectedIndex].NIC_ID;
+            var nicID = deviceInfoList.Values[SelectedRow].NIC_ID;
             try
             {
                 string guidStr = @"::{208D2C60-3AEA-1069-A2D7-08002B30309D}\::{7007ACC7-3202-11D1-AAD2-00805FC1270E}\::" + nicID;
@@ -1201,7 +1214,7 @@ namespace evraRex
             string[] deviceDefaultGateway = new string[4];
             if (treeListView.SelectedIndex < 0)
                 return;
-            DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
+            DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
                 devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
@@ -1298,11 +1311,11 @@ namespace evraRex
         /// Keyboard moves between octet boxes. Numpad Decimal always moves forward, Right at the
         /// end of the text moves forward, and Left at position 0 moves back. For cameras Right
         /// stops at octet_ip3, for adapters at octet_subnet3, and Left never leaves octet_ip0. A
-        /// row must be selected, since SelectedIndex indexes deviceInfoList.
+        /// row must be selected, since SelectedRow indexes deviceInfoList.
         /// </summary>
         private void octet_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            if (deviceInfoList.Values[treeListView.SelectedIndex].State != DeviceInfoState.NetworkAdaptor)
+            if (deviceInfoList.Values[SelectedRow].State != DeviceInfoState.NetworkAdaptor)
             {
                 if (e.Key == Key.Decimal)
                 {

@@ -628,9 +628,16 @@ namespace meltaNix
 			// acquisition starts and no statistics timers run.
 			if (_setupData.Role != Role.Controller)
 			{
-				StartAcquisition();
-				statusTimer.Start();
-				refreshTimer.Start();
+				try
+				{
+					StartAcquisition();
+					statusTimer.Start();
+					refreshTimer.Start();
+				}
+				catch (PvException ex)
+				{
+					MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
 			else
 			{
@@ -657,7 +664,14 @@ namespace meltaNix
 				// StopStreaming the image - may generate exception, but polling
 				// will cause the state display to be updated.
 				//
-				StopAcquisition();
+				try
+				{
+					StopAcquisition();
+				}
+				catch (PvException ex)
+				{
+					MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
 			else
 			{

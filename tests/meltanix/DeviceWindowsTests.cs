@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using meltaNix;
@@ -139,6 +140,30 @@ namespace Program.Tests.meltanix
                 Assert.True(PumpUntil(() => Find<Button>(window, "btnPlay").Enabled));
                 window.Close();
                 Assert.False(open[camera.SerialNumber]);
+            });
+        }
+
+        [Theory]
+        [InlineData("btnPlay")]
+        [InlineData("btnStop")]
+        public void PlayOrStopAfterTheLinkDropsShowsTheError(string aButton)
+        {
+            OnUiThread(() =>
+            {
+                var window = Open(Camera(PvDeviceInfoType.GEV), new Dictionary<string, bool>(), new SetupData { Role = Role.Both });
+                if (aButton == "btnStop")
+                    PlayUntilFramesRise(window);
+                var device = (PvDevice)typeof(DeviceWindows).GetField("_device", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+                using (var boxes = new MessageBoxCloser())
+                {
+                    // The reset drops the link; the window hears of it only when its messages are pumped.
+                    device.Parameters.ExecuteCommand("DeviceReset");
+                    Assert.True(SpinWait.SpinUntil(() => !device.IsConnected, 10000));
+                    // The error is shown in a message box rather than thrown out of the click.
+                    Find<Button>(window, aButton).PerformClick();
+                    Assert.NotEqual(0, boxes.Count);
+                }
+                window.Close();
             });
         }
 

@@ -498,6 +498,9 @@ namespace meltaNix
 			//
 			if (!_displayThread.IsRunning)
 			{
+				// The Controller role has an acquisition manager but no display thread.
+				_acquisitionManager?.Dispose();
+				_acquisitionManager = null;
 				return;
 			}
 			// Passing false only signals the thread to stop. The wait happens in WaitComplete,
@@ -608,11 +611,13 @@ namespace meltaNix
 			//
 			// Disconnect from device.
 			//
-			if (_device?.IsConnected == true)
+			// A device whose connection failed or whose link was lost is released as well.
+			if (_device != null)
 			{
 				_device.OnLinkDisconnected -= OnLinkDisconnected;
 
-				_device.Disconnect();
+				if (_device.IsConnected)
+					_device.Disconnect();
 				_device.Dispose();
 				_device = null;
 			}

@@ -239,7 +239,8 @@ int SetStaticIpAddresses(void *p, const char **ipList, const char **subnetList, 
 int SetStaticIpAddress(void *p, const char *ip, const char *subnet) { return SetStaticIpAddresses(p, &ip, &subnet, 1); }
 
 /* With both list pointers NULL only the count is given. Otherwise the lists are new arrays
- * (freed by the caller) of pointers into the adapter's own strings. */
+ * (malloc'd, freed by the caller: Marshal.FreeHGlobal is free() under Mono) of pointers into the
+ * adapter's own strings. */
 int GetIpAddresses(void *p, char ***ipList, char ***subnetList, uint32_t *count)
 {
     ADAPTER(p);

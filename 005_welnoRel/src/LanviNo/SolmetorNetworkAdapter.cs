@@ -506,10 +506,10 @@ namespace LanviNo
             if (count == 0)
                 return (new string[0], new string[0]);
 
-            // Each buffer holds one pointer slot per address. For example, 3 addresses in a 64-bit
-            // process take 3 × 8 = 24 bytes per buffer.
-            IntPtr ipListPtr = Marshal.AllocHGlobal(IntPtr.Size * (int)count);
-            IntPtr subnetListPtr = Marshal.AllocHGlobal(IntPtr.Size * (int)count);
+            // The driver hands out both pointer lists, one slot per address, and the caller frees
+            // them below.
+            IntPtr ipListPtr = IntPtr.Zero;
+            IntPtr subnetListPtr = IntPtr.Zero;
 
             try
             {

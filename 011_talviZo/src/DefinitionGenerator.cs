@@ -26,6 +26,7 @@ namespace talviZo
 
         public void Dispose()
         {
+            CloseDevice();
             GC.SuppressFinalize(this);
         }
 
@@ -384,8 +385,8 @@ namespace talviZo
 
         private void OpenDevice(PvDeviceInfo deviceInfo)
         {
-            // This replaces _device without disconnecting a previous one. CloseDevice has to run
-            // between calls.
+            // A device left open by a read that threw is closed first.
+            CloseDevice();
             _device = PvDevice.CreateAndConnect(deviceInfo);
         }
         private void CloseDevice()

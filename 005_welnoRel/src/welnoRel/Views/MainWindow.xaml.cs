@@ -207,8 +207,7 @@ namespace welnoRel.Views
                 // A new collection replaces the old one, so the TreeView rebinds instead of
                 // receiving item-level changes.
                 U3VRoot = new ObservableCollection<SolmetorUSBHost>(_solmetorDriverManager.GetDeviceList());
-                // Containers that WPF has not generated yet come back null from ContainerFromIndex
-                // and are skipped, so some nodes may stay collapsed.
+                // ExpandAll generates the new containers before it expands them.
                 ExpandAll(_u3vTree);
             }
             catch (Exception)
@@ -433,8 +432,9 @@ namespace welnoRel.Views
         // Main Treeview Expand
         private void ExpandAll(TreeView treeView)
         {
-            // Expands every host and its cameras after the list is replaced. Only top-level
-            // containers exist at this point.
+            // Expands every host and its cameras after the list is replaced. The layout pass
+            // generates the top-level containers, which do not exist yet after the rebind.
+            treeView.UpdateLayout();
             for (int i = 0; i < treeView.Items.Count; ++i)
             {
                 TreeViewItem tvi = treeView.ItemContainerGenerator.ContainerFromIndex(i) as TreeViewItem;

@@ -498,6 +498,9 @@ namespace meltaNix
 			//
 			if (!_displayThread.IsRunning)
 			{
+				// The Controller role has an acquisition manager but no display thread.
+				_acquisitionManager?.Dispose();
+				_acquisitionManager = null;
 				return;
 			}
 			// Passing false only signals the thread to stop. The wait happens in WaitComplete,
@@ -608,11 +611,13 @@ namespace meltaNix
 			//
 			// Disconnect from device.
 			//
-			if (_device?.IsConnected == true)
+			// A device whose connection failed or whose link was lost is released as well.
+			if (_device != null)
 			{
 				_device.OnLinkDisconnected -= OnLinkDisconnected;
 
-				_device.Disconnect();
+				if (_device.IsConnected)
+					_device.Disconnect();
 				_device.Dispose();
 				_device = null;
 			}
@@ -628,9 +633,16 @@ namespace meltaNix
 			// acquisition starts and no statistics timers run.
 			if (_setupData.Role != Role.Controller)
 			{
-				StartAcquisition();
-				statusTimer.Start();
-				refreshTimer.Start();
+				try
+				{
+					StartAcquisition();
+					statusTimer.Start();
+					refreshTimer.Start();
+				}
+				catch (PvException ex)
+				{
+					MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
 			else
 			{
@@ -657,7 +669,14 @@ namespace meltaNix
 				// StopStreaming the image - may generate exception, but polling
 				// will cause the state display to be updated.
 				//
-				StopAcquisition();
+				try
+				{
+					StopAcquisition();
+				}
+				catch (PvException ex)
+				{
+					MessageBox.Show(ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 			}
 			else
 			{

@@ -49,18 +49,10 @@ namespace evraRex
         BitmapImage _image;
         /// <summary>
         /// Keyed by a running row index: each adapter is added, then the cameras under it, in tree
-        /// order. SelectedRow gives the selected row's position in Values.
+        /// order. treeListView.SelectedIndex is used directly as a position in Values, so the two
+        /// orders must stay in step.
         /// </summary>
         SortedList<int, DeviceInfo> deviceInfoList = new SortedList<int, DeviceInfo>();
-
-        /// <summary>
-        /// The selected node's position among all nodes in tree order, so rows hidden under a
-        /// collapsed adapter still count.
-        /// </summary>
-        int SelectedRow
-        {
-            get { return treeListView.Nodes.SelectMany(node => node.Nodes.Prepend(node)).ToList().IndexOf(treeListView.SelectedItem as TreeNode); }
-        }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -264,7 +256,8 @@ namespace evraRex
 
             WarningImage = null;
 
-            // Every adapter node is opened to show all camera rows.
+            // SelectedIndex is read as a position in deviceInfoList, which holds every camera, so
+            // every adapter node is opened to show all camera rows.
             foreach (var node in treeListView.Nodes)
             {
                 node.IsExpanded = true;
@@ -404,8 +397,8 @@ namespace evraRex
             {
                 rb_DHCP.IsEnabled = true;
                 rb_Persistent.IsEnabled = true;
-                // Relies on deviceInfoList being in tree order.
-                DeviceInfo device = deviceInfoList.Values[SelectedRow];
+                // Relies on deviceInfoList being in tree row order.
+                DeviceInfo device = deviceInfoList.Values[treeListView.SelectedIndex];
                 if (device.State == DeviceInfoState.NetworkAdaptor)
                 {
                     LabelContentNetInfo(device);
@@ -680,7 +673,7 @@ namespace evraRex
                 string ip = octet_ip0.Text + "." + octet_ip1.Text + "." + octet_ip2.Text + "." + octet_ip3.Text;
                 string subnet = octet_subnet0.Text + "." + octet_subnet1.Text + "." + octet_subnet2.Text + "." + octet_subnet3.Text;
                 string gateway = "0.0.0.0";
-                DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
+                DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
                 if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
                 {
                     // The SettingID in Win32_NetworkAdapterConfiguration is the adapter's Id, so
@@ -797,7 +790,7 @@ namespace evraRex
 
             try
             {
-                DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
+                DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
                 if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
                     return;
 
@@ -1008,7 +1001,7 @@ namespace evraRex
             string nicDescription = "";
             if (treeListView.SelectedIndex < 0)
                 return;
-            DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
+            DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
                 nicDescription = deviceInfo.Name;
@@ -1123,7 +1116,7 @@ namespace evraRex
             // Opens the Windows property sheet for the selected adapter through a shell namespace
             // path ending in NIC_ID, using the "properties" verb. The link is shown only for
             // adapter rows.
-            var nicID = deviceInfoList.Values[SelectedRow].NIC_ID;
+            var nicID = deviceInfoList.Values[treeListView.SelectedIndex].NIC_ID;
             try
             {
                 string guidStr = @"::{208D2C60-3AEA-1069-A2D7-08002B30309D}\::{7007ACC7-3202-11D1-AAD2-00805FC1270E}\::" + nicID;
@@ -1214,7 +1207,7 @@ namespace evraRex
             string[] deviceDefaultGateway = new string[4];
             if (treeListView.SelectedIndex < 0)
                 return;
-            DeviceInfo deviceInfo = deviceInfoList.Values[SelectedRow];
+            DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
                 devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
@@ -1311,11 +1304,11 @@ namespace evraRex
         /// Keyboard moves between octet boxes. Numpad Decimal always moves forward, Right at the
         /// end of the text moves forward, and Left at position 0 moves back. For cameras Right
         /// stops at octet_ip3, for adapters at octet_subnet3, and Left never leaves octet_ip0. A
-        /// row must be selected, since SelectedRow indexes deviceInfoList.
+        /// row must be selected, since SelectedIndex indexes deviceInfoList.
         /// </summary>
         private void octet_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-            if (deviceInfoList.Values[SelectedRow].State != DeviceInfoState.NetworkAdaptor)
+            if (deviceInfoList.Values[treeListView.SelectedIndex].State != DeviceInfoState.NetworkAdaptor)
             {
                 if (e.Key == Key.Decimal)
                 {

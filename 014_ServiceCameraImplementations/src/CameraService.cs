@@ -181,7 +181,15 @@ namespace Service.Camera.Implementations
 
                 foreach (var serial in serials)
                 {
-                    this.CameraClose(serial);
+                    // A camera that fails to close is logged, and the others are still closed.
+                    try
+                    {
+                        this.CameraClose(serial);
+                    }
+                    catch (Exception ex)
+                    {
+                        this._eventAggregator.GetEvent<WriteSystemLogEvent>().Publish(new LogData(LogType.Error, serial, ex, false));
+                    }
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,5 @@
 /* Stand-in for the native camera-control library solmetorCamCtrl.dll: the 61 functions that
- * 009_solmetorCamCtrlLibrary's SolmetorCamCtrl P/Invokes, written from those declarations. It
+ * solmetorCamCtrlLibrary's SolmetorCamCtrl P/Invokes, written from those declarations. It
  * holds three simulated cameras in memory (info strings, features of each type with limits and
  * enum entries, a register space, an image generated per grab from the frame number and pixel
  * position), the colour conversions that SolmetorConvertColor names, and settings import/export

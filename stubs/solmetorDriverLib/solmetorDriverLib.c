@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native driver library solmetorDriverLib.dll (used by 005 LanviNo). It holds
+ * Stand-in for the native driver library solmetorDriverLib.dll (used by LanviNo). It holds
  * network adapters and USB3 hosts with their cameras in memory, and the GigE filter driver and
  * USB3 driver state that the install and remove calls change. Return values are
  * SOLMETOR_DRIVER_ERROR codes. Only the functions LanviNo imports are here.

@@ -1,4 +1,4 @@
-// meltaNix (003): DeviceWindows on the PvDotNet stand-in's simulated cameras, under Mono and Xvfb,
+// meltaNix: DeviceWindows on the PvDotNet stand-in's simulated cameras, under Mono and Xvfb,
 // and the jumbo-size lookup of MainWindow.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// talviZo (011): DefinitionGenerator on the PvDotNet stand-in's simulated cameras (its default
+// talviZo: DefinitionGenerator on the PvDotNet stand-in's simulated cameras (its default
 // JSON: one CREVIS camera, MG-A500M, beside cameras of other vendors).
 using System;
 using System.Collections.Generic;

@@ -718,13 +718,13 @@ namespace LanviNo
             if (this.adapterPtr == IntPtr.Zero) return false;
             try
             {
-                bool isAv = false;
-                SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)IsTransmitBuffersAvailable(this.adapterPtr, ref isAv);
+                bool available = false;
+                SOLMETOR_DRIVER_ERROR ret = (SOLMETOR_DRIVER_ERROR)IsTransmitBuffersAvailable(this.adapterPtr, ref available);
                 if (ret != SOLMETOR_DRIVER_ERROR.SOLMETOR_DRIVER_ERR_OK)
                 {
                     throw new Exception(string.Format("Failed to check if transmit buffers are available: {0}", ret));
                 }
-                return isAv;
+                return available;
             }
             catch (Exception)
             {

@@ -44,9 +44,9 @@ namespace welnoRel
 
                     string camguideexePath = cvscamroot + @"\Binaries\CamGuide.exe";
                     string camviewerexePath = cvscamroot + @"\Binaries\meltaNix.exe";
-                    string evraRex = cvscamroot + @"\Binaries\evraRex.exe";
-                    string welnoRel = cvscamroot + @"\Binaries\welnoRel.exe";
-                    string talviZo = cvscamroot + @"\Binaries\talviZo.exe";
+                    string evraRexPath = cvscamroot + @"\Binaries\evraRex.exe";
+                    string welnoRelPath = cvscamroot + @"\Binaries\welnoRel.exe";
+                    string talviZoPath = cvscamroot + @"\Binaries\talviZo.exe";
 
                     if (e.Args[0] == "/install")
                     {
@@ -77,9 +77,9 @@ namespace welnoRel
                                 // the rules after it.
                                 AddAllowedApp("SolmetorCam SDK CamGuide", camguideexePath);
                                 AddAllowedApp("SolmetorCam SDK meltaNix", camviewerexePath);
-                                AddAllowedApp("SolmetorCam SDK evraRex", evraRex);
-                                AddAllowedApp("SolmetorCam SDK welnoRel", welnoRel);
-                                AddAllowedApp("SolmetorCam SDK talviZo", talviZo);
+                                AddAllowedApp("SolmetorCam SDK evraRex", evraRexPath);
+                                AddAllowedApp("SolmetorCam SDK welnoRel", welnoRelPath);
+                                AddAllowedApp("SolmetorCam SDK talviZo", talviZoPath);
                             }
                             catch (Exception ex) { }
                         }

@@ -495,7 +495,7 @@ namespace evraRex
         private void GetCurrentNetAddress(DeviceInfo deviceInfo)
         {
            
-            string[] devideIPAddress = new string[4];
+            string[] deviceIPAddress = new string[4];
             string[] deviceSubnetMask = new string[4];
             string[] deviceDefaultGateway = new string[4];
 
@@ -503,7 +503,7 @@ namespace evraRex
             {
                 if (deviceInfo.NIC_IPConfiguration)
                 {
-                    devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                    deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                     deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                     deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
                 }
@@ -523,7 +523,7 @@ namespace evraRex
                         {
                             nicSubnetMask = "...";
                         }
-                        devideIPAddress = nicIpAddress.Split('.');
+                        deviceIPAddress = nicIpAddress.Split('.');
                         deviceSubnetMask = nicSubnetMask.Split('.');
                         if (!(string.IsNullOrEmpty(deviceInfo.NIC_DefaultGateway)))
                         {
@@ -537,13 +537,13 @@ namespace evraRex
             {
                 if (deviceInfo.Cam_StrIpConfiguration == "DHCP")
                 {
-                    devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                    deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                     deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                     deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
                 }
                 else if (deviceInfo.Cam_StrIpConfiguration == "Persistent")
                 {
-                    devideIPAddress = deviceInfo.Device_Info.IPAddress.Split('.');
+                    deviceIPAddress = deviceInfo.Device_Info.IPAddress.Split('.');
                     deviceSubnetMask = deviceInfo.Device_Info.SubnetMask.Split('.');
                     deviceDefaultGateway = deviceInfo.Device_Info.DefaultGateway.Split('.');
 
@@ -559,10 +559,10 @@ namespace evraRex
                     enableControlOctet();
                 }
             }
-            octet_ip0.Text = devideIPAddress[0];
-            octet_ip1.Text = devideIPAddress[1];
-            octet_ip2.Text = devideIPAddress[2];
-            octet_ip3.Text = devideIPAddress[3];
+            octet_ip0.Text = deviceIPAddress[0];
+            octet_ip1.Text = deviceIPAddress[1];
+            octet_ip2.Text = deviceIPAddress[2];
+            octet_ip3.Text = deviceIPAddress[3];
 
             octet_subnet0.Text = deviceSubnetMask[0];
             octet_subnet1.Text = deviceSubnetMask[1];
@@ -1202,7 +1202,7 @@ namespace evraRex
         }
         private void SetDHCPAddress()
         {
-            string[] devideIPAddress = new string[4];
+            string[] deviceIPAddress = new string[4];
             string[] deviceSubnetMask = new string[4];
             string[] deviceDefaultGateway = new string[4];
             if (treeListView.SelectedIndex < 0)
@@ -1210,7 +1210,7 @@ namespace evraRex
             DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
-                devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                 deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                 deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
             }
@@ -1218,22 +1218,22 @@ namespace evraRex
             {
                 if (rb_DHCP.IsChecked == true)
                 {
-                    devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                    deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                     deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                     deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
                 }
                 else if (rb_Persistent.IsChecked == true)
                 {
-                    devideIPAddress = deviceInfo.NIC_IPAddress.Split('.');
-                    devideIPAddress[3] = "";
+                    deviceIPAddress = deviceInfo.NIC_IPAddress.Split('.');
+                    deviceIPAddress[3] = "";
                     deviceSubnetMask = deviceInfo.NIC_SubnetMask.Split('.');
                     deviceDefaultGateway = ("0.0.0.0").Split('.');
                 }
             }
-            octet_ip0.Text = devideIPAddress[0];
-            octet_ip1.Text = devideIPAddress[1];
-            octet_ip2.Text = devideIPAddress[2];
-            octet_ip3.Text = devideIPAddress[3];
+            octet_ip0.Text = deviceIPAddress[0];
+            octet_ip1.Text = deviceIPAddress[1];
+            octet_ip2.Text = deviceIPAddress[2];
+            octet_ip3.Text = deviceIPAddress[3];
             octet_subnet0.Text = deviceSubnetMask[0];
             octet_subnet1.Text = deviceSubnetMask[1];
             octet_subnet2.Text = deviceSubnetMask[2];

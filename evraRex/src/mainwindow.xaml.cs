@@ -114,7 +114,7 @@ namespace evraRex
         public async void GetNetworkInterface()
         {
             int idx = 0;
-            Boolean isDevice = false;
+            Boolean deviceFound = false;
 
             Mouse.OverrideCursor = Cursors.Wait;
 
@@ -144,18 +144,18 @@ namespace evraRex
 
                 DeviceInfo deviceInfo = new DeviceInfo(nicInfo.Id, nicInfo.Name, nicInfo.Description, DeviceInfoState.NetworkAdaptor);
 
-                UnicastIPAddressInformationCollection ipcol = nicInfo.GetIPProperties().UnicastAddresses;
+                UnicastIPAddressInformationCollection unicastAddresses = nicInfo.GetIPProperties().UnicastAddresses;
 
                 //Ethernet 정보 읽기
-                var inif = new InterfaceInfo(deviceInfo.NIC_ID);
+                var interfaceInfo = new InterfaceInfo(deviceInfo.NIC_ID);
                 // Only IPv4 entries are used; if an adapter has several, the last one processed
                 // wins. DHCP adapters take address and mask from the live unicast entry. Static
-                // adapters take address, mask and gateway from inif.
-                foreach (var ip in ipcol)
+                // adapters take address, mask and gateway from interfaceInfo.
+                foreach (var ip in unicastAddresses)
                 {
                     if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                     {
-                        deviceInfo.NIC_IPConfiguration = inif.EnableDHCP;
+                        deviceInfo.NIC_IPConfiguration = interfaceInfo.EnableDHCP;
                         if (deviceInfo.NIC_IPConfiguration)
                         {
                             deviceInfo.NIC_IPAddress = ip.Address.ToString();
@@ -167,9 +167,9 @@ namespace evraRex
                         }
                         else
                         {
-                            deviceInfo.NIC_IPAddress = inif.IPAddress;
-                            deviceInfo.NIC_SubnetMask = inif.SubnetMask;
-                            deviceInfo.NIC_DefaultGateway = inif.DefaultGateway;
+                            deviceInfo.NIC_IPAddress = interfaceInfo.IPAddress;
+                            deviceInfo.NIC_SubnetMask = interfaceInfo.SubnetMask;
+                            deviceInfo.NIC_DefaultGateway = interfaceInfo.DefaultGateway;
                         }
                     }
                 }
@@ -190,7 +190,7 @@ namespace evraRex
                 // seen. The first camera with a given IP keeps its state and each later one on the
                 // same adapter is marked DuplicateIP. Cameras on different adapters are never
                 // compared.
-                var localCache = new HashSet<string>();
+                var seenIPs = new HashSet<string>();
 
                 for (int i = 0; i < devices.Count; i++)
                 {
@@ -199,15 +199,15 @@ namespace evraRex
                     if (nicInfo.Id != devices[i].InterfaceID)
                         continue;
 
-                    var Info = devices[i].DeviceInfo;
+                    var info = devices[i].DeviceInfo;
 
                     // Cameras whose vendor name does not contain this text, case-insensitively,
                     // are left out of both the tree and deviceInfoList.
-                    bool isVendor = Info.VendorName.IndexOf("evnedor", StringComparison.OrdinalIgnoreCase) >= 0;
+                    bool isVendor = info.VendorName.IndexOf("evnedor", StringComparison.OrdinalIgnoreCase) >= 0;
                     if (!isVendor)
                         continue;
 
-                    deviceInfo = new DeviceInfo(Info);
+                    deviceInfo = new DeviceInfo(info);
                     deviceInfo.Device_ParentID = nicInfo.Id;
                     deviceInfo.Device_ParentName = nicInfo.Name;
                     deviceInfo.NIC_IPAddress = nicIp;
@@ -217,7 +217,7 @@ namespace evraRex
                     deviceInfo.NIC_IPConfiguration = isDHCP;
 
 
-                    bool isDup = !localCache.Add(deviceInfo.Device_Info.IPAddress);
+                    bool isDup = !seenIPs.Add(deviceInfo.Device_Info.IPAddress);
                     if (isDup) deviceInfo.State = DeviceInfoState.DuplicateIP;
 
                     // States not listed here show an empty Status column.
@@ -246,7 +246,7 @@ namespace evraRex
                     deviceInfoList.Add(idx, deviceInfo);
 
                     idx++;
-                    isDevice = true;
+                    deviceFound = true;
                 }
                 ResetControlUI();
 
@@ -264,7 +264,7 @@ namespace evraRex
             }
 
             //검색된 device 전무
-            if (!isDevice)
+            if (!deviceFound)
             {
                 WarningImage = new BitmapImage(new Uri("pack://application:,,,/Images/warning3.png"));
                 lbl_status.Content = "No device Found!!\n\nClick \"Refresh\" or press \"F5\"\nto search for devices.";

@@ -350,14 +350,14 @@ namespace evraRex
         /// <returns></returns>
         private static string ToIPString(uint value, bool isLittleEndian = false)
         {
-            uint tmp = 0b11111111_00000000_00000000_00000000;
+            uint octetMask = 0b11111111_00000000_00000000_00000000;
             string[] segments = new string[4];
 
             for (int i = 0; i < 4; i++)
             {
-                uint or_result = (value & tmp) >> ((3 - i) * 8);
-                tmp >>= 8;
-                segments[i] = or_result.ToString(CultureInfo.InvariantCulture);
+                uint octet = (value & octetMask) >> ((3 - i) * 8);
+                octetMask >>= 8;
+                segments[i] = octet.ToString(CultureInfo.InvariantCulture);
             }
 
             if (isLittleEndian)
@@ -552,9 +552,9 @@ namespace evraRex
                     if (deviceInfo.State == DeviceInfoState.Success)
                     {
                        
-                        var rst = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
+                        var ipRange = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
 
-                        lbl_status.Content = "Possible address are :\n" + ToIPString(rst[0]) + " - " + ToIPString(rst[1]);
+                        lbl_status.Content = "Possible address are :\n" + ToIPString(ipRange[0]) + " - " + ToIPString(ipRange[1]);
                     }
                     enableControlOctet();
                 }
@@ -640,14 +640,14 @@ namespace evraRex
                     }
                     else
                     {
-                        var rst = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
+                        var ipRange = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
                         lbl_status.Content = "You can not use the device because" + "\n" +
                                              "it is unreachable." + "\n\n" +
                                              "Please make sure that IP address" + "\n" +
                                              "has same subnet when the device" + "\n" +
                                              "is connected to between camera" + "\n" +
                                              "and adapter." + "\n\n" +
-                                             "Possible address are :\n" + ToIPString(rst[0]) + " - " + ToIPString(rst[1]);
+                                             "Possible address are :\n" + ToIPString(ipRange[0]) + " - " + ToIPString(ipRange[1]);
                     }
                     break;
                 case DeviceInfoState.Success:
@@ -1042,21 +1042,21 @@ namespace evraRex
         /// </summary>
         private void VerificationAddress(DeviceInfo deviceInfo, string ip, string subnet)
         {
-            bool IsValidIP = true;
+            bool isNewAddress = true;
             if (IsValidIPAddress(ip))
             {
                 if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
                 {
                     if (deviceInfo.NIC_IPAddress == ip)
-                        IsValidIP = false;
+                        isNewAddress = false;
                 }
                 else
                 {
                     if (deviceInfo.Device_Info.IPAddress == ip)
-                        IsValidIP = false;
+                        isNewAddress = false;
                 }
 
-                if (IsValidIP && IsIPInUse(ip))
+                if (isNewAddress && IsIPInUse(ip))
                 {
                     throw new Exception("The IP address is already in use. Please check the IP address.");
                 }
@@ -1076,9 +1076,9 @@ namespace evraRex
                 uint nicIpValue = IpStrToInt(deviceInfo.NIC_IPAddress);
                 uint nicSubValue = IpStrToInt(deviceInfo.NIC_SubnetMask);
 
-                uint ipCheck = (ipValue & subValue);
-                uint camCheck = (nicIpValue & nicSubValue);
-                if (ipCheck != camCheck)
+                uint network = (ipValue & subValue);
+                uint nicNetwork = (nicIpValue & nicSubValue);
+                if (network != nicNetwork)
                 {
                     throw new Exception("The subnet mask is invalid. Please check the subnet mask.");
                 }

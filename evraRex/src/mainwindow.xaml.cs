@@ -858,8 +858,8 @@ namespace evraRex
             try
             {
                 IPAddress nicIp;
-                string arpDeleteName = "-d * " + (IPAddress.TryParse(nicIpAddress, out nicIp) ? nicIp.ToString() : "");
-                ProcessStartInfo startInfo = new ProcessStartInfo("arp", arpDeleteName)
+                string arpArguments = "-d * " + (IPAddress.TryParse(nicIpAddress, out nicIp) ? nicIp.ToString() : "");
+                ProcessStartInfo startInfo = new ProcessStartInfo("arp", arpArguments)
                 {
                     RedirectStandardOutput = true,
                     UseShellExecute = false,
@@ -998,17 +998,17 @@ namespace evraRex
         /// </summary>
         private void NetworkAdapterReConnect()
         {
-            string nicDescription = "";
+            string nicName = "";
             if (treeListView.SelectedIndex < 0)
                 return;
             DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
-                nicDescription = deviceInfo.Name;
+                nicName = deviceInfo.Name;
             }
             else
             {
-                nicDescription = deviceInfo.Device_ParentName;
+                nicName = deviceInfo.Device_ParentName;
             }
             try
             {
@@ -1016,7 +1016,7 @@ namespace evraRex
                 foreach (ManagementObject adapter in searcher.Get())
                 {
                     //disable adaptor
-                    if (adapter["NetConnectionID"] != null && adapter["NetConnectionID"].ToString() == nicDescription)
+                    if (adapter["NetConnectionID"] != null && adapter["NetConnectionID"].ToString() == nicName)
                     {
                         if ((bool)adapter["NetEnabled"])
                         {

@@ -952,10 +952,10 @@ namespace evraRex
             //ip 범위의 마지막에 있다면, 앞으로 오는 디바이스가 없으므로 에러방지
 
             if (ToIPString(ipRange[1]) == deviceInfo.NIC_IPAddress)
-                ipRange[1] -= (uint)1;
+                ipRange[1] -= 1;
 
             if (ToIPString(ipRange[1]) == ip)
-                ipRange[1] -= (uint)1;
+                ipRange[1] -= 1;
 
             for (var i = 0U; i < range; i++)
             {

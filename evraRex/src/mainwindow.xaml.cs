@@ -421,7 +421,7 @@ namespace evraRex
                     btn_auto.IsEnabled = false;
                     rb_LLA.IsEnabled = false;
                     // Setting IsChecked above can run the radio Checked handlers, which prefill
-                    // the boxes through SetDHCPAddress. This call comes last so the current
+                    // the boxes through SetDefaultAddress. This call comes last so the current
                     // addresses overwrite that prefill.
                     GetCurrentNetAddress(device);
                     lbl_status.Content = "";
@@ -1137,7 +1137,7 @@ namespace evraRex
         }
 
         /// <summary>
-        /// DHCP locks all octet boxes and clears them through SetDHCPAddress. rb_LLA has no Checked
+        /// DHCP locks all octet boxes and clears them through SetDefaultAddress. rb_LLA has no Checked
         /// handler, so choosing LLA leaves the boxes as they were.
         /// </summary>
         private void rb_DHCP_Checked(object sender, RoutedEventArgs e)
@@ -1158,7 +1158,7 @@ namespace evraRex
             lbl_ip.IsEnabled = false;
             lbl_subnet.IsEnabled = false;
             lbl_gateway.IsEnabled = false;
-            SetDHCPAddress();
+            SetDefaultAddress();
         }
         /// <summary>
         /// Persistent unlocks address and mask; the gateway stays locked and is written as 0.0.0.0.
@@ -1180,7 +1180,7 @@ namespace evraRex
             octet_gateway1.IsEnabled = false;
             octet_gateway2.IsEnabled = false;
             octet_gateway3.IsEnabled = false;
-            SetDHCPAddress();
+            SetDefaultAddress();
         }
         private void enableControlOctet()
         {
@@ -1200,7 +1200,7 @@ namespace evraRex
             octet_gateway2.IsEnabled = false;
             octet_gateway3.IsEnabled = false;
         }
-        private void SetDHCPAddress()
+        private void SetDefaultAddress()
         {
             string[] deviceIPAddress = new string[4];
             string[] deviceSubnetMask = new string[4];

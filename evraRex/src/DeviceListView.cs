@@ -17,7 +17,7 @@ namespace evraRex
         public string IP { get; set; }
         public string Subnet { get; set; }
         public string Configuration { get; set; }
-        public DeviceInfoState status { get; set; }
+        public DeviceInfoState State { get; set; }
         public ObservableCollection<DeviceListView> Children { get; } = new ObservableCollection<DeviceListView>();
     }
 }

@@ -181,7 +181,7 @@ namespace evraRex
                 bool isDHCP = deviceInfo.NIC_IPConfiguration;
 
                 deviceInfo.Device_ParentID = null;
-                DeviceListView deviceListview = new DeviceListView { Name = deviceInfo.Name, status = deviceInfo.State };
+                DeviceListView deviceListview = new DeviceListView { Name = deviceInfo.Name, State = deviceInfo.State };
                 viewModel.Root.Children.Add(deviceListview);
                 deviceInfoList.Add(idx, deviceInfo);
                 idx++;
@@ -241,7 +241,7 @@ namespace evraRex
                         IP = deviceInfo.Device_Info.IPAddress,
                         Subnet = deviceInfo.Device_Info.SubnetMask,
                         Configuration = deviceInfo.Cam_StrIpConfiguration,
-                        status = deviceInfo.State
+                        State = deviceInfo.State
                     });
                     deviceInfoList.Add(idx, deviceInfo);
 

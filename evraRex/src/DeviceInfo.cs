@@ -41,7 +41,7 @@ namespace evraRex
         public string NIC_ID { get; set; }
         public string NIC_Description { get; set; }
         /// <summary>True when the adapter uses DHCP.</summary>
-        public bool NIC_IPConfiguration { get; set; }
+        public bool NIC_EnableDHCP { get; set; }
         public string NIC_IPAddress { get; set; }
         public string NIC_SubnetMask { get; set; }
         public string NIC_DefaultGateway { get; set; }

@@ -155,8 +155,8 @@ namespace evraRex
                 {
                     if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                     {
-                        deviceInfo.NIC_IPConfiguration = interfaceInfo.EnableDHCP;
-                        if (deviceInfo.NIC_IPConfiguration)
+                        deviceInfo.NIC_EnableDHCP = interfaceInfo.EnableDHCP;
+                        if (deviceInfo.NIC_EnableDHCP)
                         {
                             deviceInfo.NIC_IPAddress = ip.Address.ToString();
 
@@ -178,7 +178,7 @@ namespace evraRex
                 // its parent adapter's addressing.
                 string nicIp = deviceInfo.NIC_IPAddress;
                 string nicSubnet = deviceInfo.NIC_SubnetMask;
-                bool isDHCP = deviceInfo.NIC_IPConfiguration;
+                bool isDHCP = deviceInfo.NIC_EnableDHCP;
 
                 deviceInfo.Device_ParentID = null;
                 DeviceListView deviceListview = new DeviceListView { Name = deviceInfo.Name, State = deviceInfo.State };
@@ -214,7 +214,7 @@ namespace evraRex
                     deviceInfo.NIC_SubnetMask = nicSubnet;
                     // Each camera entry carries its adapter's address, mask and DHCP flag, so
                     // later checks need no lookup of the parent row.
-                    deviceInfo.NIC_IPConfiguration = isDHCP;
+                    deviceInfo.NIC_EnableDHCP = isDHCP;
 
 
                     bool isDup = !seenIPs.Add(deviceInfo.Device_Info.IPAddress);
@@ -408,8 +408,8 @@ namespace evraRex
                     tb_userID.Text = "";
                     lbl_name.Content = device.Name;
 
-                    // NIC_IPConfiguration true means the adapter uses DHCP.
-                    if (device.NIC_IPConfiguration)
+                    // NIC_EnableDHCP true means the adapter uses DHCP.
+                    if (device.NIC_EnableDHCP)
                     {
                         rb_DHCP.IsChecked = true;
                     }
@@ -464,7 +464,7 @@ namespace evraRex
                             btn_auto.IsEnabled = true;
                             break;
                         case DeviceInfoState.AlreadyOpen:
-                            if (device.NIC_IPConfiguration)
+                            if (device.NIC_EnableDHCP)
                             {
                                 btn_save.IsEnabled = true;
                                 btn_auto.IsEnabled = true;
@@ -501,7 +501,7 @@ namespace evraRex
 
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
-                if (deviceInfo.NIC_IPConfiguration)
+                if (deviceInfo.NIC_EnableDHCP)
                 {
                     deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                     deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
@@ -509,7 +509,7 @@ namespace evraRex
                 }
                 else
                 {
-                    if (!(deviceInfo.NIC_IPConfiguration))
+                    if (!(deviceInfo.NIC_EnableDHCP))
                     {
                         string nicIpAddress = deviceInfo.NIC_IPAddress;
                         string nicSubnetMask = deviceInfo.NIC_SubnetMask;
@@ -579,8 +579,8 @@ namespace evraRex
         private void LabelContentNetInfo(DeviceInfo deviceInfo)
         {
             lbl_infoHeader.Text = deviceInfo.Name;
-            // A true NIC_IPConfiguration is shown as DHCP, false as Persistent.
-            string ipConfiguration = (deviceInfo.NIC_IPConfiguration ? "DHCP" : "Persistent");
+            // A true NIC_EnableDHCP is shown as DHCP, false as Persistent.
+            string ipConfiguration = (deviceInfo.NIC_EnableDHCP ? "DHCP" : "Persistent");
             lbl_inofBody.Text = "-  " + deviceInfo.NIC_Description +
                 "\n\n" + "   IP Address :\t\t" + deviceInfo.NIC_IPAddress +
                 "\n" + "   Subnet Mask :\t\t" + deviceInfo.NIC_SubnetMask +
@@ -627,7 +627,7 @@ namespace evraRex
                     WarningImage = new BitmapImage(new Uri("pack://application:,,,/Images/warning3.png"));
                     // For a DHCP adapter only advice is shown; for a static adapter the usable
                     // host range from GetIPRange is listed.
-                    if (deviceInfo.NIC_IPConfiguration)
+                    if (deviceInfo.NIC_EnableDHCP)
                     {
                         lbl_status.Content = "There are different subnet" + "\n" +
                             "between network adapter and" + "\n" +
@@ -796,7 +796,7 @@ namespace evraRex
 
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                if (deviceInfo.NIC_IPConfiguration)
+                if (deviceInfo.NIC_EnableDHCP)
                 {
                     if (deviceInfo.State != DeviceInfoState.Success)
                     {

@@ -114,7 +114,7 @@ namespace evraRex
         public async void GetNetworkInterface()
         {
             int idx = 0;
-            Boolean isDevice = false;
+            Boolean deviceFound = false;
 
             Mouse.OverrideCursor = Cursors.Wait;
 
@@ -144,19 +144,19 @@ namespace evraRex
 
                 DeviceInfo deviceInfo = new DeviceInfo(nicInfo.Id, nicInfo.Name, nicInfo.Description, DeviceInfoState.NetworkAdaptor);
 
-                UnicastIPAddressInformationCollection ipcol = nicInfo.GetIPProperties().UnicastAddresses;
+                UnicastIPAddressInformationCollection unicastAddresses = nicInfo.GetIPProperties().UnicastAddresses;
 
                 //Ethernet 정보 읽기
-                var inif = new InterfaceInfo(deviceInfo.NIC_ID);
+                var interfaceInfo = new InterfaceInfo(deviceInfo.NIC_ID);
                 // Only IPv4 entries are used; if an adapter has several, the last one processed
                 // wins. DHCP adapters take address and mask from the live unicast entry. Static
-                // adapters take address, mask and gateway from inif.
-                foreach (var ip in ipcol)
+                // adapters take address, mask and gateway from interfaceInfo.
+                foreach (var ip in unicastAddresses)
                 {
                     if (ip.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                     {
-                        deviceInfo.NIC_IPConfiguration = inif.EnableDHCP;
-                        if (deviceInfo.NIC_IPConfiguration)
+                        deviceInfo.NIC_EnableDHCP = interfaceInfo.EnableDHCP;
+                        if (deviceInfo.NIC_EnableDHCP)
                         {
                             deviceInfo.NIC_IPAddress = ip.Address.ToString();
 
@@ -167,9 +167,9 @@ namespace evraRex
                         }
                         else
                         {
-                            deviceInfo.NIC_IPAddress = inif.IPAddress;
-                            deviceInfo.NIC_SubnetMask = inif.SubnetMask;
-                            deviceInfo.NIC_DefaultGateway = inif.DefaultGateway;
+                            deviceInfo.NIC_IPAddress = interfaceInfo.IPAddress;
+                            deviceInfo.NIC_SubnetMask = interfaceInfo.SubnetMask;
+                            deviceInfo.NIC_DefaultGateway = interfaceInfo.DefaultGateway;
                         }
                     }
                 }
@@ -178,10 +178,10 @@ namespace evraRex
                 // its parent adapter's addressing.
                 string nicIp = deviceInfo.NIC_IPAddress;
                 string nicSubnet = deviceInfo.NIC_SubnetMask;
-                bool isDHCP = deviceInfo.NIC_IPConfiguration;
+                bool isDHCP = deviceInfo.NIC_EnableDHCP;
 
                 deviceInfo.Device_ParentID = null;
-                DeviceListView deviceListview = new DeviceListView { Name = deviceInfo.Name, status = deviceInfo.State };
+                DeviceListView deviceListview = new DeviceListView { Name = deviceInfo.Name, State = deviceInfo.State };
                 viewModel.Root.Children.Add(deviceListview);
                 deviceInfoList.Add(idx, deviceInfo);
                 idx++;
@@ -190,7 +190,7 @@ namespace evraRex
                 // seen. The first camera with a given IP keeps its state and each later one on the
                 // same adapter is marked DuplicateIP. Cameras on different adapters are never
                 // compared.
-                var localCache = new HashSet<string>();
+                var seenIPs = new HashSet<string>();
 
                 for (int i = 0; i < devices.Count; i++)
                 {
@@ -199,25 +199,25 @@ namespace evraRex
                     if (nicInfo.Id != devices[i].InterfaceID)
                         continue;
 
-                    var Info = devices[i].DeviceInfo;
+                    var info = devices[i].DeviceInfo;
 
                     // Cameras whose vendor name does not contain this text, case-insensitively,
                     // are left out of both the tree and deviceInfoList.
-                    bool isVendor = Info.VendorName.IndexOf("evnedor", StringComparison.OrdinalIgnoreCase) >= 0;
+                    bool isVendor = info.VendorName.IndexOf("evnedor", StringComparison.OrdinalIgnoreCase) >= 0;
                     if (!isVendor)
                         continue;
 
-                    deviceInfo = new DeviceInfo(Info);
+                    deviceInfo = new DeviceInfo(info);
                     deviceInfo.Device_ParentID = nicInfo.Id;
                     deviceInfo.Device_ParentName = nicInfo.Name;
                     deviceInfo.NIC_IPAddress = nicIp;
                     deviceInfo.NIC_SubnetMask = nicSubnet;
                     // Each camera entry carries its adapter's address, mask and DHCP flag, so
                     // later checks need no lookup of the parent row.
-                    deviceInfo.NIC_IPConfiguration = isDHCP;
+                    deviceInfo.NIC_EnableDHCP = isDHCP;
 
 
-                    bool isDup = !localCache.Add(deviceInfo.Device_Info.IPAddress);
+                    bool isDup = !seenIPs.Add(deviceInfo.Device_Info.IPAddress);
                     if (isDup) deviceInfo.State = DeviceInfoState.DuplicateIP;
 
                     // States not listed here show an empty Status column.
@@ -241,12 +241,12 @@ namespace evraRex
                         IP = deviceInfo.Device_Info.IPAddress,
                         Subnet = deviceInfo.Device_Info.SubnetMask,
                         Configuration = deviceInfo.Cam_StrIpConfiguration,
-                        status = deviceInfo.State
+                        State = deviceInfo.State
                     });
                     deviceInfoList.Add(idx, deviceInfo);
 
                     idx++;
-                    isDevice = true;
+                    deviceFound = true;
                 }
                 ResetControlUI();
 
@@ -264,7 +264,7 @@ namespace evraRex
             }
 
             //검색된 device 전무
-            if (!isDevice)
+            if (!deviceFound)
             {
                 WarningImage = new BitmapImage(new Uri("pack://application:,,,/Images/warning3.png"));
                 lbl_status.Content = "No device Found!!\n\nClick \"Refresh\" or press \"F5\"\nto search for devices.";
@@ -350,14 +350,14 @@ namespace evraRex
         /// <returns></returns>
         private static string ToIPString(uint value, bool isLittleEndian = false)
         {
-            uint tmp = 0b11111111_00000000_00000000_00000000;
+            uint octetMask = 0b11111111_00000000_00000000_00000000;
             string[] segments = new string[4];
 
             for (int i = 0; i < 4; i++)
             {
-                uint or_result = (value & tmp) >> ((3 - i) * 8);
-                tmp >>= 8;
-                segments[i] = or_result.ToString(CultureInfo.InvariantCulture);
+                uint octet = (value & octetMask) >> ((3 - i) * 8);
+                octetMask >>= 8;
+                segments[i] = octet.ToString(CultureInfo.InvariantCulture);
             }
 
             if (isLittleEndian)
@@ -408,8 +408,8 @@ namespace evraRex
                     tb_userID.Text = "";
                     lbl_name.Content = device.Name;
 
-                    // NIC_IPConfiguration true means the adapter uses DHCP.
-                    if (device.NIC_IPConfiguration)
+                    // NIC_EnableDHCP true means the adapter uses DHCP.
+                    if (device.NIC_EnableDHCP)
                     {
                         rb_DHCP.IsChecked = true;
                     }
@@ -421,7 +421,7 @@ namespace evraRex
                     btn_auto.IsEnabled = false;
                     rb_LLA.IsEnabled = false;
                     // Setting IsChecked above can run the radio Checked handlers, which prefill
-                    // the boxes through SetDHCPAddress. This call comes last so the current
+                    // the boxes through SetDefaultAddress. This call comes last so the current
                     // addresses overwrite that prefill.
                     GetCurrentNetAddress(device);
                     lbl_status.Content = "";
@@ -464,7 +464,7 @@ namespace evraRex
                             btn_auto.IsEnabled = true;
                             break;
                         case DeviceInfoState.AlreadyOpen:
-                            if (device.NIC_IPConfiguration)
+                            if (device.NIC_EnableDHCP)
                             {
                                 btn_save.IsEnabled = true;
                                 btn_auto.IsEnabled = true;
@@ -495,21 +495,21 @@ namespace evraRex
         private void GetCurrentNetAddress(DeviceInfo deviceInfo)
         {
            
-            string[] devideIPAddress = new string[4];
+            string[] deviceIPAddress = new string[4];
             string[] deviceSubnetMask = new string[4];
             string[] deviceDefaultGateway = new string[4];
 
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
-                if (deviceInfo.NIC_IPConfiguration)
+                if (deviceInfo.NIC_EnableDHCP)
                 {
-                    devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                    deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                     deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                     deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
                 }
                 else
                 {
-                    if (!(deviceInfo.NIC_IPConfiguration))
+                    if (!(deviceInfo.NIC_EnableDHCP))
                     {
                         string nicIpAddress = deviceInfo.NIC_IPAddress;
                         string nicSubnetMask = deviceInfo.NIC_SubnetMask;
@@ -523,7 +523,7 @@ namespace evraRex
                         {
                             nicSubnetMask = "...";
                         }
-                        devideIPAddress = nicIpAddress.Split('.');
+                        deviceIPAddress = nicIpAddress.Split('.');
                         deviceSubnetMask = nicSubnetMask.Split('.');
                         if (!(string.IsNullOrEmpty(deviceInfo.NIC_DefaultGateway)))
                         {
@@ -537,13 +537,13 @@ namespace evraRex
             {
                 if (deviceInfo.Cam_StrIpConfiguration == "DHCP")
                 {
-                    devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                    deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                     deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                     deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
                 }
                 else if (deviceInfo.Cam_StrIpConfiguration == "Persistent")
                 {
-                    devideIPAddress = deviceInfo.Device_Info.IPAddress.Split('.');
+                    deviceIPAddress = deviceInfo.Device_Info.IPAddress.Split('.');
                     deviceSubnetMask = deviceInfo.Device_Info.SubnetMask.Split('.');
                     deviceDefaultGateway = deviceInfo.Device_Info.DefaultGateway.Split('.');
 
@@ -552,17 +552,17 @@ namespace evraRex
                     if (deviceInfo.State == DeviceInfoState.Success)
                     {
                        
-                        var rst = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
+                        var ipRange = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
 
-                        lbl_status.Content = "Possible address are :\n" + ToIPString(rst[0]) + " - " + ToIPString(rst[1]);
+                        lbl_status.Content = "Possible address are :\n" + ToIPString(ipRange[0]) + " - " + ToIPString(ipRange[1]);
                     }
                     enableControlOctet();
                 }
             }
-            octet_ip0.Text = devideIPAddress[0];
-            octet_ip1.Text = devideIPAddress[1];
-            octet_ip2.Text = devideIPAddress[2];
-            octet_ip3.Text = devideIPAddress[3];
+            octet_ip0.Text = deviceIPAddress[0];
+            octet_ip1.Text = deviceIPAddress[1];
+            octet_ip2.Text = deviceIPAddress[2];
+            octet_ip3.Text = deviceIPAddress[3];
 
             octet_subnet0.Text = deviceSubnetMask[0];
             octet_subnet1.Text = deviceSubnetMask[1];
@@ -579,8 +579,8 @@ namespace evraRex
         private void LabelContentNetInfo(DeviceInfo deviceInfo)
         {
             lbl_infoHeader.Text = deviceInfo.Name;
-            // A true NIC_IPConfiguration is shown as DHCP, false as Persistent.
-            string ipConfiguration = (deviceInfo.NIC_IPConfiguration ? "DHCP" : "Persistent");
+            // A true NIC_EnableDHCP is shown as DHCP, false as Persistent.
+            string ipConfiguration = (deviceInfo.NIC_EnableDHCP ? "DHCP" : "Persistent");
             lbl_inofBody.Text = "-  " + deviceInfo.NIC_Description +
                 "\n\n" + "   IP Address :\t\t" + deviceInfo.NIC_IPAddress +
                 "\n" + "   Subnet Mask :\t\t" + deviceInfo.NIC_SubnetMask +
@@ -627,7 +627,7 @@ namespace evraRex
                     WarningImage = new BitmapImage(new Uri("pack://application:,,,/Images/warning3.png"));
                     // For a DHCP adapter only advice is shown; for a static adapter the usable
                     // host range from GetIPRange is listed.
-                    if (deviceInfo.NIC_IPConfiguration)
+                    if (deviceInfo.NIC_EnableDHCP)
                     {
                         lbl_status.Content = "There are different subnet" + "\n" +
                             "between network adapter and" + "\n" +
@@ -640,14 +640,14 @@ namespace evraRex
                     }
                     else
                     {
-                        var rst = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
+                        var ipRange = GetIPRange(deviceInfo.NIC_IPAddress, deviceInfo.NIC_SubnetMask);
                         lbl_status.Content = "You can not use the device because" + "\n" +
                                              "it is unreachable." + "\n\n" +
                                              "Please make sure that IP address" + "\n" +
                                              "has same subnet when the device" + "\n" +
                                              "is connected to between camera" + "\n" +
                                              "and adapter." + "\n\n" +
-                                             "Possible address are :\n" + ToIPString(rst[0]) + " - " + ToIPString(rst[1]);
+                                             "Possible address are :\n" + ToIPString(ipRange[0]) + " - " + ToIPString(ipRange[1]);
                     }
                     break;
                 case DeviceInfoState.Success:
@@ -796,7 +796,7 @@ namespace evraRex
 
                 Mouse.OverrideCursor = Cursors.Wait;
 
-                if (deviceInfo.NIC_IPConfiguration)
+                if (deviceInfo.NIC_EnableDHCP)
                 {
                     if (deviceInfo.State != DeviceInfoState.Success)
                     {
@@ -858,8 +858,8 @@ namespace evraRex
             try
             {
                 IPAddress nicIp;
-                string arpDeleteName = "-d * " + (IPAddress.TryParse(nicIpAddress, out nicIp) ? nicIp.ToString() : "");
-                ProcessStartInfo startInfo = new ProcessStartInfo("arp", arpDeleteName)
+                string arpArguments = "-d * " + (IPAddress.TryParse(nicIpAddress, out nicIp) ? nicIp.ToString() : "");
+                ProcessStartInfo startInfo = new ProcessStartInfo("arp", arpArguments)
                 {
                     RedirectStandardOutput = true,
                     UseShellExecute = false,
@@ -952,10 +952,10 @@ namespace evraRex
             //ip 범위의 마지막에 있다면, 앞으로 오는 디바이스가 없으므로 에러방지
 
             if (ToIPString(ipRange[1]) == deviceInfo.NIC_IPAddress)
-                ipRange[1] -= (uint)1;
+                ipRange[1] -= 1;
 
             if (ToIPString(ipRange[1]) == ip)
-                ipRange[1] -= (uint)1;
+                ipRange[1] -= 1;
 
             for (var i = 0U; i < range; i++)
             {
@@ -998,17 +998,17 @@ namespace evraRex
         /// </summary>
         private void NetworkAdapterReConnect()
         {
-            string nicDescription = "";
+            string nicName = "";
             if (treeListView.SelectedIndex < 0)
                 return;
             DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
-                nicDescription = deviceInfo.Name;
+                nicName = deviceInfo.Name;
             }
             else
             {
-                nicDescription = deviceInfo.Device_ParentName;
+                nicName = deviceInfo.Device_ParentName;
             }
             try
             {
@@ -1016,7 +1016,7 @@ namespace evraRex
                 foreach (ManagementObject adapter in searcher.Get())
                 {
                     //disable adaptor
-                    if (adapter["NetConnectionID"] != null && adapter["NetConnectionID"].ToString() == nicDescription)
+                    if (adapter["NetConnectionID"] != null && adapter["NetConnectionID"].ToString() == nicName)
                     {
                         if ((bool)adapter["NetEnabled"])
                         {
@@ -1042,21 +1042,21 @@ namespace evraRex
         /// </summary>
         private void VerificationAddress(DeviceInfo deviceInfo, string ip, string subnet)
         {
-            bool IsValidIP = true;
+            bool isNewAddress = true;
             if (IsValidIPAddress(ip))
             {
                 if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
                 {
                     if (deviceInfo.NIC_IPAddress == ip)
-                        IsValidIP = false;
+                        isNewAddress = false;
                 }
                 else
                 {
                     if (deviceInfo.Device_Info.IPAddress == ip)
-                        IsValidIP = false;
+                        isNewAddress = false;
                 }
 
-                if (IsValidIP && IsIPInUse(ip))
+                if (isNewAddress && IsIPInUse(ip))
                 {
                     throw new Exception("The IP address is already in use. Please check the IP address.");
                 }
@@ -1076,9 +1076,9 @@ namespace evraRex
                 uint nicIpValue = IpStrToInt(deviceInfo.NIC_IPAddress);
                 uint nicSubValue = IpStrToInt(deviceInfo.NIC_SubnetMask);
 
-                uint ipCheck = (ipValue & subValue);
-                uint camCheck = (nicIpValue & nicSubValue);
-                if (ipCheck != camCheck)
+                uint network = (ipValue & subValue);
+                uint nicNetwork = (nicIpValue & nicSubValue);
+                if (network != nicNetwork)
                 {
                     throw new Exception("The subnet mask is invalid. Please check the subnet mask.");
                 }
@@ -1137,7 +1137,7 @@ namespace evraRex
         }
 
         /// <summary>
-        /// DHCP locks all octet boxes and clears them through SetDHCPAddress. rb_LLA has no Checked
+        /// DHCP locks all octet boxes and clears them through SetDefaultAddress. rb_LLA has no Checked
         /// handler, so choosing LLA leaves the boxes as they were.
         /// </summary>
         private void rb_DHCP_Checked(object sender, RoutedEventArgs e)
@@ -1158,7 +1158,7 @@ namespace evraRex
             lbl_ip.IsEnabled = false;
             lbl_subnet.IsEnabled = false;
             lbl_gateway.IsEnabled = false;
-            SetDHCPAddress();
+            SetDefaultAddress();
         }
         /// <summary>
         /// Persistent unlocks address and mask; the gateway stays locked and is written as 0.0.0.0.
@@ -1180,7 +1180,7 @@ namespace evraRex
             octet_gateway1.IsEnabled = false;
             octet_gateway2.IsEnabled = false;
             octet_gateway3.IsEnabled = false;
-            SetDHCPAddress();
+            SetDefaultAddress();
         }
         private void enableControlOctet()
         {
@@ -1200,9 +1200,9 @@ namespace evraRex
             octet_gateway2.IsEnabled = false;
             octet_gateway3.IsEnabled = false;
         }
-        private void SetDHCPAddress()
+        private void SetDefaultAddress()
         {
-            string[] devideIPAddress = new string[4];
+            string[] deviceIPAddress = new string[4];
             string[] deviceSubnetMask = new string[4];
             string[] deviceDefaultGateway = new string[4];
             if (treeListView.SelectedIndex < 0)
@@ -1210,7 +1210,7 @@ namespace evraRex
             DeviceInfo deviceInfo = deviceInfoList.Values[treeListView.SelectedIndex];
             if (deviceInfo.State == DeviceInfoState.NetworkAdaptor)
             {
-                devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                 deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                 deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
             }
@@ -1218,22 +1218,22 @@ namespace evraRex
             {
                 if (rb_DHCP.IsChecked == true)
                 {
-                    devideIPAddress[0] = ""; devideIPAddress[1] = ""; devideIPAddress[2] = ""; devideIPAddress[3] = "";
+                    deviceIPAddress[0] = ""; deviceIPAddress[1] = ""; deviceIPAddress[2] = ""; deviceIPAddress[3] = "";
                     deviceSubnetMask[0] = ""; deviceSubnetMask[1] = ""; deviceSubnetMask[2] = ""; deviceSubnetMask[3] = "";
                     deviceDefaultGateway[0] = ""; deviceDefaultGateway[1] = ""; deviceDefaultGateway[2] = ""; deviceDefaultGateway[3] = "";
                 }
                 else if (rb_Persistent.IsChecked == true)
                 {
-                    devideIPAddress = deviceInfo.NIC_IPAddress.Split('.');
-                    devideIPAddress[3] = "";
+                    deviceIPAddress = deviceInfo.NIC_IPAddress.Split('.');
+                    deviceIPAddress[3] = "";
                     deviceSubnetMask = deviceInfo.NIC_SubnetMask.Split('.');
                     deviceDefaultGateway = ("0.0.0.0").Split('.');
                 }
             }
-            octet_ip0.Text = devideIPAddress[0];
-            octet_ip1.Text = devideIPAddress[1];
-            octet_ip2.Text = devideIPAddress[2];
-            octet_ip3.Text = devideIPAddress[3];
+            octet_ip0.Text = deviceIPAddress[0];
+            octet_ip1.Text = deviceIPAddress[1];
+            octet_ip2.Text = deviceIPAddress[2];
+            octet_ip3.Text = deviceIPAddress[3];
             octet_subnet0.Text = deviceSubnetMask[0];
             octet_subnet1.Text = deviceSubnetMask[1];
             octet_subnet2.Text = deviceSubnetMask[2];

@@ -36,12 +36,12 @@ namespace velvaLix
         /// <summary>
         /// Constructor
         /// </summary>
-        /// <param name="lDevice">PvDevice</param>
-        /// <param name="lStream">PvStream</param>
-        public CamPort(PvDotNet.PvDevice lDevice, PvDotNet.PvStream lStream)
+        /// <param name="device">PvDevice</param>
+        /// <param name="stream">PvStream</param>
+        public CamPort(PvDotNet.PvDevice device, PvDotNet.PvStream stream)
         {
-            Device = lDevice;
-            Stream = lStream;
+            Device = device;
+            Stream = stream;
         }
 
         /// <summary>

@@ -61,7 +61,7 @@ namespace velvaLix
         private PvPipeline _pipeline;
         private PvDisplayThread _displayThread;
         private PvBuffer _cvtBuffer;
-        private PvBufferConverter _lConverter;
+        private PvBufferConverter _converter;
         private uint _nNumBuffers = 4;
         private uint _nBufferSize;
 
@@ -924,7 +924,7 @@ namespace velvaLix
                         // Mono formats of any bit depth are converted into an 8-bit single-channel
                         // buffer. Colour, Bayer and YUV formats are converted into BGR8.
                         _cvtBuffer.Image.Alloc((uint)_width, (uint)_height, PvPixelType.Mono8);
-                        _lConverter = new PvBufferConverter();
+                        _converter = new PvBufferConverter();
                     }
                     break;
                 case "YUV422Packed":
@@ -954,8 +954,8 @@ namespace velvaLix
                     {
                         _cvtBuffer = new PvBuffer();
                         _cvtBuffer.Image.Alloc((uint)_width, (uint)_height, PvPixelType.BGR8);
-                        _lConverter = new PvBufferConverter();
-                        _lConverter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
+                        _converter = new PvBufferConverter();
+                        _converter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
                     }
                     break;
                 default:
@@ -1412,10 +1412,10 @@ namespace velvaLix
                         _cvtBuffer = null;
                     }
 
-                    if (_lConverter != null)
+                    if (_converter != null)
                     {
-                        _lConverter.Dispose();
-                        _lConverter = null;
+                        _converter.Dispose();
+                        _converter = null;
                     }
                 }
                 catch (Exception)
@@ -1500,9 +1500,9 @@ namespace velvaLix
                         {
                             // After GrabStop has freed the converter, the bitmap stays null and a
                             // null entry is still queued.
-                            if (_lConverter != null)
+                            if (_converter != null)
                             {
-                                _lConverter.Convert(aBuffer, _cvtBuffer);
+                                _converter.Convert(aBuffer, _cvtBuffer);
                                 bitmap = SolmetorUtil.CreateBitmap((IntPtr)_cvtBuffer.DataPointer, _width, _height, 1, _width);
                             }
                         }
@@ -1531,9 +1531,9 @@ namespace velvaLix
                     {
                         lock (_converterLock)
                         {
-                            if (_lConverter != null)
+                            if (_converter != null)
                             {
-                                _lConverter.Convert(aBuffer, _cvtBuffer);
+                                _converter.Convert(aBuffer, _cvtBuffer);
                                 bitmap = SolmetorUtil.CreateBitmap((IntPtr)_cvtBuffer.DataPointer, _width, _height, 3, _width * 3);
                             }
                         }
@@ -1545,12 +1545,12 @@ namespace velvaLix
                     {
                         lock (_converterLock)
                         {
-                            if (_lConverter != null)
+                            if (_converter != null)
                             {
                                 // The BayerFilter is set again on every frame, so a change to
                                 // BayerInterpolation during a grab takes effect on these formats.
-                                _lConverter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
-                                _lConverter.Convert(aBuffer, _cvtBuffer);
+                                _converter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
+                                _converter.Convert(aBuffer, _cvtBuffer);
                                 bitmap = SolmetorUtil.CreateBitmap((IntPtr)_cvtBuffer.DataPointer, _width, _height, 3, _width * 3);
                             }
                         }

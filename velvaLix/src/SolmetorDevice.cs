@@ -67,7 +67,7 @@ namespace velvaLix
 
         private const string AcquisitionStart = "AcquisitionStart";
         private const string AcquisitionStop = "AcquisitionStop";
-        private bool isGrabed;
+        private bool _isGrabbing;
         private AutoResetEvent _newImageEvent;
 
         private readonly object _queueLock = new object();
@@ -1006,7 +1006,7 @@ namespace velvaLix
             catch (Exception) { }
         }
 
-        private void StopAcquisitionManagerSafely()
+        private void StopAcquisitionSafely()
         {
             try
             {
@@ -1141,9 +1141,9 @@ namespace velvaLix
             ConfigurePipelineBuffers();
             ResetStreamAndDisplay();
 
-            // isGrabed is set before streaming starts, so the first frame from the display thread
+            // _isGrabbing is set before streaming starts, so the first frame from the display thread
             // is not dropped by the check in OnBufferRetrieved.
-            isGrabed = true;
+            _isGrabbing = true;
             StartGrab();
         }
 
@@ -1152,9 +1152,9 @@ namespace velvaLix
         /// </summary>
         public void GrabStop()
         {
-            // isGrabed is cleared first, so frames still delivered while streaming stops are
+            // _isGrabbing is cleared first, so frames still delivered while streaming stops are
             // ignored.
-            isGrabed = false;
+            _isGrabbing = false;
 
             StopGrabSafely();
             DisposePvBuffer();
@@ -1243,7 +1243,7 @@ namespace velvaLix
                 ConfigureSingleFrameMode();
 
                 // This path pulls one buffer straight from the pipeline without the display
-                // thread. isGrabed stays unchanged, so OnBufferRetrieved does not also queue the
+                // thread. _isGrabbing stays unchanged, so OnBufferRetrieved does not also queue the
                 // frame.
                 ExecutePipelineSingleGrab(timeout, ref singleBuffer);
 
@@ -1267,7 +1267,7 @@ namespace velvaLix
             finally
             {
                 StopPipelineSafely();
-                StopAcquisitionManagerSafely();
+                StopAcquisitionSafely();
                 DisposePvBuffer();
                 RestoreContinuousMode();
             }
@@ -2047,7 +2047,7 @@ namespace velvaLix
         {
             try
             {
-                if (!isGrabed)
+                if (!_isGrabbing)
                     return;
 
                 bool isA040M30 = IsBuA040M30();

@@ -48,10 +48,10 @@ namespace velvaLix
         {
             const string VelvaLixRoot = "CVSCAM_ROOT";
 
-            var d = System.Environment.GetEnvironmentVariable(VelvaLixRoot);
+            var rootPath = System.Environment.GetEnvironmentVariable(VelvaLixRoot);
 
-            if (!string.IsNullOrEmpty(d))
-                SetDllDirectory(Path.Combine(d, "Binaries"));
+            if (!string.IsNullOrEmpty(rootPath))
+                SetDllDirectory(Path.Combine(rootPath, "Binaries"));
 
             s_deviceInfo = new List<object>();
             s_list_camera_info = new List<ICameraInfo>();
@@ -250,9 +250,9 @@ namespace velvaLix
         /// Check the camera interface type.
         /// </summary>
         /// <param name="deviceInfo">GEV or U3V device</param>
-        /// <param name="camerainfo">camera information</param>
+        /// <param name="cameraInfo">camera information</param>
         /// <returns></returns>
-        private static void CheckCameraInterface(PvDeviceInfo deviceInfo, CameraInfo camerainfo)
+        private static void CheckCameraInterface(PvDeviceInfo deviceInfo, CameraInfo cameraInfo)
         {
             // Types other than GigE and USB3 leave CamInterface at its default and MacAddress and
             // IpAddress null.
@@ -260,16 +260,16 @@ namespace velvaLix
             {
                 case PvDeviceInfoType.GigEVision:
                     {
-                        camerainfo.CamInterface = CameraInterface.GigE;
+                        cameraInfo.CamInterface = CameraInterface.GigE;
 
                         var deviceInfoGEV = deviceInfo as PvDeviceInfoGEV;
-                        camerainfo.MacAddress = deviceInfoGEV.MACAddress;
-                        camerainfo.IpAddress = deviceInfoGEV.IPAddress;
+                        cameraInfo.MacAddress = deviceInfoGEV.MACAddress;
+                        cameraInfo.IpAddress = deviceInfoGEV.IPAddress;
                         break;
                     }
                 case PvDeviceInfoType.USB3Vision:
                     {
-                        camerainfo.CamInterface = CameraInterface.U3V;
+                        cameraInfo.CamInterface = CameraInterface.U3V;
                         break;
                     }
             }
@@ -416,7 +416,7 @@ namespace velvaLix
             // Reassigning the camera's own current address skips the clash check.
             if (camInfo.IpAddress != ipAddress)
             {
-                var IpAddresses = new List<string>();
+                var ipAddresses = new List<string>();
 
                 // The clash check sees only GigE cameras from the last discovery and compares
                 // address strings exactly.
@@ -425,13 +425,13 @@ namespace velvaLix
                     if (deviceInfo.Type == PvDeviceInfoType.GigEVision)
                     {
                         var deviceInfoGEV = deviceInfo as PvDeviceInfoGEV;
-                        IpAddresses.Add(deviceInfoGEV.IPAddress);
+                        ipAddresses.Add(deviceInfoGEV.IPAddress);
                     }
                 }
 
-                IpAddresses.Sort();
+                ipAddresses.Sort();
 
-                var hashSet = new HashSet<string>(IpAddresses);
+                var hashSet = new HashSet<string>(ipAddresses);
 
                 // HashSet.Add returns false when the address is already present, which signals the
                 // clash.
@@ -483,20 +483,20 @@ namespace velvaLix
 
             if (camInfo.IpAddress != ipAddress)
             {
-                var IpAddresses = new List<string>();
+                var ipAddresses = new List<string>();
 
                 foreach (var deviceInfo in s_deviceInfo.Cast<PvDeviceInfo>())
                 {
                     if (deviceInfo.Type == PvDeviceInfoType.GigEVision)
                     {
                         var deviceInfoGEV = deviceInfo as PvDeviceInfoGEV;
-                        IpAddresses.Add(deviceInfoGEV.IPAddress);
+                        ipAddresses.Add(deviceInfoGEV.IPAddress);
                     }
                 }
 
-                IpAddresses.Sort();
+                ipAddresses.Sort();
 
-                var hashSet = new HashSet<string>(IpAddresses);
+                var hashSet = new HashSet<string>(ipAddresses);
 
                 if (!hashSet.Add(ipAddress))
                     throw new InvalidOperationException(string.Format("The IP address ( {0} ) is already in use. Please check the IP address.", ipAddress));

@@ -557,10 +557,10 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 4) inBuffer에 원본 이미지를 Attach하여 PvBuffer 초기화
                 // ---------------------------------------------------------
-                fixed (byte* fairPtr = rawImage.RawImageData)
+                fixed (byte* srcPtr = rawImage.RawImageData)
                 {
                     inBuffer.Image.Attach(
-                        fairPtr,
+                        srcPtr,
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
@@ -727,10 +727,10 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 4) inBuffer에 원본 이미지를 Attach하여 PvBuffer 초기화
                 // ---------------------------------------------------------
-                fixed (byte* fairPtr = rawImage.RawImageData)
+                fixed (byte* srcPtr = rawImage.RawImageData)
                 {
                     inBuffer.Image.Attach(
-                        fairPtr,
+                        srcPtr,
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
@@ -902,10 +902,10 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 4) inBuffer에 원본 이미지를 Attach하여 PvBuffer 초기화
                 // ---------------------------------------------------------
-                fixed (byte* fairPtr = rawImage.RawImageData)
+                fixed (byte* srcPtr = rawImage.RawImageData)
                 {
                     inBuffer.Image.Attach(
-                        fairPtr,
+                        srcPtr,
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
@@ -1074,10 +1074,10 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 4) inBuffer에 원본 이미지를 Attach하여 PvBuffer 초기화
                 // ---------------------------------------------------------
-                fixed (byte* fairPtr = rawImage.RawImageData)
+                fixed (byte* srcPtr = rawImage.RawImageData)
                 {
                     inBuffer.Image.Attach(
-                        fairPtr,
+                        srcPtr,
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         expectedPixelType);
@@ -1318,12 +1318,12 @@ namespace velvaLix
                 // 4) 변환된 이미지(Buffer) → RawImage로 저장
                 //    PvBuffer에서 데이터를 빼내어 새 배열에 기록
                 int dataSize = (int)outputBuffer.Image.ImageSize;
-                byte[] bgrData = new byte[dataSize];
+                byte[] rgbData = new byte[dataSize];
 
                 // PvBuffer → Managed 배열 복사
                 System.Runtime.InteropServices.Marshal.Copy(
                     (IntPtr)outputBuffer.Image.DataPointer,
-                    bgrData,
+                    rgbData,
                     0,
                     dataSize
                 );
@@ -1334,7 +1334,7 @@ namespace velvaLix
 
                 // 변환된 데이터를 RawImage 객체로 생성
                 return new RawImage(
-                    RawImageData: bgrData,          // 변환된 배열
+                    RawImageData: rgbData,          // 변환된 배열
                     Width: rawImage.Width,       // 폭/높이는 그대로
                     Height: rawImage.Height,     // 높이도 그대로
                     Channels: outputChannels,    // 출력 채널 수
@@ -1397,10 +1397,10 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 4) inBuffer에 원본 이미지를 Attach하여 PvBuffer 초기화
                 // ---------------------------------------------------------
-                fixed (byte* fairPtr = rawImage.RawImageData)
+                fixed (byte* srcPtr = rawImage.RawImageData)
                 {
                     inBuffer.Image.Attach(
-                        fairPtr,
+                        srcPtr,
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         PvPixelType.PvPixelYUV422Packed);
@@ -1487,10 +1487,10 @@ namespace velvaLix
                 // ---------------------------------------------------------
                 // 4) inBuffer에 원본 이미지를 Attach하여 PvBuffer 초기화
                 // ---------------------------------------------------------
-                fixed (byte* fairPtr = rawImage.RawImageData)
+                fixed (byte* srcPtr = rawImage.RawImageData)
                 {
                     inBuffer.Image.Attach(
-                        fairPtr,
+                        srcPtr,
                         (UInt32)rawImage.Width,
                         (UInt32)rawImage.Height,
                         PvPixelType.PvPixelYUV422Packed);

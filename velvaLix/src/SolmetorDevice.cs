@@ -582,7 +582,7 @@ namespace velvaLix
         {
             // The name is looked up first on the device and then on the stream, and the node is
             // looked up first in Parameters and then in StreamParameters.
-            var deviceParameter = _device.Parameters.GetInteger(aParameter.Name) ?? (PvGenInteger)_stream.Parameters.GetInteger(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetInteger(aParameter.Name) ?? _stream.Parameters.GetInteger(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -608,7 +608,7 @@ namespace velvaLix
 
         private void UpdateEnumParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetEnum(aParameter.Name) ?? (PvGenEnum)_stream.Parameters.GetEnum(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetEnum(aParameter.Name) ?? _stream.Parameters.GetEnum(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -637,7 +637,7 @@ namespace velvaLix
 
         private void UpdateBooleanParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetBoolean(aParameter.Name) ?? (PvGenBoolean)_stream.Parameters.GetBoolean(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetBoolean(aParameter.Name) ?? _stream.Parameters.GetBoolean(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -654,7 +654,7 @@ namespace velvaLix
 
         private void UpdateCommandParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetCommand(aParameter.Name) ?? (PvGenCommand)_stream.Parameters.GetCommand(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetCommand(aParameter.Name) ?? _stream.Parameters.GetCommand(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -671,7 +671,7 @@ namespace velvaLix
 
         private void UpdateFloatParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetFloat(aParameter.Name) ?? (PvGenFloat)_stream.Parameters.GetFloat(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetFloat(aParameter.Name) ?? _stream.Parameters.GetFloat(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;

@@ -773,7 +773,7 @@ namespace velvaLix
 
         public IParam GetRootParam()
         {
-            return GetRootParam(this as IParam);
+            return GetRootParam(this);
         }
 
         public void BindingPort(ISolmetorPort Port, string PortName)

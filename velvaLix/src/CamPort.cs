@@ -470,11 +470,9 @@ namespace velvaLix
         /// </returns>
         public void SetValue(CommParamInfo Info, object WriteValue)
         {
-            var paramInfo = Info;
-
             try
             {
-                switch (paramInfo.Type)
+                switch (Info.Type)
                 {
                     case ParamType.Integer:
                         {
@@ -486,7 +484,7 @@ namespace velvaLix
                             if (readValue == null || readValue.Equals(WriteValue))
                                 return;
 
-                            SetIntegerValue(paramInfo, WriteValue);
+                            SetIntegerValue(Info, WriteValue);
                             break;
                         }
 
@@ -498,7 +496,7 @@ namespace velvaLix
                             if (readValue == null || readValue.Equals(WriteValue))
                                 return;
 
-                            SetFloatValue(paramInfo, WriteValue);
+                            SetFloatValue(Info, WriteValue);
                             break;
                         }
 
@@ -508,7 +506,7 @@ namespace velvaLix
                             if (readValue == null || readValue.Equals(WriteValue))
                                 return;
 
-                            SetStringValue(paramInfo, WriteValue);
+                            SetStringValue(Info, WriteValue);
                             break;
                         }
 
@@ -518,7 +516,7 @@ namespace velvaLix
                             if (readValue == null || readValue.Equals(WriteValue))
                                 return;
 
-                            SetEnumValue(paramInfo, WriteValue);
+                            SetEnumValue(Info, WriteValue);
                             break;
                         }
 
@@ -528,14 +526,14 @@ namespace velvaLix
                             if (readValue == null || readValue.Equals(WriteValue))
                                 return;
 
-                            SetBooleanValue(paramInfo, WriteValue);
+                            SetBooleanValue(Info, WriteValue);
                             break;
                         }
 
                     case ParamType.Command:
                         {
                             // Commands run on every call, without a read.
-                            ExecuteCommand(paramInfo);
+                            ExecuteCommand(Info);
                             break;
                         }
                 }
@@ -543,7 +541,7 @@ namespace velvaLix
             catch (PvException e)
             {
                 // Reporting works the same as in GetValue, and the caller gets no exception.
-                var errorMessage = string.Format("({0}) {1}", paramInfo.Name, e.Message);
+                var errorMessage = string.Format("({0}) {1}", Info.Name, e.Message);
                 PortErrorEvent?.Invoke(this, new PortEventArgs(PortEventType.Error, errorMessage));
                 return;
             }

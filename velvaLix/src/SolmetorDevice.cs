@@ -218,13 +218,8 @@ namespace velvaLix
 
                     Thread.Sleep(1000);
 
-                    var sw = Stopwatch.StartNew();
-                    sw.Start();
-
                     // For Reset time.
                     RetryUntilTimeout(() => { CreateAndConnectDevice(deviceInfo); }, 5000, 100);
-
-                    sw.Stop();
                 }
             }
         }
@@ -905,10 +900,9 @@ namespace velvaLix
 
         private void SetPvBufferInfo(string pixelFormat)
         {
-            var receiveImageType = ReceiveImageType;
             // The converter and conversion buffer exist only in Bitmap mode. RawImage mode never
             // allocates them.
-            if (!receiveImageType.Equals(ReceiveImageType.Bitmap))
+            if (!ReceiveImageType.Equals(ReceiveImageType.Bitmap))
                 throw new InvalidOperationException("ReceiveImageType must be Bitmap.");
 
             switch (pixelFormat)

@@ -61,13 +61,13 @@ namespace velvaLix
         private PvPipeline _pipeline;
         private PvDisplayThread _displayThread;
         private PvBuffer _cvtBuffer;
-        private PvBufferConverter _lConverter;
+        private PvBufferConverter _converter;
         private uint _nNumBuffers = 4;
         private uint _nBufferSize;
 
         private const string AcquisitionStart = "AcquisitionStart";
         private const string AcquisitionStop = "AcquisitionStop";
-        private bool isGrabed;
+        private bool _isGrabbing;
         private AutoResetEvent _newImageEvent;
 
         private readonly object _queueLock = new object();
@@ -218,13 +218,8 @@ namespace velvaLix
 
                     Thread.Sleep(1000);
 
-                    var sw = Stopwatch.StartNew();
-                    sw.Start();
-
                     // For Reset time.
                     RetryUntilTimeout(() => { CreateAndConnectDevice(deviceInfo); }, 5000, 100);
-
-                    sw.Stop();
                 }
             }
         }
@@ -582,7 +577,7 @@ namespace velvaLix
         {
             // The name is looked up first on the device and then on the stream, and the node is
             // looked up first in Parameters and then in StreamParameters.
-            var deviceParameter = _device.Parameters.GetInteger(aParameter.Name) ?? (PvGenInteger)_stream.Parameters.GetInteger(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetInteger(aParameter.Name) ?? _stream.Parameters.GetInteger(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -608,7 +603,7 @@ namespace velvaLix
 
         private void UpdateEnumParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetEnum(aParameter.Name) ?? (PvGenEnum)_stream.Parameters.GetEnum(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetEnum(aParameter.Name) ?? _stream.Parameters.GetEnum(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -637,7 +632,7 @@ namespace velvaLix
 
         private void UpdateBooleanParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetBoolean(aParameter.Name) ?? (PvGenBoolean)_stream.Parameters.GetBoolean(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetBoolean(aParameter.Name) ?? _stream.Parameters.GetBoolean(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -654,7 +649,7 @@ namespace velvaLix
 
         private void UpdateCommandParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetCommand(aParameter.Name) ?? (PvGenCommand)_stream.Parameters.GetCommand(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetCommand(aParameter.Name) ?? _stream.Parameters.GetCommand(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -671,7 +666,7 @@ namespace velvaLix
 
         private void UpdateFloatParam(PvGenParameter aParameter)
         {
-            var deviceParameter = _device.Parameters.GetFloat(aParameter.Name) ?? (PvGenFloat)_stream.Parameters.GetFloat(aParameter.Name);
+            var deviceParameter = _device.Parameters.GetFloat(aParameter.Name) ?? _stream.Parameters.GetFloat(aParameter.Name);
             var deviceChild = (_parameters.GetParamNode(aParameter.Name) ?? _streamParameters.GetParamNode(aParameter.Name)) as SolmetorParam;
             if (deviceChild is null)
                 return;
@@ -905,10 +900,9 @@ namespace velvaLix
 
         private void SetPvBufferInfo(string pixelFormat)
         {
-            var receiveImageType = ReceiveImageType;
             // The converter and conversion buffer exist only in Bitmap mode. RawImage mode never
             // allocates them.
-            if (!receiveImageType.Equals(ReceiveImageType.Bitmap))
+            if (!ReceiveImageType.Equals(ReceiveImageType.Bitmap))
                 throw new InvalidOperationException("ReceiveImageType must be Bitmap.");
 
             switch (pixelFormat)
@@ -924,7 +918,7 @@ namespace velvaLix
                         // Mono formats of any bit depth are converted into an 8-bit single-channel
                         // buffer. Colour, Bayer and YUV formats are converted into BGR8.
                         _cvtBuffer.Image.Alloc((uint)_width, (uint)_height, PvPixelType.Mono8);
-                        _lConverter = new PvBufferConverter();
+                        _converter = new PvBufferConverter();
                     }
                     break;
                 case "YUV422Packed":
@@ -954,8 +948,8 @@ namespace velvaLix
                     {
                         _cvtBuffer = new PvBuffer();
                         _cvtBuffer.Image.Alloc((uint)_width, (uint)_height, PvPixelType.BGR8);
-                        _lConverter = new PvBufferConverter();
-                        _lConverter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
+                        _converter = new PvBufferConverter();
+                        _converter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
                     }
                     break;
                 default:
@@ -1006,7 +1000,7 @@ namespace velvaLix
             catch (Exception) { }
         }
 
-        private void StopAcquisitionManagerSafely()
+        private void StopAcquisitionSafely()
         {
             try
             {
@@ -1141,9 +1135,9 @@ namespace velvaLix
             ConfigurePipelineBuffers();
             ResetStreamAndDisplay();
 
-            // isGrabed is set before streaming starts, so the first frame from the display thread
+            // _isGrabbing is set before streaming starts, so the first frame from the display thread
             // is not dropped by the check in OnBufferRetrieved.
-            isGrabed = true;
+            _isGrabbing = true;
             StartGrab();
         }
 
@@ -1152,9 +1146,9 @@ namespace velvaLix
         /// </summary>
         public void GrabStop()
         {
-            // isGrabed is cleared first, so frames still delivered while streaming stops are
+            // _isGrabbing is cleared first, so frames still delivered while streaming stops are
             // ignored.
-            isGrabed = false;
+            _isGrabbing = false;
 
             StopGrabSafely();
             DisposePvBuffer();
@@ -1243,7 +1237,7 @@ namespace velvaLix
                 ConfigureSingleFrameMode();
 
                 // This path pulls one buffer straight from the pipeline without the display
-                // thread. isGrabed stays unchanged, so OnBufferRetrieved does not also queue the
+                // thread. _isGrabbing stays unchanged, so OnBufferRetrieved does not also queue the
                 // frame.
                 ExecutePipelineSingleGrab(timeout, ref singleBuffer);
 
@@ -1267,7 +1261,7 @@ namespace velvaLix
             finally
             {
                 StopPipelineSafely();
-                StopAcquisitionManagerSafely();
+                StopAcquisitionSafely();
                 DisposePvBuffer();
                 RestoreContinuousMode();
             }
@@ -1412,10 +1406,10 @@ namespace velvaLix
                         _cvtBuffer = null;
                     }
 
-                    if (_lConverter != null)
+                    if (_converter != null)
                     {
-                        _lConverter.Dispose();
-                        _lConverter = null;
+                        _converter.Dispose();
+                        _converter = null;
                     }
                 }
                 catch (Exception)
@@ -1500,9 +1494,9 @@ namespace velvaLix
                         {
                             // After GrabStop has freed the converter, the bitmap stays null and a
                             // null entry is still queued.
-                            if (_lConverter != null)
+                            if (_converter != null)
                             {
-                                _lConverter.Convert(aBuffer, _cvtBuffer);
+                                _converter.Convert(aBuffer, _cvtBuffer);
                                 bitmap = SolmetorUtil.CreateBitmap((IntPtr)_cvtBuffer.DataPointer, _width, _height, 1, _width);
                             }
                         }
@@ -1531,9 +1525,9 @@ namespace velvaLix
                     {
                         lock (_converterLock)
                         {
-                            if (_lConverter != null)
+                            if (_converter != null)
                             {
-                                _lConverter.Convert(aBuffer, _cvtBuffer);
+                                _converter.Convert(aBuffer, _cvtBuffer);
                                 bitmap = SolmetorUtil.CreateBitmap((IntPtr)_cvtBuffer.DataPointer, _width, _height, 3, _width * 3);
                             }
                         }
@@ -1545,12 +1539,12 @@ namespace velvaLix
                     {
                         lock (_converterLock)
                         {
-                            if (_lConverter != null)
+                            if (_converter != null)
                             {
                                 // The BayerFilter is set again on every frame, so a change to
                                 // BayerInterpolation during a grab takes effect on these formats.
-                                _lConverter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
-                                _lConverter.Convert(aBuffer, _cvtBuffer);
+                                _converter.BayerFilter = (PvBayerFilterType)BayerInterpolation;
+                                _converter.Convert(aBuffer, _cvtBuffer);
                                 bitmap = SolmetorUtil.CreateBitmap((IntPtr)_cvtBuffer.DataPointer, _width, _height, 3, _width * 3);
                             }
                         }
@@ -2047,7 +2041,7 @@ namespace velvaLix
         {
             try
             {
-                if (!isGrabed)
+                if (!_isGrabbing)
                     return;
 
                 bool isA040M30 = IsBuA040M30();

@@ -19,8 +19,9 @@ namespace UI.FeatureView.ViewModels
     using Visibilitys = velvaLix.Visibilitys;
     /// <summary>
     /// The panel's JSON import and export of the open device's stream parameters (the rest is in
-    /// the .2 file). The stream's parameter tree is written whole by JsonParser and read back onto
-    /// the live tree node for node, so a file from a camera with other stream parameters is refused.
+    /// StreamFeatureViewControlViewModel.cs). The stream's parameter tree is written whole by
+    /// JsonParser and read back onto the live tree node for node, so a file from a camera with
+    /// other stream parameters is refused.
     /// </summary>
     internal partial class StreamFeatureViewControlViewModel : BindableBase
     {

@@ -38,15 +38,15 @@ namespace UI.FeatureView.ViewModels
         private bool _searchBoxIsEnabled;
         private string _searchText;
         private velvaLix.Visibilitys _paramVisibility;
-        private PelreRex.Controls.ParameterModel _paramterModel;
+        private PelreRex.Controls.ParameterModel _parameterModel;
         /// <summary>
         /// The XAML binds to this exact property name, so renaming it breaks the grid binding
         /// without a compile error.
         /// </summary>
         public PelreRex.Controls.ParameterModel ParamterModel
         {
-            get => _paramterModel;
-            set => SetProperty(ref _paramterModel, value);
+            get => _parameterModel;
+            set => SetProperty(ref _parameterModel, value);
         }
 
         private velvaLix.SolmetorParam _selectedParam;

@@ -29,15 +29,15 @@ namespace UI.FeatureView.ViewModels
         private DeviceNode _deviceNode;
         private velvaLix.SolmetorDevice _solmetorDevice;
         private velvaLix.SolmetorParam _selectedParam;
-        private ParameterModel _paramterModel;
+        private ParameterModel _parameterModel;
         private DispatcherTimer _timerRefresh;
         #endregion
 
         #region Property Declaration
         public ParameterModel ParamterModel
         {
-            get => _paramterModel;
-            set => SetProperty(ref _paramterModel, value);
+            get => _parameterModel;
+            set => SetProperty(ref _parameterModel, value);
         }
 
         public velvaLix.SolmetorParam SelectedParam

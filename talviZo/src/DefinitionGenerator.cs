@@ -81,7 +81,7 @@ namespace talviZo
                 foreach (var deviceGroup in modelGroups)
                 {
                     OpenDevice(deviceGroup.First());
-                    var (categories, enums) = GetFeautreLists(_device.Parameters);
+                    var (categories, enums) = GetFeatureLists(_device.Parameters);
                     CloseDevice();
                     WriteToFileCpp((categories, enums), $"/*--- Features for : {deviceGroup.Key} ---*/", fileName, filePath);
                 }
@@ -139,7 +139,7 @@ namespace talviZo
                     foreach (var deviceGroup in modelGroups)
                     {
                         OpenDevice(deviceGroup.First());
-                        var (categories, enums) = GetFeautreLists(_device.Parameters);
+                        var (categories, enums) = GetFeatureLists(_device.Parameters);
                         CloseDevice();
                         WriteToFileCSharp((categories, enums), $"// --- Features for : {deviceGroup.Key} ---", fileName, filePath);
                     }
@@ -204,7 +204,7 @@ namespace talviZo
                     // Devices are opened one at a time, and each connection is closed before the
                     // next opens. Only one is ever held in _device.
                     OpenDevice(deviceInfo);
-                    allSetsForModel.Add(GetFeautreLists(_device.Parameters));
+                    allSetsForModel.Add(GetFeatureLists(_device.Parameters));
                     CloseDevice();
                 }
 
@@ -412,7 +412,7 @@ namespace talviZo
         /// Returns a category list with one entry per parameter category, plus enum blocks for
         /// writable enums. Unimplemented and null parameters are skipped.
         /// </summary>
-        private (List<CategoryData>categories, List<EnumEntryData> enums) GetFeautreLists(PvGenParameterArray lGenParameters)
+        private (List<CategoryData>categories, List<EnumEntryData> enums) GetFeatureLists(PvGenParameterArray lGenParameters)
         {
              List<CategoryData> categories = new List<CategoryData>();
              List<EnumEntryData> enumdatas = new List<EnumEntryData>();

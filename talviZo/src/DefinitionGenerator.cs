@@ -352,10 +352,10 @@ namespace talviZo
             var result = new List<CategoryData>();
             foreach (var categoryName in list1.Select(c => c.CategoryName).Intersect(list2.Select(c => c.CategoryName)).ToList())
             {
-                var lstCategory = list1.First(c => c.CategoryName == categoryName);
-                var lstCategory2 = list2.First(c => c.CategoryName == categoryName);
+                var category1 = list1.First(c => c.CategoryName == categoryName);
+                var category2 = list2.First(c => c.CategoryName == categoryName);
                 // Features are matched by FeatureName. The instances and order come from list1.
-                var commonFeatures = lstCategory.Features.Where(f1 => lstCategory2.Features.Any(f2 => f2.FeatureName == f1.FeatureName)).ToList();
+                var commonFeatures = category1.Features.Where(f1 => category2.Features.Any(f2 => f2.FeatureName == f1.FeatureName)).ToList();
                 if (commonFeatures.Any())
                 {
                     result.Add(new CategoryData { CategoryName = categoryName, Features = commonFeatures });
@@ -370,11 +370,11 @@ namespace talviZo
 
             foreach (var featureName in list1.Select(e => e.FeatureName).Intersect(list2.Select(e => e.FeatureName)).ToList())
             {
-                var lstEnum = list1.First(e => e.FeatureName == featureName);
-                var lstEnum2 = list2.First(e => e.FeatureName == featureName);
+                var enumData1 = list1.First(e => e.FeatureName == featureName);
+                var enumData2 = list2.First(e => e.FeatureName == featureName);
                 // Entries are matched by value string under the same enum display name. Categories
                 // or enums left with nothing in common are dropped.
-                var commonEnums = lstEnum.EnumList.Where(e1 => lstEnum2.EnumList.Any(e2 => e2.EnumName == e1.EnumName)).ToList();
+                var commonEnums = enumData1.EnumList.Where(e1 => enumData2.EnumList.Any(e2 => e2.EnumName == e1.EnumName)).ToList();
                 if (commonEnums.Any())
                 {
                     result.Add(new EnumEntryData { FeatureName = featureName, EnumList = commonEnums });
@@ -416,7 +416,7 @@ namespace talviZo
         {
              List<CategoryData> categories = new List<CategoryData>();
              List<EnumEntryData> enumdatas = new List<EnumEntryData>();
-             uint loop = 0;
+             uint paramIdx = 0;
             
             for (uint catIdx = 0; catIdx < lGenParameters.CategoryCount; catIdx++)
             {
@@ -431,12 +431,12 @@ namespace talviZo
                 // listing parameters grouped in category order. When a parameter's category does
                 // not contain the current category name, the loop breaks. The next category then
                 // resumes at that same parameter instead of starting again from zero.
-                while (loop < lGenParameters.Count)
+                while (paramIdx < lGenParameters.Count)
                 {
-                    PvGenParameter parameter = lGenParameters.Get(loop);
+                    PvGenParameter parameter = lGenParameters.Get(paramIdx);
                     if (parameter == null)
                     {
-                        loop += 1;
+                        paramIdx += 1;
                         continue;
                     }
                     // This is a substring test, so a category whose name is contained in another
@@ -447,7 +447,7 @@ namespace talviZo
                     }
                     if (!parameter.IsImplemented)
                     {
-                        loop += 1;
+                        paramIdx += 1;
                         continue;
                     }
                     string defineName = SanitizeForDefine(parameter.DisplayName);
@@ -463,7 +463,7 @@ namespace talviZo
                     {
                         if (!parameter.IsWritable)
                         {
-                            loop += 1;
+                            paramIdx += 1;
                             continue;
                         }
                         // The enum block is keyed by the display name, not by parameter.Name. Enum
@@ -487,7 +487,7 @@ namespace talviZo
                         }
                         enumdatas.Add(lEnumEntryData);
                     }
-                    loop += 1;
+                    paramIdx += 1;
                     continue;
                 }
                 categories.Add(lCategoryData);
@@ -500,36 +500,36 @@ namespace talviZo
         /// Appends one titled section. Categories or enums with no entries are skipped, and each
         /// heading appears only if it has at least one entry.
         /// </summary>
-        private void WriteToFileCpp((List<CategoryData> lstcategories, List<EnumEntryData> lstenumentries) lGenParameters, string Title, string fileName, System.String filePath)
+        private void WriteToFileCpp((List<CategoryData> lstcategories, List<EnumEntryData> lstenumentries) data, string Title, string fileName, System.String filePath)
         {
             string fullpath = Path.Combine(filePath, fileName);
             Directory.CreateDirectory(filePath);
             using (StreamWriter sw = new StreamWriter(fullpath, true, System.Text.Encoding.UTF8))
             {
                 sw.WriteLine(Title ?? "");
-                if (lGenParameters.lstcategories.Any(c => c.Features.Any()))
+                if (data.lstcategories.Any(c => c.Features.Any()))
                 {
                     sw.WriteLine("// Feature Definitions");
-                    foreach (var lFeatureIfnfo in lGenParameters.lstcategories)
+                    foreach (var category in data.lstcategories)
                     {
-                        if (lFeatureIfnfo.Features.Count == 0)
+                        if (category.Features.Count == 0)
                             continue;
-                        sw.WriteLine("// {0}", lFeatureIfnfo.CategoryName);
-                        foreach (FeatureInfo feature in lFeatureIfnfo.Features)
+                        sw.WriteLine("// {0}", category.CategoryName);
+                        foreach (FeatureInfo feature in category.Features)
                             sw.WriteLine(string.Format("#define {0}\t\t (char*)\"{1}\"\t\t //{2}", feature.FeatureDefine, feature.FeatureName, feature.FeatureType));
                     }
                     sw.WriteLine();
                 }
 
-                if (lGenParameters.lstenumentries.Any(e => e.EnumList.Any()))
+                if (data.lstenumentries.Any(e => e.EnumList.Any()))
                 {
                     sw.WriteLine("// Enum Definitions");
-                    foreach (var lEnumFeatureInfo in lGenParameters.lstenumentries)
+                    foreach (var enumData in data.lstenumentries)
                     {
-                        if (lEnumFeatureInfo.EnumList.Count == 0)
+                        if (enumData.EnumList.Count == 0)
                             continue;
-                        sw.WriteLine("// {0}", lEnumFeatureInfo.FeatureName);
-                        foreach (EnumEntryInfo enumEntry in lEnumFeatureInfo.EnumList)
+                        sw.WriteLine("// {0}", enumData.FeatureName);
+                        foreach (EnumEntryInfo enumEntry in enumData.EnumList)
                             sw.WriteLine("#define " + enumEntry.EnumDefine + "\t\t (char*)\"" + enumEntry.EnumName + "\"");
                     }
                     sw.WriteLine();
@@ -541,7 +541,7 @@ namespace talviZo
         /// Appends one titled section indented into the class body that GeneratorCSharp opens and
         /// closes.
         /// </summary>
-        private void WriteToFileCSharp((List<CategoryData> lstcategories, List<EnumEntryData> lstenumentries) lGenParameters, string Title, string fileName, System.String filePath)
+        private void WriteToFileCSharp((List<CategoryData> lstcategories, List<EnumEntryData> lstenumentries) data, string Title, string fileName, System.String filePath)
         {
             // File path will be created in the GeneratorCSharp method, no need to create Directory here
 
@@ -552,29 +552,29 @@ namespace talviZo
                 sw.WriteLine();
                 sw.WriteLine($"        {Title}");
                 
-                if (lGenParameters.lstcategories.Any(c => c.Features.Any()))
+                if (data.lstcategories.Any(c => c.Features.Any()))
                 {
                     sw.WriteLine();
                     sw.WriteLine("        // Feature Definitions");
-                    foreach (var lFeatureInfo in lGenParameters.lstcategories)
+                    foreach (var category in data.lstcategories)
                     {
-                        if (lFeatureInfo.Features.Count == 0)
+                        if (category.Features.Count == 0)
                             continue;
-                        sw.WriteLine($"        // {lFeatureInfo.CategoryName}");
-                        foreach (FeatureInfo feature in lFeatureInfo.Features)
+                        sw.WriteLine($"        // {category.CategoryName}");
+                        foreach (FeatureInfo feature in category.Features)
                             sw.WriteLine($"        public const string {feature.FeatureDefine} = \"{feature.FeatureName}\"; // {feature.FeatureType}");
                     }
                 }
-                if (lGenParameters.lstenumentries.Any(e => e.EnumList.Any()))
+                if (data.lstenumentries.Any(e => e.EnumList.Any()))
                 {
                     sw.WriteLine();
                     sw.WriteLine("        // Enum Definitions");
-                    foreach (var lEnumFeatureInfo in lGenParameters.lstenumentries)
+                    foreach (var enumData in data.lstenumentries)
                     {
-                        if (lEnumFeatureInfo.EnumList.Count == 0)
+                        if (enumData.EnumList.Count == 0)
                             continue;
-                        sw.WriteLine($"        // {lEnumFeatureInfo.FeatureName}");
-                        foreach (EnumEntryInfo enumEntry in lEnumFeatureInfo.EnumList)
+                        sw.WriteLine($"        // {enumData.FeatureName}");
+                        foreach (EnumEntryInfo enumEntry in enumData.EnumList)
                             sw.WriteLine($"        public const string {enumEntry.EnumDefine} = \"{enumEntry.EnumName}\";");
                     }
                 }

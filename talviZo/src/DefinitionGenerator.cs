@@ -170,8 +170,8 @@ namespace talviZo
                 sw.WriteLine("}");
             }
         }
-        private (Dictionary<string, List<(FeatureInfo, string)>> featuresByCategoryCombination, 
-                Dictionary<string, List<(EnumEntryInfo, string)>> enumsByFeatureCombination, 
+        private (Dictionary<string, List<(FeatureInfo, string)>> featuresByModelCombination, 
+                Dictionary<string, List<(EnumEntryInfo, string)>> enumsByModelCombination, 
                 List<string> modelNames) ProcessDeviceFeatures(List<IGrouping<string, PvDeviceInfo>> devicesByModel)
         {
             var modelFeatureSets = GetModelFeatureSets(devicesByModel);

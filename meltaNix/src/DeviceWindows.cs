@@ -147,8 +147,8 @@ namespace meltaNix
 			{
 				// The scale is relative to 96 DPI. At 144 DPI the factor is 1.5, so 657 becomes
 				// 985.
-				float dpiScaleX = graphics.DpiY / 96;
-				return (int)( defaultHeight * dpiScaleX );
+				float dpiScaleY = graphics.DpiY / 96;
+				return (int)( defaultHeight * dpiScaleY );
 			}
 		}
 
@@ -208,18 +208,18 @@ namespace meltaNix
 					//
 					// Get all the params we need to set
 					//
-					PvGenParameterArray lDeviceParams = _stream.Parameters;
+					PvGenParameterArray streamParams = _stream.Parameters;
 
-					lDeviceParams.SetIntegerValue("MaximumPendingResends", 128);
-					lDeviceParams.SetIntegerValue("MaximumResendRequestRetryByPacket", 3);
+					streamParams.SetIntegerValue("MaximumPendingResends", 128);
+					streamParams.SetIntegerValue("MaximumResendRequestRetryByPacket", 3);
 
 					//
 					// 15 packets per request *3 retries is well below the 256 pending
 					// maximum. Timeout must be large enough to wait for 15 packets plus
 					// network delay.
 					//
-					lDeviceParams.SetIntegerValue("MaximumResendGroupSize", 15);
-					lDeviceParams.SetIntegerValue("ResendRequestTimeout", 8000);
+					streamParams.SetIntegerValue("MaximumResendGroupSize", 15);
+					streamParams.SetIntegerValue("ResendRequestTimeout", 8000);
 
 					//
 					// Create the PvPipeline object
@@ -555,12 +555,12 @@ namespace meltaNix
 			_pipeline.BufferSize = lSize;
 			_pipeline.Reset();
 
-			PvGenParameterArray lDeviceParams = _stream.Parameters;
+			PvGenParameterArray streamParams = _stream.Parameters;
 
 			//
 			// We are sending images now - reset all packet stats...
 			//
-			lDeviceParams.GetCommand("Reset").Execute();
+			streamParams.GetCommand("Reset").Execute();
 
 			//
 			// Reset frame rates, counts etc
@@ -693,16 +693,16 @@ namespace meltaNix
 
 		private void StatusTimer_Tick(object sender, System.EventArgs e)
 		{
-			PvGenParameterArray lDeviceParams = _stream.Parameters;
+			PvGenParameterArray streamParams = _stream.Parameters;
 
 			//
 			// Get data from the stream - we may want to update our display...
 			//
-			var blocks = lDeviceParams.GetIntegerValue("BlockCount");
-			var fps = lDeviceParams.GetFloatValue("AcquisitionRate");
-			var bandwidth = lDeviceParams.GetFloatValue("Bandwidth");
-			var lErrors = lDeviceParams.GetIntegerValue("ErrorCount");
-			var lastError = lDeviceParams.GetEnumValueAsString("LastError");
+			var blocks = streamParams.GetIntegerValue("BlockCount");
+			var fps = streamParams.GetFloatValue("AcquisitionRate");
+			var bandwidth = streamParams.GetFloatValue("Bandwidth");
+			var lErrors = streamParams.GetIntegerValue("ErrorCount");
+			var lastError = streamParams.GetEnumValueAsString("LastError");
 
 			toolStripStatusLabelCount.Text = blocks.ToString();
 			toolStripStatusLabelFPS.Text = fps.ToString("F2");

@@ -49,12 +49,12 @@ namespace meltaNix
 
             // The splash does not close by itself because the first scan runs synchronously in the
             // constructor. Close then fades it out over one second.
-            SplashScreen ss = new SplashScreen("Image/evnedor_logo_v_n.png");
-            ss.Show(false);
+            SplashScreen splashScreen = new SplashScreen("Image/evnedor_logo_v_n.png");
+            splashScreen.Show(false);
 
             RefreshNode();
 
-            ss.Close(new TimeSpan(0, 0, 0, 1));
+            splashScreen.Close(new TimeSpan(0, 0, 0, 1));
         }
 
         //Loaded
@@ -249,10 +249,10 @@ namespace meltaNix
                     jumboBytes = JumboReader.GetJumboPacketBytesByInstanceId(node.Parent.ID);
                 }
 
-                DeviceWindows d = new DeviceWindows(node.DeviceInfo, _openStatusPairs, _setupData, jumboBytes);
+                DeviceWindows deviceWindow = new DeviceWindows(node.DeviceInfo, _openStatusPairs, _setupData, jumboBytes);
 
-                _deviceWindows.Add(d);
-                d.Show();
+                _deviceWindows.Add(deviceWindow);
+                deviceWindow.Show();
             }
             catch (Exception exc)
             {
@@ -312,10 +312,10 @@ namespace meltaNix
                     jumboBytes = JumboReader.GetJumboPacketBytesByInstanceId(node.Parent.ID);
                 }
 
-                DeviceWindows d = new DeviceWindows(node.DeviceInfo, _openStatusPairs, _setupData, jumboBytes);
+                DeviceWindows deviceWindow = new DeviceWindows(node.DeviceInfo, _openStatusPairs, _setupData, jumboBytes);
 
-                _deviceWindows.Add(d);
-                d.Show();
+                _deviceWindows.Add(deviceWindow);
+                deviceWindow.Show();
             }
             catch (PvException exc)
             {

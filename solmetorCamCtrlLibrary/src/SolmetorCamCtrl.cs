@@ -1183,9 +1183,7 @@ namespace solmetorCamCtrlLibrary
         public void ExportXML(int hDevice, string filename, SolmetorVisibility visibility)
         {
             ThrowIfDisposed();
-            // The literal 1 goes to the driver as the version, not a SolmetorXmlVersion member.
-            // Renumbering that enum does not change this overload.
-            int apiResult = ST_ExportXML(hDevice, filename, 1, (int)visibility);
+            int apiResult = ST_ExportXML(hDevice, filename, (int)SolmetorXmlVersion.Version_1_1, (int)visibility);
             if (apiResult != 0)
             {
                 throw new SolmetorNativeException(nameof(ST_ExportXML), apiResult);
@@ -1195,9 +1193,8 @@ namespace solmetorCamCtrlLibrary
         public void ExportXML(int hDevice, string filename)
         {
             ThrowIfDisposed();
-            // The literals 1 and 2 go to the driver as version and visibility. Renumbering the
-            // enums does not change them. The 2 matches the default ExportJson passes.
-            int apiResult = ST_ExportXML(hDevice, filename, 1, 2);
+            // Guru is the same default visibility ExportJson passes.
+            int apiResult = ST_ExportXML(hDevice, filename, (int)SolmetorXmlVersion.Version_1_1, (int)SolmetorVisibility.Guru);
             if (apiResult != 0)
             {
                 throw new SolmetorNativeException(nameof(ST_ExportXML), apiResult);
@@ -1229,9 +1226,8 @@ namespace solmetorCamCtrlLibrary
         public void ExportJson(int hDevice, string filename)
         {
             ThrowIfDisposed();
-            // The literal 2 goes to the driver as the visibility, the same value
-            // ExportXML(hDevice, filename) passes.
-            int apiResult = ST_ExportJson(hDevice, filename, 2);
+            // Guru is the same default visibility ExportXML(hDevice, filename) passes.
+            int apiResult = ST_ExportJson(hDevice, filename, (int)SolmetorVisibility.Guru);
             if (apiResult != 0)
             {
                 throw new SolmetorNativeException(nameof(ST_ExportJson), apiResult);

@@ -87,16 +87,16 @@ namespace PelreRex.Controls.ByteArrayEditor
                     if (sourceType.IsArray)
                     {
                         var elementType = sourceType.GetElementType();
-                        var dateTable = new DataTable();
-                        dateTable.Columns.Add("Value", elementType);
+                        var dataTable = new DataTable();
+                        dataTable.Columns.Add("Value", elementType);
 
                         foreach (var item in ArraySource as Array)
                         {
-                            dateTable.Rows.Add(new[] { item });
+                            dataTable.Rows.Add(new[] { item });
                         }
 
-                        dateTable.RowChanged += DataTableRowChanged;
-                        return dateTable;
+                        dataTable.RowChanged += DataTableRowChanged;
+                        return dataTable;
                     }
                 }
 

@@ -612,7 +612,7 @@ namespace PelreRex.Controls
         }
 
         // 편집 모드일 때 (파라미터가 선택된 상태)
-        private void KeyDownOnEditiongMode(TreeNode SelectedNode, KeyEventArgs e)
+        private void KeyDownOnEditingMode(TreeNode selectedNode, KeyEventArgs e)
         {
             // Tab and Return commit the edit and leave editing mode. Return stays on the row,
             // while Tab moves on and starts editing the next row.
@@ -623,7 +623,7 @@ namespace PelreRex.Controls
                 case Key.Tab:
                 case Key.Return:
                     var element = e.OriginalSource as UIElement;
-                    var param = SelectedNode.Tag as SolmetorParam;
+                    var param = selectedNode.Tag as SolmetorParam;
 
                     // enum 타입의 파라미터인 경우
                     if (element is ComboBoxItem)
@@ -661,11 +661,11 @@ namespace PelreRex.Controls
                 case Key.Up:
                 case Key.Right:
                 case Key.Down:
-                    var element2 = e.OriginalSource as UIElement;
+                    var originalSource = e.OriginalSource as UIElement;
                     // bool 타입의 파라미터인 경우
-                    if (element2 is CheckBox)
+                    if (originalSource is CheckBox)
                     {
-                        var boolparam = SelectedNode.Tag as IBooleanParam;
+                        var boolparam = selectedNode.Tag as IBooleanParam;
                         boolparam.BoolValue = !boolparam.BoolValue;
                     }
                     else
@@ -1072,7 +1072,7 @@ namespace PelreRex.Controls
                 return;
             }
 
-            KeyDownOnEditiongMode(_tree.SelectedNode, e);
+            KeyDownOnEditingMode(_tree.SelectedNode, e);
         }
         #endregion
         #region Error Description Changed 메서드

@@ -244,8 +244,8 @@ namespace UI.Core.CustomControls
                     canvas_controlOverlay.Children.Clear();
                     if (Value is IEnumerable<Control> controls)
                     {
-                        foreach (Control control1 in controls)
-                            canvas_controlOverlay.Children.Add(control1);
+                        foreach (Control control in controls)
+                            canvas_controlOverlay.Children.Add(control);
                     }
                     break;
                 case "LayoutTransformGroup":

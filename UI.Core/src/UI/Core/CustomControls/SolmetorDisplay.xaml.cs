@@ -134,8 +134,7 @@ namespace UI.Core.CustomControls
 
                 try
                 {
-                    string scale = string.Format($"Scale: x{zoomAndPanControl.ContentScale:F2}");
-                    DisplayScale = scale;
+                    DisplayScale = string.Format($"Scale: x{zoomAndPanControl.ContentScale:F2}");
 
 
                     TransformGroup transformGroup = canvas_display.LayoutTransform as TransformGroup;
@@ -148,8 +147,7 @@ namespace UI.Core.CustomControls
                             {
                                 // C# % keeps the sign, so -90 stays -90 and 450 shows as 90. If
                                 // the group holds several RotateTransforms, the last one wins.
-                                string rotate = string.Format($"Rotate: {rotateTransform.Angle % 360}°");
-                                DisplayRotate = rotate;
+                                DisplayRotate = string.Format($"Rotate: {rotateTransform.Angle % 360}°");
                             }
                         }
                     }

@@ -606,7 +606,7 @@ namespace UI.DisplayView.ViewModels
                 var img90 = ImageSource90.Clone();
                 var img135 = ImageSource135.Clone();
 
-                string filePath = FileDialog.SaveFileDialog("Image file (*.bmp; *.jpg; *.jpeg; *.png;)|*.bmp; *.jpg; *.jpeg; *.png;");
+                string filePath = FileDialog.SaveFileDialog(FileDialog.ImageFilter);
                 if (!string.IsNullOrEmpty(filePath))
                 {
                     string directory = Path.GetDirectoryName(filePath);
@@ -646,7 +646,7 @@ namespace UI.DisplayView.ViewModels
                         RawImage rawImage90 = save[2];
                         RawImage rawImage135 = save[3];
 
-                        string filePath = FileDialog.SaveFileDialog("Image file (*.bmp; *.jpg; *.jpeg; *.png;)|*.bmp; *.jpg; *.jpeg; *.png;");
+                        string filePath = FileDialog.SaveFileDialog(FileDialog.ImageFilter);
                         if (!string.IsNullOrEmpty(filePath))
                         {
                             string directory = Path.GetDirectoryName(filePath);

@@ -706,7 +706,7 @@ namespace UI.DisplayView.ViewModels
                     case "BGR8Packed":
                     case "RGB8":
                     case "BGR8":
-                        return "Image file (*.bmp; *.jpg; *.jpeg; *.png;)|*.bmp; *.jpg; *.jpeg; *.png;";
+                        return FileDialog.ImageFilter;
                     case "Mono10":
                     case "Mono12":
                     case "Mono10Packed":
@@ -728,7 +728,7 @@ namespace UI.DisplayView.ViewModels
                     case "BayerGR12Packed":
                     case "BayerRG10Packed":
                     case "BayerRG12Packed":
-                        return "Raw file (*.raw)|*.raw";
+                        return FileDialog.RawFilter;
                     default:
                         return string.Empty;
                 }
@@ -871,7 +871,7 @@ namespace UI.DisplayView.ViewModels
                 // The displayed bitmap is copied before the dialog opens, so the saved file is the
                 // frame shown at the moment of the command, not a later one.
                 WriteableBitmap image = ImageSource.Clone();
-                string saveFilePath = FileDialog.SaveFileDialog("Image file (*.bmp; *.jpg; *.jpeg; *.png;)|*.bmp; *.jpg; *.jpeg; *.png;");
+                string saveFilePath = FileDialog.SaveFileDialog(FileDialog.ImageFilter);
                 if (!string.IsNullOrEmpty(saveFilePath))
                 {
                     SaveWriteableBitmapToFile(image, saveFilePath);
@@ -896,9 +896,8 @@ namespace UI.DisplayView.ViewModels
                     throw new Exception("이미지가 존재하지 않습니다.");      
                 }
                 string filters = GetFilterString(image.PixelFormat);
-                // These literals must stay identical to the strings GetFilterString returns. A
-                // format for which it returns empty saves nothing.
-                if (filters == "Image file (*.bmp; *.jpg; *.jpeg; *.png;)|*.bmp; *.jpg; *.jpeg; *.png;")
+                // A format for which GetFilterString returns empty saves nothing.
+                if (filters == FileDialog.ImageFilter)
                 {                    
                     // 8-bit formats are saved as an image built from the raw frame, RGB reordered
                     // to BGR as for display. Its channel count picks Gray8 or Bgr24.
@@ -911,7 +910,7 @@ namespace UI.DisplayView.ViewModels
                         SaveWriteableBitmapToFile(saveBitmap, saveFilePath);
                     }
                 }
-                else if (filters == "Raw file (*.raw)|*.raw")
+                else if (filters == FileDialog.RawFilter)
                 {
                     string saveFilePath = FileDialog.SaveFileDialog(filters);
                     if (!string.IsNullOrEmpty(saveFilePath))

@@ -130,7 +130,7 @@ namespace UI.DisplayView.Views
                 _display90.CenterZoomIn();
                 _display135.CenterZoomIn();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -148,7 +148,7 @@ namespace UI.DisplayView.Views
                 _display90.CenterZoomOut();
                 _display135.CenterZoomOut();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -163,7 +163,7 @@ namespace UI.DisplayView.Views
                 _display90.CenterZoomFit();
                 _display135.CenterZoomFit();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -178,7 +178,7 @@ namespace UI.DisplayView.Views
                 _display90.CenterZoomOrigin();
                 _display135.CenterZoomOrigin();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }

@@ -126,7 +126,7 @@ namespace UI.DisplayView.Views
             {
                 _display.CenterZoomIn();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -138,7 +138,7 @@ namespace UI.DisplayView.Views
             {
                 _display.CenterZoomOut();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -150,7 +150,7 @@ namespace UI.DisplayView.Views
             {
                 _display.CenterZoomFit();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -162,7 +162,7 @@ namespace UI.DisplayView.Views
             {
                 _display.CenterZoomOrigin();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }

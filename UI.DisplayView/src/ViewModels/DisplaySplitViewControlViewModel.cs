@@ -32,7 +32,7 @@ namespace UI.DisplayView.ViewModels
         private DeviceNode _deviceNode;
         private SolmetorDevice _solmetorDevice;
         private ConcurrentQueue<RawImage> _rawImages;
-        private Thread _showImageThread;
+        private Thread _degreeGrabThread;
         private Thread _convertThread;
         private int _rotate;
         private System.Timers.Timer _displayTimer;
@@ -144,10 +144,10 @@ namespace UI.DisplayView.ViewModels
                 // The filters take only this device's exact name, so a device whose name
                 // contains this one is not handled here.
                 _tokens.Add(_eventAggregator.GetEvent<ClosedLayoutDocumentEvent>()
-                    .Subscribe((filter) => { OnLayoutClosed(filter); }, (filter) => { return filter == _deviceNode.Name; }));
+                    .Subscribe((deviceName) => { OnLayoutClosed(deviceName); }, (filter) => { return filter == _deviceNode.Name; }));
 
                 _tokens.Add(_eventAggregator.GetEvent<RibbonCommandEvent>()
-                    .Subscribe((filter) => { OnRibbonCommand(filter); }, (filter) => { return filter.CommandTarget == _deviceNode.Name; }));
+                    .Subscribe((commandData) => { OnRibbonCommand(commandData); }, (filter) => { return filter.CommandTarget == _deviceNode.Name; }));
 
                 _tokens.Add(_eventAggregator.GetEvent<CamGuide.Core.Events.ExitApplicationEvent>()
                     .Subscribe(() => { OnExitApplication(); }));
@@ -192,8 +192,8 @@ namespace UI.DisplayView.ViewModels
 
                 _displayTimer.Stop();
                 _closeResetEvent.Set();
-                _showImageThread?.Join();
-                _showImageThread = null;
+                _degreeGrabThread?.Join();
+                _degreeGrabThread = null;
 
                 foreach (SubscriptionToken token in _tokens)
                 {
@@ -227,17 +227,17 @@ namespace UI.DisplayView.ViewModels
                             // converted again on each pass until a newer one arrives.
                             if (_receiveImage != null)
                             {
-                                RawImage cloneReceiveImage = null;
+                                RawImage receiveImage = null;
 
                                 lock (_receiveLock)
                                 {
-                                    cloneReceiveImage = _receiveImage;
+                                    receiveImage = _receiveImage;
                                 }
 
                                 Stopwatch convertStopwatch = new Stopwatch();
                                 convertStopwatch.Start();
 
-                                RawImage monoRawImage = SolmetorUtil.MonoToGray8(cloneReceiveImage);
+                                RawImage monoRawImage = SolmetorUtil.MonoToGray8(receiveImage);
                                 // The result is used as four images in the order 0, 45, 90, 135
                                 // degrees by the display and save code.
                                 RawImage[] degreeImages = _cameraService.MonoToDegree(_deviceNode.Data["SerialNumber"].ToString(), monoRawImage);
@@ -384,7 +384,7 @@ namespace UI.DisplayView.ViewModels
             {
                 // A running grab thread means grabbing is already active; DegreeGrabStop clears
                 // this field so a later start can proceed.
-                if (_showImageThread != null) return;
+                if (_degreeGrabThread != null) return;
 
                 // The count is read once, so every frame queued at the start is dropped.
                 for (int i = _rawImages.Count; i > 0; i--)
@@ -413,9 +413,9 @@ namespace UI.DisplayView.ViewModels
 
                 // The consumer thread starts before GrabStart so it is already polling the queue
                 // when frames begin to arrive.
-                _showImageThread = new Thread(DegreeGrab);
-                _showImageThread.IsBackground = true;
-                _showImageThread.Start();
+                _degreeGrabThread = new Thread(DegreeGrab);
+                _degreeGrabThread.IsBackground = true;
+                _degreeGrabThread.Start();
 
                 _solmetorDevice.GrabMode = GrabMode.ContinuousGrab;
                 int width = (int)(_solmetorDevice.Parameters.GetParamNode("Width") as IIntParam).IntValue;
@@ -491,14 +491,14 @@ namespace UI.DisplayView.ViewModels
             try
             {
                 ControlOverlays0.Clear();
-                System.Windows.Controls.Label overlayLabel = new System.Windows.Controls.Label();
-                overlayLabel.Content = "degree 0";
+                System.Windows.Controls.Label overlayLabel0 = new System.Windows.Controls.Label();
+                overlayLabel0.Content = "degree 0";
                 // The label scales with the image: a width of 2448 gives 2448 / 16 = 153 by
                 // integer division, and a left margin of 153 / 5 = 30.6.
-                overlayLabel.FontSize = width / 16;
-                overlayLabel.Margin = new System.Windows.Thickness(overlayLabel.FontSize / 5, 0, 0, 0);
-                overlayLabel.Foreground = System.Windows.Media.Brushes.Red;
-                ControlOverlays0.Add(overlayLabel);
+                overlayLabel0.FontSize = width / 16;
+                overlayLabel0.Margin = new System.Windows.Thickness(overlayLabel0.FontSize / 5, 0, 0, 0);
+                overlayLabel0.Foreground = System.Windows.Media.Brushes.Red;
+                ControlOverlays0.Add(overlayLabel0);
 
                 ControlOverlays45.Clear();
                 System.Windows.Controls.Label overlayLabel45 = new System.Windows.Controls.Label();
@@ -584,8 +584,8 @@ namespace UI.DisplayView.ViewModels
 
                 _displayTimer.Stop();
                 _closeResetEvent.Set();
-                _showImageThread?.Join();
-                _showImageThread = null;
+                _degreeGrabThread?.Join();
+                _degreeGrabThread = null;
 
                 UpdateDeviceNodeData("GrabIsEanble", true);
             }

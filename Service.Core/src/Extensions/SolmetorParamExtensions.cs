@@ -26,75 +26,75 @@ public static class SolmetorParamExtensions
     {
         try
         {
-            Object obj = null;
+            Object boxed = null;
             // If the lookup returns null, the Type check below throws NullReferenceException.
-            IParam temp = param.GetParamNode(name);
+            IParam node = param.GetParamNode(name);
 
             // Each branch tests the node's Type before the 'as' cast, so the cast never yields
             // null inside a matching branch.
-            if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Integer && valueType == ValueType.Value)
+            if (typeof(T) == typeof(Int32) && node.Type == ParamType.Integer && valueType == ValueType.Value)
             {
-                obj = (Int32)(temp as IIntParam).IntValue;
+                boxed = (Int32)(node as IIntParam).IntValue;
             }
-            else if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Integer && valueType == ValueType.Max)
+            else if (typeof(T) == typeof(Int32) && node.Type == ParamType.Integer && valueType == ValueType.Max)
             {
-                obj = (Int32)(temp as IIntParam).Max;
+                boxed = (Int32)(node as IIntParam).Max;
             }
-            else if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Integer && valueType == ValueType.Min)
+            else if (typeof(T) == typeof(Int32) && node.Type == ParamType.Integer && valueType == ValueType.Min)
             {
-                obj = (Int32)(temp as IIntParam).Min;
+                boxed = (Int32)(node as IIntParam).Min;
             }
-            else if (typeof(T) == typeof(Double) && temp.Type == ParamType.Float && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Double) && node.Type == ParamType.Float && valueType == ValueType.Value)
             {
-                obj = (temp as IFloatParam).FloatValue;
+                boxed = (node as IFloatParam).FloatValue;
             }
-            else if (typeof(T) == typeof(Double) && temp.Type == ParamType.Float && valueType == ValueType.Max)
+            else if (typeof(T) == typeof(Double) && node.Type == ParamType.Float && valueType == ValueType.Max)
             {
-                obj = (temp as IFloatParam).MaxF;
+                boxed = (node as IFloatParam).MaxF;
             }
-            else if (typeof(T) == typeof(Double) && temp.Type == ParamType.Float && valueType == ValueType.Min)
+            else if (typeof(T) == typeof(Double) && node.Type == ParamType.Float && valueType == ValueType.Min)
             {
-                obj = (temp as IFloatParam).MinF;
+                boxed = (node as IFloatParam).MinF;
             }
-            else if (typeof(T) == typeof(Byte) && temp.Type == ParamType.Byte && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Byte) && node.Type == ParamType.Byte && valueType == ValueType.Value)
             {
-                obj = (temp as IByteParam).ByteValue;
+                boxed = (node as IByteParam).ByteValue;
             }
-            else if (typeof(T) == typeof(Byte) && temp.Type == ParamType.Byte && valueType == ValueType.Max)
+            else if (typeof(T) == typeof(Byte) && node.Type == ParamType.Byte && valueType == ValueType.Max)
             {
-                obj = (temp as IByteParam).MaxB;
+                boxed = (node as IByteParam).MaxB;
             }
-            else if (typeof(T) == typeof(Byte) && temp.Type == ParamType.Byte && valueType == ValueType.Min)
+            else if (typeof(T) == typeof(Byte) && node.Type == ParamType.Byte && valueType == ValueType.Min)
             {
-                obj = (temp as IByteParam).MinB;
+                boxed = (node as IByteParam).MinB;
             }
-            else if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Enum && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Int32) && node.Type == ParamType.Enum && valueType == ValueType.Value)
             {
-                obj = (temp as IEnumParam).EnumIntValue;
+                boxed = (node as IEnumParam).EnumIntValue;
             }
-            else if (typeof(T) == typeof(String) && temp.Type == ParamType.Enum && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(String) && node.Type == ParamType.Enum && valueType == ValueType.Value)
             {
-                obj = (temp as IEnumParam).EnumStrValue;
+                boxed = (node as IEnumParam).EnumStrValue;
             }
-            else if (typeof(T) == typeof(String) && temp.Type == ParamType.Enum && valueType == ValueType.Display)
+            else if (typeof(T) == typeof(String) && node.Type == ParamType.Enum && valueType == ValueType.Display)
             {
-                obj = (temp as IEnumParam).EnumDisplayName;
+                boxed = (node as IEnumParam).EnumDisplayName;
             }
-            else if (typeof(T) == typeof(String) && temp.Type == ParamType.String && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(String) && node.Type == ParamType.String && valueType == ValueType.Value)
             {
-                obj = (temp as IStringParam).StrValue;
+                boxed = (node as IStringParam).StrValue;
             }
-            else if (typeof(T) == typeof(Boolean) && temp.Type == ParamType.Boolean && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Boolean) && node.Type == ParamType.Boolean && valueType == ValueType.Value)
             {
-                obj = (temp as IBooleanParam).BoolValue;
+                boxed = (node as IBooleanParam).BoolValue;
             }
-            else if (typeof(T) == typeof(Int16) && temp.Type == ParamType.Short && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Int16) && node.Type == ParamType.Short && valueType == ValueType.Value)
             {
-                obj = (temp as IShortParam).ShortValue;
+                boxed = (node as IShortParam).ShortValue;
             }
-            else if (typeof(T) == typeof(Byte[]) && temp.Type == ParamType.ByteArray && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Byte[]) && node.Type == ParamType.ByteArray && valueType == ValueType.Value)
             {
-                obj = (temp as IByteArrayParam).ArrayValue;
+                boxed = (node as IByteArrayParam).ArrayValue;
             }
             else
             {
@@ -103,7 +103,7 @@ public static class SolmetorParamExtensions
                 throw new Exception("Type Error");
             }
             // This unboxing succeeds only if the property in the taken branch returns exactly T.
-            return (T)obj;
+            return (T)boxed;
         }
         catch (Exception)
         {
@@ -120,72 +120,72 @@ public static class SolmetorParamExtensions
         {
             // Boxing into Object lets the generic value be cast to each concrete type. The
             // typeof(T) checks make those casts match.
-            Object obj = value;
-            IParam temp = param.GetParamNode(name);
+            Object boxed = value;
+            IParam node = param.GetParamNode(name);
 
-            if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Integer && valueType == ValueType.Value)
+            if (typeof(T) == typeof(Int32) && node.Type == ParamType.Integer && valueType == ValueType.Value)
             {
-                (temp as IIntParam).IntValue = (Int32)obj;
+                (node as IIntParam).IntValue = (Int32)boxed;
             }
-            else if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Integer && valueType == ValueType.Max)
+            else if (typeof(T) == typeof(Int32) && node.Type == ParamType.Integer && valueType == ValueType.Max)
             {
-                (temp as IIntParam).Max = (Int32)obj;
+                (node as IIntParam).Max = (Int32)boxed;
             }
-            else if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Integer && valueType == ValueType.Min)
+            else if (typeof(T) == typeof(Int32) && node.Type == ParamType.Integer && valueType == ValueType.Min)
             {
-                (temp as IIntParam).Min = (Int32)obj;
+                (node as IIntParam).Min = (Int32)boxed;
             }
-            else if (typeof(T) == typeof(Double) && temp.Type == ParamType.Float && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Double) && node.Type == ParamType.Float && valueType == ValueType.Value)
             {
-                (temp as IFloatParam).FloatValue = (Double)obj;
+                (node as IFloatParam).FloatValue = (Double)boxed;
             }
-            else if (typeof(T) == typeof(Double) && temp.Type == ParamType.Float && valueType == ValueType.Max)
+            else if (typeof(T) == typeof(Double) && node.Type == ParamType.Float && valueType == ValueType.Max)
             {
-                (temp as IFloatParam).MaxF = (Double)obj;
+                (node as IFloatParam).MaxF = (Double)boxed;
             }
-            else if (typeof(T) == typeof(Double) && temp.Type == ParamType.Float && valueType == ValueType.Min)
+            else if (typeof(T) == typeof(Double) && node.Type == ParamType.Float && valueType == ValueType.Min)
             {
-                (temp as IFloatParam).MinF = (Double)obj;
+                (node as IFloatParam).MinF = (Double)boxed;
             }
-            else if (typeof(T) == typeof(Byte) && temp.Type == ParamType.Byte && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Byte) && node.Type == ParamType.Byte && valueType == ValueType.Value)
             {
-                (temp as IByteParam).ByteValue = (Byte)obj;
+                (node as IByteParam).ByteValue = (Byte)boxed;
             }
-            else if (typeof(T) == typeof(Byte) && temp.Type == ParamType.Byte && valueType == ValueType.Max)
+            else if (typeof(T) == typeof(Byte) && node.Type == ParamType.Byte && valueType == ValueType.Max)
             {
-                (temp as IByteParam).MaxB = (Byte)obj;
+                (node as IByteParam).MaxB = (Byte)boxed;
             }
-            else if (typeof(T) == typeof(Byte) && temp.Type == ParamType.Byte && valueType == ValueType.Min)
+            else if (typeof(T) == typeof(Byte) && node.Type == ParamType.Byte && valueType == ValueType.Min)
             {
-                (temp as IByteParam).MinB = (Byte)obj;
+                (node as IByteParam).MinB = (Byte)boxed;
             }
-            else if (typeof(T) == typeof(Int32) && temp.Type == ParamType.Enum && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Int32) && node.Type == ParamType.Enum && valueType == ValueType.Value)
             {
-                (temp as IEnumParam).EnumIntValue = (Int32)obj;
+                (node as IEnumParam).EnumIntValue = (Int32)boxed;
             }
-            else if (typeof(T) == typeof(String) && temp.Type == ParamType.Enum && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(String) && node.Type == ParamType.Enum && valueType == ValueType.Value)
             {
-                (temp as IEnumParam).EnumStrValue = (String)obj;
+                (node as IEnumParam).EnumStrValue = (String)boxed;
             }
-            else if (typeof(T) == typeof(String) && temp.Type == ParamType.Enum && valueType == ValueType.Display)
+            else if (typeof(T) == typeof(String) && node.Type == ParamType.Enum && valueType == ValueType.Display)
             {
-                (temp as IEnumParam).EnumDisplayName = (String)obj;
+                (node as IEnumParam).EnumDisplayName = (String)boxed;
             }
-            else if (typeof(T) == typeof(String) && temp.Type == ParamType.String && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(String) && node.Type == ParamType.String && valueType == ValueType.Value)
             {
-                (temp as IStringParam).StrValue = (String)obj;
+                (node as IStringParam).StrValue = (String)boxed;
             }
-            else if (typeof(T) == typeof(Boolean) && temp.Type == ParamType.Boolean && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Boolean) && node.Type == ParamType.Boolean && valueType == ValueType.Value)
             {
-                (temp as IBooleanParam).BoolValue = (Boolean)obj;
+                (node as IBooleanParam).BoolValue = (Boolean)boxed;
             }
-            else if (typeof(T) == typeof(Int16) && temp.Type == ParamType.Short && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Int16) && node.Type == ParamType.Short && valueType == ValueType.Value)
             {
-                (temp as IShortParam).ShortValue = (Int16)obj;
+                (node as IShortParam).ShortValue = (Int16)boxed;
             }
-            else if (typeof(T) == typeof(Byte[]) && temp.Type == ParamType.ByteArray && valueType == ValueType.Value)
+            else if (typeof(T) == typeof(Byte[]) && node.Type == ParamType.ByteArray && valueType == ValueType.Value)
             {
-                (temp as IByteArrayParam).ArrayValue = (Byte[])obj;
+                (node as IByteArrayParam).ArrayValue = (Byte[])boxed;
             }
             else
             {

@@ -31,10 +31,10 @@ namespace CamGuide.Core.Utils
                 Filter = filter,
             };
 
-            var flg = fileDialog.ShowDialog();
+            var result = fileDialog.ShowDialog();
             // ShowDialog returns bool?, so only an explicit true is accepted. Both false and null
             // return null.
-            if (flg == true)
+            if (result == true)
             {
                 return fileDialog.FileName;
             }
@@ -51,8 +51,8 @@ namespace CamGuide.Core.Utils
                 OverwritePrompt = true,
             };
 
-            var flg = fileDialog.ShowDialog();
-            if (flg == true)
+            var result = fileDialog.ShowDialog();
+            if (result == true)
             {
                 return fileDialog.FileName;
             }
@@ -65,10 +65,10 @@ namespace CamGuide.Core.Utils
         {
             // This folder picker comes from Windows Forms, so its result is checked against
             // DialogResult.OK rather than a bool?.
-            var path = new FolderBrowserDialog();
-            if (path.ShowDialog() == DialogResult.OK)
+            var folderDialog = new FolderBrowserDialog();
+            if (folderDialog.ShowDialog() == DialogResult.OK)
             {
-                return path.SelectedPath;
+                return folderDialog.SelectedPath;
             }
 
             return null;

@@ -136,12 +136,10 @@ public abstract class PrismApplicationHelper : Prism.DryIoc.PrismApplication
     /// </summary>
     public void CheckApplicationIsRunning(StartupEventArgs e, string applicationName)
     {
-        string appName = applicationName;
-        
         try {
             // The mutex is kept in a field so it is not collected and released while the
             // application runs.
-            _mutex = new Mutex(true, appName, out bool createdNew);
+            _mutex = new Mutex(true, applicationName, out bool createdNew);
             if (createdNew)
             {
                 // Prism startup runs only for the first instance.

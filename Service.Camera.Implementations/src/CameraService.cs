@@ -410,20 +410,20 @@ namespace Service.Camera.Implementations
                 var cvtVideoWriter = this.SolmetorVideoWriter[serialNumber];
 
                 //FPS 기본값
-                if (fps > 30)
+                if (fps > cvVideoWriter.RECORD_FPS)
                 {
-                    fps = 30;
+                    fps = cvVideoWriter.RECORD_FPS;
                 }
 
                 //Frame Size 기본값
-                if (frameWidth > 1280)
+                if (frameWidth > cvVideoWriter.RECORD_HD_WIDTH)
                 {
-                    frameWidth = 1280;
+                    frameWidth = cvVideoWriter.RECORD_HD_WIDTH;
                 }
 
-                if (frameHeight > 720)
+                if (frameHeight > cvVideoWriter.RECORD_HD_HEIGHT)
                 {
-                    frameHeight = 720;
+                    frameHeight = cvVideoWriter.RECORD_HD_HEIGHT;
                 }
 
                 var recordFileName = this.GetRecordFileName(serialNumber);

@@ -407,7 +407,7 @@ namespace Service.Camera.Implementations
                     throw new Exception("Invalid serialNumber");
                 }
 
-                var cvtVideoWriter = this.SolmetorVideoWriter[serialNumber];
+                var solmetorVideoWriter = this.SolmetorVideoWriter[serialNumber];
 
                 //FPS 기본값
                 if (fps > cvVideoWriter.RECORD_FPS)
@@ -432,11 +432,11 @@ namespace Service.Camera.Implementations
                 var outputPath = System.IO.Path.Combine(outputFolder, recordFileName);
 
                 // A writer left open by an earlier call is closed first, with its file.
-                cvtVideoWriter.VideoWriter?.Dispose();
-                cvtVideoWriter.VideoWriter = new VideoWriter(outputPath, FourCC.DIVX, fps, new OpenCvSharp.Size(frameWidth, frameHeight), isColor);
+                solmetorVideoWriter.VideoWriter?.Dispose();
+                solmetorVideoWriter.VideoWriter = new VideoWriter(outputPath, FourCC.DIVX, fps, new OpenCvSharp.Size(frameWidth, frameHeight), isColor);
 
                 // IsOpened is false when the file cannot be created with this codec and path.
-                if (!cvtVideoWriter.VideoWriter.IsOpened())
+                if (!solmetorVideoWriter.VideoWriter.IsOpened())
                 {
                     throw new Exception("Failed to create the video file.");
                 }
@@ -456,12 +456,12 @@ namespace Service.Camera.Implementations
                     throw new Exception("Invalid serialNumber");
                 }
 
-                var cvtVideoWriter = this.SolmetorVideoWriter[serialNumber];
+                var solmetorVideoWriter = this.SolmetorVideoWriter[serialNumber];
 
-                cvtVideoWriter.VideoWriter?.Dispose();
+                solmetorVideoWriter.VideoWriter?.Dispose();
                 // Setting the writer to null makes later VideoWrite calls throw "not initialized",
                 // and a second VideoClose call does nothing.
-                cvtVideoWriter.VideoWriter = null;
+                solmetorVideoWriter.VideoWriter = null;
             }
             catch (Exception)
             {
@@ -518,9 +518,9 @@ namespace Service.Camera.Implementations
         /// </summary>
         private string GetRecordFileName(string deviceName)
         {
-            var currnetDateTime = DateTime.Now;
-            var date = currnetDateTime.ToString("yyyyMMdd");
-            var time = currnetDateTime.ToString("HHmmss");
+            var currentDateTime = DateTime.Now;
+            var date = currentDateTime.ToString("yyyyMMdd");
+            var time = currentDateTime.ToString("HHmmss");
 
             return $"Evnedor_{deviceName}_({date}_{time}).avi";
         }

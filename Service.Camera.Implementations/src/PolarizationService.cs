@@ -83,15 +83,15 @@ namespace Service.Camera.Implementations
             int DISP_SIZE = 511;
 
             int x, y;
-            double temp  =0, temp2 =0;
+            double distX  =0, distY =0;
             
             for (x = 0; x < DISP_SIZE; x++) {
-                temp2 = x - 255;
+                distY = x - 255;
                 for (y = 0; y < DISP_SIZE; y++) {
-                    temp = y - 255;
+                    distX = y - 255;
                     // This is the distance from the centre, e.g. offsets (3, 4) give 5; the
                     // corners give about 360.6.
-                    dolp[x, y] = Math.Sqrt(temp*temp + temp2* temp2);
+                    dolp[x, y] = Math.Sqrt(distX*distX + distY* distY);
                 }
             }
         }

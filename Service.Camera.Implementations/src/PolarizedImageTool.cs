@@ -122,13 +122,13 @@ namespace Service.Camera.Implementations
         }
 
         /// <summary>
-        /// Stops the workers if Release was not called. TeminateThread ignores a second call.
+        /// Stops the workers if Release was not called. TerminateThread ignores a second call.
         /// </summary>
         ~PolarizedImageTool()
         {
             if (this.IsParallelProc)
             {
-                this.TeminateThread();
+                this.TerminateThread();
             }
         }
 
@@ -141,7 +141,7 @@ namespace Service.Camera.Implementations
         {
             if (this.IsParallelProc)
             {
-                this.TeminateThread();
+                this.TerminateThread();
             }
         }
 
@@ -512,7 +512,7 @@ namespace Service.Camera.Implementations
         /// Setting procEnd first releases any caller blocked in WaitAll. Terminate then makes each
         /// worker leave its loop within about 100 ms, and Join waits for that.
         /// </summary>
-        private  void TeminateThread()
+        private  void TerminateThread()
         {
             if (this.IsTerminated)
             {

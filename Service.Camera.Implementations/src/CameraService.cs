@@ -321,9 +321,7 @@ namespace Service.Camera.Implementations
                 // CvtImage is reused for every frame rather than reallocated.
                 System.Runtime.InteropServices.Marshal.Copy(procImage.Data, polarizationService.CvtImage, 0, polarizationService.CvtImage.Length);
 
-                var cvtImages = new RawImage(polarizationService.CvtImage, rawImage.Width, rawImage.Height, stride, polarizationService.CvtImage.Length, cvtImageWidth, cvtPixelFormat);
-
-                return cvtImages;
+                return new RawImage(polarizationService.CvtImage, rawImage.Width, rawImage.Height, stride, polarizationService.CvtImage.Length, cvtImageWidth, cvtPixelFormat);
             }
             catch (Exception)
             {
@@ -359,9 +357,6 @@ namespace Service.Camera.Implementations
                 // Requires CreatePolarizationDegreeImage first so SrcImage and the four angle
                 // buffers exist at this frame's size.
                 Marshal.Copy(rawImage.RawImageData, 0, polarizationService.SrcImage.Data, rawImage.BufferSize);
-
-                var imageWidth = rawImage.Width;
-                var imageHeight = rawImage.Height;
 
                 var splitImages = polarizationService.PolarizationTool.Split(ref polarizationService.SrcImage);
 

@@ -72,8 +72,8 @@ namespace Service.Camera.Implementations
                 for (y = 0; y < DISP_SIZE; y++) {
                     // The angle is half of atan2, so it lies in -π/2..π/2, e.g. x=510, y=255 gives
                     // 0.5·atan2(255, 0) = π/4.
-                    ragMap = (double)0.5 * Math.Atan2(ragDistY1, y - 255);
-                    aop[x, y] = (double)ragMap;
+                    ragMap = 0.5 * Math.Atan2(ragDistY1, y - 255);
+                    aop[x, y] = ragMap;
                 }
             }
         }

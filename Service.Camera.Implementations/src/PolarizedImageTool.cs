@@ -208,10 +208,9 @@ namespace Service.Camera.Implementations
                     {
                         this.procStart[n].Set();
                     }
-                    WaitHandle[] evArray = this.procEnd;
                     // Worker n handles columns n, n+cpuCount, and so on. The threads therefore
                     // write disjoint pixels and need no locking.
-                    WaitHandle.WaitAll(evArray);
+                    WaitHandle.WaitAll(this.procEnd);
                 }
                 else
                 {
@@ -668,7 +667,6 @@ namespace Service.Camera.Implementations
                 this.S0.ConvertTo(intensity, MatType.CV_32FC1, 0.5, 0.0);
 
 
-                var subtMat = new Mat();
                 // Example: S0=300, S1=80, S2=60 gives a reflection of sqrt(6400+3600)/2 = 50 and a
                 // result of 150-50 = 100. Negative results become 0.
                 var result = (Mat)(intensity - this.ReflectionImage);
@@ -681,7 +679,6 @@ namespace Service.Camera.Implementations
                 Cv2.Resize(result, procImg, new Size(this.Width, this.Height), 0, 0, InterpolationFlags.Linear);
 
                 intensity.Dispose();
-                subtMat.Dispose();
                 result.Dispose();
                 lessThan0.Dispose();
 
@@ -751,8 +748,7 @@ namespace Service.Camera.Implementations
                     {
                         this.procStart[n].Set();
                     }
-                    WaitHandle[] evArray = this.procEnd;
-                    WaitHandle.WaitAll(evArray);
+                    WaitHandle.WaitAll(this.procEnd);
                 }
                 else
                 {
@@ -781,8 +777,7 @@ namespace Service.Camera.Implementations
                     {
                         this.procStart[n].Set();
                     }
-                    WaitHandle[] evArray = this.procEnd;
-                    WaitHandle.WaitAll(evArray);
+                    WaitHandle.WaitAll(this.procEnd);
                 }
                 else
                 {
@@ -978,7 +973,6 @@ namespace Service.Camera.Implementations
             {
                 var mat0 = new Mat();
                 var mat1 = new Mat();
-                var mat = new Mat();
                 var sqrt = new Mat();
 
                 Cv2.Pow(S1, 2.0, mat0);
@@ -992,7 +986,6 @@ namespace Service.Camera.Implementations
 
                 mat0.Dispose();
                 mat1.Dispose();
-                mat.Dispose();
                 sum.Dispose();
                 sqrt.Dispose();
 

@@ -27,7 +27,7 @@ namespace UI.RibbonMenu.ViewModels
         private readonly ILogService _logService = null;
         private readonly IDialogService _dialogService = null;
         private int _bufferCount = 4;
-        private BayerInterpolation _selectedBayerInterpolation = (BayerInterpolation)1;
+        private BayerInterpolation _selectedBayerInterpolation = BayerInterpolation.FilterSimple;
 
         private DeviceNode _deviceNode = null;
         private bool? _noDisplayIsChecked = null;
@@ -459,7 +459,7 @@ namespace UI.RibbonMenu.ViewModels
         {
             try
             {
-                _dialogService.ShowDialog("AboutDialogContent");
+                _dialogService.ShowDialog(ContentNames.AboutDialogContent);
             }
             catch (Exception)
             {

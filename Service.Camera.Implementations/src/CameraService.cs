@@ -321,9 +321,7 @@ namespace Service.Camera.Implementations
                 // CvtImage is reused for every frame rather than reallocated.
                 System.Runtime.InteropServices.Marshal.Copy(procImage.Data, polarizationService.CvtImage, 0, polarizationService.CvtImage.Length);
 
-                var cvtImages = new RawImage(polarizationService.CvtImage, rawImage.Width, rawImage.Height, stride, polarizationService.CvtImage.Length, cvtImageWidth, cvtPixelFormat);
-
-                return cvtImages;
+                return new RawImage(polarizationService.CvtImage, rawImage.Width, rawImage.Height, stride, polarizationService.CvtImage.Length, cvtImageWidth, cvtPixelFormat);
             }
             catch (Exception)
             {
@@ -359,9 +357,6 @@ namespace Service.Camera.Implementations
                 // Requires CreatePolarizationDegreeImage first so SrcImage and the four angle
                 // buffers exist at this frame's size.
                 Marshal.Copy(rawImage.RawImageData, 0, polarizationService.SrcImage.Data, rawImage.BufferSize);
-
-                var imageWidth = rawImage.Width;
-                var imageHeight = rawImage.Height;
 
                 var splitImages = polarizationService.PolarizationTool.Split(ref polarizationService.SrcImage);
 
@@ -407,23 +402,23 @@ namespace Service.Camera.Implementations
                     throw new Exception("Invalid serialNumber");
                 }
 
-                var cvtVideoWriter = this.SolmetorVideoWriter[serialNumber];
+                var solmetorVideoWriter = this.SolmetorVideoWriter[serialNumber];
 
                 //FPS 기본값
-                if (fps > 30)
+                if (fps > cvVideoWriter.RECORD_FPS)
                 {
-                    fps = 30;
+                    fps = cvVideoWriter.RECORD_FPS;
                 }
 
                 //Frame Size 기본값
-                if (frameWidth > 1280)
+                if (frameWidth > cvVideoWriter.RECORD_HD_WIDTH)
                 {
-                    frameWidth = 1280;
+                    frameWidth = cvVideoWriter.RECORD_HD_WIDTH;
                 }
 
-                if (frameHeight > 720)
+                if (frameHeight > cvVideoWriter.RECORD_HD_HEIGHT)
                 {
-                    frameHeight = 720;
+                    frameHeight = cvVideoWriter.RECORD_HD_HEIGHT;
                 }
 
                 var recordFileName = this.GetRecordFileName(serialNumber);
@@ -432,11 +427,11 @@ namespace Service.Camera.Implementations
                 var outputPath = System.IO.Path.Combine(outputFolder, recordFileName);
 
                 // A writer left open by an earlier call is closed first, with its file.
-                cvtVideoWriter.VideoWriter?.Dispose();
-                cvtVideoWriter.VideoWriter = new VideoWriter(outputPath, FourCC.DIVX, fps, new OpenCvSharp.Size(frameWidth, frameHeight), isColor);
+                solmetorVideoWriter.VideoWriter?.Dispose();
+                solmetorVideoWriter.VideoWriter = new VideoWriter(outputPath, FourCC.DIVX, fps, new OpenCvSharp.Size(frameWidth, frameHeight), isColor);
 
                 // IsOpened is false when the file cannot be created with this codec and path.
-                if (!cvtVideoWriter.VideoWriter.IsOpened())
+                if (!solmetorVideoWriter.VideoWriter.IsOpened())
                 {
                     throw new Exception("Failed to create the video file.");
                 }
@@ -456,12 +451,12 @@ namespace Service.Camera.Implementations
                     throw new Exception("Invalid serialNumber");
                 }
 
-                var cvtVideoWriter = this.SolmetorVideoWriter[serialNumber];
+                var solmetorVideoWriter = this.SolmetorVideoWriter[serialNumber];
 
-                cvtVideoWriter.VideoWriter?.Dispose();
+                solmetorVideoWriter.VideoWriter?.Dispose();
                 // Setting the writer to null makes later VideoWrite calls throw "not initialized",
                 // and a second VideoClose call does nothing.
-                cvtVideoWriter.VideoWriter = null;
+                solmetorVideoWriter.VideoWriter = null;
             }
             catch (Exception)
             {
@@ -518,9 +513,9 @@ namespace Service.Camera.Implementations
         /// </summary>
         private string GetRecordFileName(string deviceName)
         {
-            var currnetDateTime = DateTime.Now;
-            var date = currnetDateTime.ToString("yyyyMMdd");
-            var time = currnetDateTime.ToString("HHmmss");
+            var currentDateTime = DateTime.Now;
+            var date = currentDateTime.ToString("yyyyMMdd");
+            var time = currentDateTime.ToString("HHmmss");
 
             return $"Evnedor_{deviceName}_({date}_{time}).avi";
         }

@@ -72,8 +72,8 @@ namespace Service.Camera.Implementations
                 for (y = 0; y < DISP_SIZE; y++) {
                     // The angle is half of atan2, so it lies in -π/2..π/2, e.g. x=510, y=255 gives
                     // 0.5·atan2(255, 0) = π/4.
-                    ragMap = (double)0.5 * Math.Atan2(ragDistY1, y - 255);
-                    aop[x, y] = (double)ragMap;
+                    ragMap = 0.5 * Math.Atan2(ragDistY1, y - 255);
+                    aop[x, y] = ragMap;
                 }
             }
         }
@@ -83,15 +83,15 @@ namespace Service.Camera.Implementations
             int DISP_SIZE = 511;
 
             int x, y;
-            double temp  =0, temp2 =0;
+            double distX  =0, distY =0;
             
             for (x = 0; x < DISP_SIZE; x++) {
-                temp2 = x - 255;
+                distY = x - 255;
                 for (y = 0; y < DISP_SIZE; y++) {
-                    temp = y - 255;
+                    distX = y - 255;
                     // This is the distance from the centre, e.g. offsets (3, 4) give 5; the
                     // corners give about 360.6.
-                    dolp[x, y] = Math.Sqrt(temp*temp + temp2* temp2);
+                    dolp[x, y] = Math.Sqrt(distX*distX + distY* distY);
                 }
             }
         }

@@ -312,7 +312,7 @@ namespace Service.Camera.Implementations
                     cvtPixelFormat = "RGB8Packed";
                 }
 
-                polarizationService.PolarizationTool.CalcStorks(ref polarizationService.SrcImage);
+                polarizationService.PolarizationTool.CalcStokes(ref polarizationService.SrcImage);
 
                 polarizationService.PolarizationTool.ProcessingMode = polarizedProcessingMode;
 

@@ -13,7 +13,7 @@ namespace Service.Camera.Implementations
     /// <summary>
     /// Converts a raw frame whose 2x2 pixel blocks hold four polarizer positions into Stokes planes
     /// at half resolution. It then derives display images from those planes on request, each scaled
-    /// back to full frame size. Call PrepareConversion once, then CalcStorks for each frame, then
+    /// back to full frame size. Call PrepareConversion once, then CalcStokes for each frame, then
     /// GetProcImage. Calls must not overlap, because all workers share CalcMode and the same
     /// planes.
     /// </summary>
@@ -36,7 +36,7 @@ namespace Service.Camera.Implementations
 
         public PolarizedImageProcessingMode ProcessingMode { get; set; }
 
-        public bool IsCalcStorks { get; private set; }
+        public bool IsCalcStokes { get; private set; }
 
         public int Width { get; private set; }
 
@@ -90,7 +90,7 @@ namespace Service.Camera.Implementations
             try
             {
                 this.ProcessingMode = PolarizedImageProcessingMode.AopProc;
-                this.IsCalcStorks = false;
+                this.IsCalcStokes = false;
                 this.IsCalcAop = false;
                 this.IsCalcDolp = false;
                 this.IsCalcReflection = false;
@@ -146,7 +146,7 @@ namespace Service.Camera.Implementations
         }
 
         /// <summary>
-        /// Must run before CalcStorks and again whenever the frame size changes. Each 2x2 block
+        /// Must run before CalcStokes and again whenever the frame size changes. Each 2x2 block
         /// yields one sample, so the planes are half size: 2448x2048 gives 1224x1024. An odd width
         /// or height drops the last column or row.
         /// </summary>
@@ -188,7 +188,7 @@ namespace Service.Camera.Implementations
         /// kept by reference, not copied. Every derived image is marked stale, so each one is
         /// rebuilt at most once per frame.
         /// </summary>
-        public void CalcStorks(ref Mat srcImg)
+        public void CalcStokes(ref Mat srcImg)
         {
             try
             {
@@ -214,10 +214,10 @@ namespace Service.Camera.Implementations
                 }
                 else
                 {
-                    this.CalcStorks(0, 1);
+                    this.CalcStokes(0, 1);
                 }
 
-                this.IsCalcStorks = true;
+                this.IsCalcStokes = true;
                 this.IsCalcAop = false;
                 this.IsCalcDolp = false;
                 this.IsCalcReflection = false;
@@ -372,7 +372,7 @@ namespace Service.Camera.Implementations
         /// <summary>
         /// Worker loop. The 100 ms wait bounds how long a worker takes to notice terminate.
         /// </summary>
-        public void ParalleProc(Object obj)
+        public void ParallelProc(Object obj)
         {
             int threadId = (int)obj;
             while (!this.terminate.WaitOne(0))
@@ -382,7 +382,7 @@ namespace Service.Camera.Implementations
                     switch (this.CalcMode)
                     {
                         case 0:
-                            this.CalcStorks(threadId, this.cpuCount);
+                            this.CalcStokes(threadId, this.cpuCount);
                             break;
                         case 1:
                             this.CalcAop(threadId, this.cpuCount);
@@ -494,7 +494,7 @@ namespace Service.Camera.Implementations
                     this.procStart[n] = new AutoResetEvent(false);
                     this.procEnd[n] = new AutoResetEvent(false);
 
-                    this.threadProcs[n] = new Thread(new ParameterizedThreadStart(this.ParalleProc));
+                    this.threadProcs[n] = new Thread(new ParameterizedThreadStart(this.ParallelProc));
                     // Background workers let the process exit when Release was never called.
                     this.threadProcs[n].IsBackground = true;
                     this.threadProcs[n].Start(n);
@@ -814,7 +814,7 @@ namespace Service.Camera.Implementations
         /// block. Then S0 = d + a (0..510), S1 = d - a and S2 = b - c (each -255..255). Example:
         /// a=40, b=90, c=30, d=120 gives S0=160, S1=80, S2=60.
         /// </summary>
-        private unsafe void CalcStorks(int start = 0, int step = 1)
+        private unsafe void CalcStokes(int start = 0, int step = 1)
         {
             try
             {

@@ -26,7 +26,7 @@ namespace meltaNix
             // The base handling runs first. A triple click has ClickCount 3 and raises nothing.
             if (e.ClickCount == 2)
             {
-                this.RaiseEvent(new RoutedEventArgs(MouseDoubleClickEvnet));
+                this.RaiseEvent(new RoutedEventArgs(MouseDoubleClickEvent));
             }
           
         }
@@ -35,12 +35,12 @@ namespace meltaNix
         /// Registered as "StackPanelDoubleClick" with bubbling, so ancestors can handle it.
         /// MouseDoubleClick is its CLR wrapper.
         /// </summary>
-        public static readonly RoutedEvent MouseDoubleClickEvnet = EventManager.RegisterRoutedEvent("StackPanelDoubleClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DoubleClickableStackPanel));
+        public static readonly RoutedEvent MouseDoubleClickEvent = EventManager.RegisterRoutedEvent("StackPanelDoubleClick", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(DoubleClickableStackPanel));
 
         public event RoutedEventHandler MouseDoubleClick
         {
-            add { this.AddHandler(MouseDoubleClickEvnet, value); }
-            remove { this.RemoveHandler(MouseDoubleClickEvnet, value); }
+            add { this.AddHandler(MouseDoubleClickEvent, value); }
+            remove { this.RemoveHandler(MouseDoubleClickEvent, value); }
         }
     }
 }

@@ -9,15 +9,15 @@ namespace UI.Core.CustomControls
         /// <summary>
         /// Bubbles, so ancestors can handle it by the registered name.
         /// </summary>
-        public static readonly RoutedEvent MouseDoubleClickEvnet =
+        public static readonly RoutedEvent MouseDoubleClickEvent =
            EventManager.RegisterRoutedEvent("StackPanelDoubleClick",
            RoutingStrategy.Bubble, typeof(RoutedEventHandler),
            typeof(DoubleClickableStackPanel));
 
         public event RoutedEventHandler MouseDoubleClick
         {
-            add { AddHandler(MouseDoubleClickEvnet, value); }
-            remove { RemoveHandler(MouseDoubleClickEvnet, value); }
+            add { AddHandler(MouseDoubleClickEvent, value); }
+            remove { RemoveHandler(MouseDoubleClickEvent, value); }
         }
 
 
@@ -36,7 +36,7 @@ namespace UI.Core.CustomControls
             // raises nothing.
             if (e.ClickCount == 2)
             {
-                RaiseEvent(new RoutedEventArgs(MouseDoubleClickEvnet));
+                RaiseEvent(new RoutedEventArgs(MouseDoubleClickEvent));
             }
         }
     }

@@ -67,7 +67,7 @@ namespace velvaLix
         /// <summary>
         /// 명령을 실행합니다.
         /// </summary>
-        void Excute();
+        void Execute();
     }
 
     /// <summary>

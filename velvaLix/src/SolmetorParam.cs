@@ -507,7 +507,7 @@ namespace velvaLix
             }
         }
 
-        public void Excute()
+        public void Execute()
         {
             // Writing the cached code back through Value is what sends the command to the port and
             // raises ParameterChanged.

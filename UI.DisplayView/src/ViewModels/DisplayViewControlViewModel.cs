@@ -220,7 +220,7 @@ namespace UI.DisplayView.ViewModels
                             // first one.
                             if (_solmetorDevice.GrabMode == GrabMode.SoftwareTrigger)
                             {
-                                (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Excute();
+                                (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Execute();
                             }
                         }
                         else if (acquisitionMode == "SingleFrame")
@@ -263,7 +263,7 @@ namespace UI.DisplayView.ViewModels
                             }
                             else if (_solmetorDevice.GrabMode == GrabMode.SoftwareTrigger)
                             {
-                                (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Excute();
+                                (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Execute();
                             }                          
                         }
                         break;
@@ -814,7 +814,7 @@ namespace UI.DisplayView.ViewModels
                 // The first software trigger is sent 80 ms after the grab and convert thread
                 // start. Later triggers come from OnCameraEvent.
                 Thread.Sleep(80);
-                (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Excute(); 
+                (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Execute(); 
                 UpdateDeviceNodeData("GrabIsEanble", false);
             }
             catch (Exception)

@@ -123,7 +123,7 @@ namespace UI.FeatureView.ViewModels
                     _timerGainAuto.Stop();
                 }
                 // Runs before the Refresh calls so they read the values after the update.
-                updateFeatureNode?.Excute();    // 자동 Feature 이므로 강제로 업데이트 호출
+                updateFeatureNode?.Execute();    // 자동 Feature 이므로 강제로 업데이트 호출
                 gainNode?.Refresh();
                 gainAbsNode?.Refresh();
                 gainAutoNode?.Refresh();
@@ -153,7 +153,7 @@ namespace UI.FeatureView.ViewModels
                 {
                     _timerExposureAuto.Stop();
                 }
-                updateFeatureNode?.Excute();    // 자동 Feature 이므로 강제로 업데이트 호출
+                updateFeatureNode?.Execute();    // 자동 Feature 이므로 강제로 업데이트 호출
                 exposureTime?.Refresh();
                 exposureTimeRaw?.Refresh();
                 exposureAutoNode?.Refresh();
@@ -184,7 +184,7 @@ namespace UI.FeatureView.ViewModels
                 {
                     _timerBalanceWhiteAuto.Stop();
                 }
-                updateFeatureNode?.Excute();    // 자동 Feature 이므로 강제로 업데이트 호출
+                updateFeatureNode?.Execute();    // 자동 Feature 이므로 강제로 업데이트 호출
                 ratioNode?.Refresh();
                 ratioRawNode?.Refresh();
                 ratioAbsNode?.Refresh();
@@ -218,7 +218,7 @@ namespace UI.FeatureView.ViewModels
                 {
                     _timerContrastAuto.Stop();
                 }
-                updateFeatureNode?.Excute();    // 자동 Feature 이므로 강제로 업데이트 호출
+                updateFeatureNode?.Execute();    // 자동 Feature 이므로 강제로 업데이트 호출
                 contrast?.Refresh();
                 brightness?.Refresh();
                 stretchMin?.Refresh();

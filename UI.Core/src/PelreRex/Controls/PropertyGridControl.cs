@@ -1033,7 +1033,7 @@ namespace PelreRex.Controls
         /// </summary>
         private void CommandButtonClick(object sender, RoutedEventArgs e)
         {
-            ((sender as FrameworkElement)?.DataContext as ICommandParam)?.Excute();
+            ((sender as FrameworkElement)?.DataContext as ICommandParam)?.Execute();
         }
 
         /// <summary>

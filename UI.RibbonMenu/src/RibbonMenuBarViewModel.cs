@@ -898,7 +898,7 @@ namespace UI.RibbonMenu.ViewModels
 
             // Grab start and GrabStopCanExecute read the same flag with opposite values, so
             // exactly one of them is enabled. If the key is absent, both stay disabled.
-            return DeviceNode.Data.ContainsKey("GrabIsEanble") && (bool)DeviceNode.Data["GrabIsEanble"];
+            return DeviceNode.Data.ContainsKey("GrabIsEnable") && (bool)DeviceNode.Data["GrabIsEnable"];
         }
 
         private bool GrabStopCanExecute()
@@ -908,7 +908,7 @@ namespace UI.RibbonMenu.ViewModels
                 return false;
             }
 
-            return DeviceNode.Data.ContainsKey("GrabIsEanble") && (bool)DeviceNode.Data["GrabIsEanble"] == false;
+            return DeviceNode.Data.ContainsKey("GrabIsEnable") && (bool)DeviceNode.Data["GrabIsEnable"] == false;
         }
 
         private bool ImageGroupCanExecute()
@@ -947,7 +947,7 @@ namespace UI.RibbonMenu.ViewModels
 
             // This is the same grab-start flag as GrabGroupCanExecute, limited to polarization
             // devices.
-            return DeviceNode.Data.ContainsKey("GrabIsEanble") && (bool)DeviceNode.Data["GrabIsEanble"];
+            return DeviceNode.Data.ContainsKey("GrabIsEnable") && (bool)DeviceNode.Data["GrabIsEnable"];
         }
 
         private bool PolarizationGrabStopCanExecute()
@@ -957,7 +957,7 @@ namespace UI.RibbonMenu.ViewModels
                 return false;
             }
 
-            return DeviceNode.Data.ContainsKey("GrabIsEanble") && (bool)DeviceNode.Data["GrabIsEanble"] == false;
+            return DeviceNode.Data.ContainsKey("GrabIsEnable") && (bool)DeviceNode.Data["GrabIsEnable"] == false;
         }
 
         private bool RecordCanExecute()
@@ -972,11 +972,11 @@ namespace UI.RibbonMenu.ViewModels
                 return false;
             }
 
-            // Record start needs GrabIsEanble false, the same state that enables GrabStop, and
+            // Record start needs GrabIsEnable false, the same state that enables GrabStop, and
             // RecordIsEnable true. RecordStopCanExecute needs both flags false, so start and stop
             // are never enabled together. An IsDegreeMode of true disables both.
-            return DeviceNode.Data.ContainsKey("GrabIsEanble")
-                && (bool)DeviceNode.Data["GrabIsEanble"] == false
+            return DeviceNode.Data.ContainsKey("GrabIsEnable")
+                && (bool)DeviceNode.Data["GrabIsEnable"] == false
                 && DeviceNode.Data.ContainsKey("RecordIsEnable")
                 && (bool)DeviceNode.Data["RecordIsEnable"];
         }
@@ -993,8 +993,8 @@ namespace UI.RibbonMenu.ViewModels
                 return false;
             }
 
-            return DeviceNode.Data.ContainsKey("GrabIsEanble")
-                && (bool)DeviceNode.Data["GrabIsEanble"] == false
+            return DeviceNode.Data.ContainsKey("GrabIsEnable")
+                && (bool)DeviceNode.Data["GrabIsEnable"] == false
                 && DeviceNode.Data.ContainsKey("RecordIsEnable")
                 && (bool)DeviceNode.Data["RecordIsEnable"] == false;
         }

@@ -63,7 +63,7 @@ namespace Program.Tests.CamGuide
         [InlineData("NoDisplayClickCommand", CommandType.NoDisplay, true, false)]
         public void EnabledCommandsPublishTheirCommandType(string command, CommandType expected, bool grabIsEnable, bool imageIsEnable)
         {
-            Select(Colour, ("GrabIsEanble", grabIsEnable), ("ImageIsEnable", imageIsEnable));
+            Select(Colour, ("GrabIsEnable", grabIsEnable), ("ImageIsEnable", imageIsEnable));
 
             Assert.True(Command(command).CanExecute(null));
             Command(command).Execute(null);
@@ -72,20 +72,20 @@ namespace Program.Tests.CamGuide
         }
 
         [Theory]
-        [InlineData("GrabClickCommand", "GrabIsEanble", true, true)]
-        [InlineData("GrabClickCommand", "GrabIsEanble", false, false)]
-        [InlineData("GrabStopClickCommand", "GrabIsEanble", true, false)]
+        [InlineData("GrabClickCommand", "GrabIsEnable", true, true)]
+        [InlineData("GrabClickCommand", "GrabIsEnable", false, false)]
+        [InlineData("GrabStopClickCommand", "GrabIsEnable", true, false)]
         [InlineData("ZoomOutClickCommand", "ImageIsEnable", false, false)]
         [InlineData("GridOverlayRowChangedCommand", "IsDegreeMode", true, false)]
         [InlineData("NoDisplayClickCommand", "IsDegreeMode", true, false)]
         [InlineData("RecordStartClickCommand", "RecordIsEnable", false, false)]
         [InlineData("RecordStopClickCommand", "RecordIsEnable", false, true)]
         [InlineData("RecordFPSChangedCommand", "RecordIsEnable", false, false)]
-        [InlineData("BufferCountChangedCommand", "GrabIsEanble", false, false)]
+        [InlineData("BufferCountChangedCommand", "GrabIsEnable", false, false)]
         public void CanExecuteFollowsTheDocumentsData(string command, string key, bool value, bool expected)
         {
             // A grabbing, displaying document: only the flag under test differs.
-            var node = Select(Colour, ("GrabIsEanble", false), ("ImageIsEnable", true));
+            var node = Select(Colour, ("GrabIsEnable", false), ("ImageIsEnable", true));
             node.Data[key] = value;
 
             Assert.Equal(expected, Command(command).CanExecute(null));
@@ -100,7 +100,7 @@ namespace Program.Tests.CamGuide
         [InlineData("VCU", "PolarizationDolpClickCommand", true, false)]
         public void PolarizationNeedsAPolarizationCamera(string name, string command, bool grabIsEnable, bool expected)
         {
-            Select(name, ("GrabIsEanble", grabIsEnable));
+            Select(name, ("GrabIsEnable", grabIsEnable));
 
             Assert.Equal(expected, Command(command).CanExecute(null));
             // The handler itself publishes for a polarization camera only.

@@ -116,7 +116,7 @@ public class DeviceNode : BindableBase
         {
             try
             {
-                this.Data["GrabIsEanble"] = true;
+                this.Data["GrabIsEnable"] = true;
                 this.Data["ImageIsEnable"] = false;
                 this.Data["RecordIsEnable"] = true;
                 this.Data["IsNoDisplay"] = false;

@@ -435,7 +435,7 @@ namespace UI.DisplayView.ViewModels
                 _displayTimer.Start();
                 // Published so other views refresh; the flag is false while this view grabs and
                 // true again after DegreeGrabStop.
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception ex)
             {
@@ -587,7 +587,7 @@ namespace UI.DisplayView.ViewModels
                 _degreeGrabThread?.Join();
                 _degreeGrabThread = null;
 
-                UpdateDeviceNodeData("GrabIsEanble", true);
+                UpdateDeviceNodeData("GrabIsEnable", true);
             }
             catch (Exception)
             {

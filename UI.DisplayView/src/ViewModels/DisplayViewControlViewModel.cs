@@ -458,7 +458,7 @@ namespace UI.DisplayView.ViewModels
                     token.Dispose();
                 }
                 // The node flags are reset so the device can be grabbed again from another view.
-                _deviceNode.Data["GrabIsEanble"] = true;
+                _deviceNode.Data["GrabIsEnable"] = true;
                 _deviceNode.Data["ImageIsEnable"] = false;
                 _deviceNode.Data["ReceiveImageIsEnable"] = false;
                 _deviceNode.Data["RecordIsEnable"] = true;
@@ -784,7 +784,7 @@ namespace UI.DisplayView.ViewModels
                 _convertThread.IsBackground = true;
                 _convertThread.Start();
                 _displayTimer.Start();
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {
@@ -815,7 +815,7 @@ namespace UI.DisplayView.ViewModels
                 // start. Later triggers come from OnCameraEvent.
                 Thread.Sleep(80);
                 (_solmetorDevice.Parameters.GetParamNode("TriggerSoftware") as ICommandParam).Execute(); 
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {
@@ -835,7 +835,7 @@ namespace UI.DisplayView.ViewModels
                 // grab's convert thread at once.
                 _convertResetEvent.Reset();
                 _displayTimer.Stop();
-                UpdateDeviceNodeData("GrabIsEanble", true);
+                UpdateDeviceNodeData("GrabIsEnable", true);
                 // Stopping the grab also ends any recording (the record thread before the video
                 // writer) and re-enables recording.
                 RecordStop();
@@ -1462,7 +1462,7 @@ namespace UI.DisplayView.ViewModels
                 _convertThread.IsBackground = true;
                 _convertThread.Start();
                 _displayTimer.Start();
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {
@@ -1486,7 +1486,7 @@ namespace UI.DisplayView.ViewModels
                 _convertThread.IsBackground = true;
                 _convertThread.Start();
                 _displayTimer.Start();
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {
@@ -1510,7 +1510,7 @@ namespace UI.DisplayView.ViewModels
                 _convertThread.IsBackground = true;
                 _convertThread.Start();
                 _displayTimer.Start();
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {
@@ -1534,7 +1534,7 @@ namespace UI.DisplayView.ViewModels
                 _convertThread.IsBackground = true;
                 _convertThread.Start();
                 _displayTimer.Start();
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {
@@ -1558,7 +1558,7 @@ namespace UI.DisplayView.ViewModels
                 _convertThread.IsBackground = true;
                 _convertThread.Start();
                 _displayTimer.Start();
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {
@@ -1582,7 +1582,7 @@ namespace UI.DisplayView.ViewModels
                 _convertThread.IsBackground = true;
                 _convertThread.Start();
                 _displayTimer.Start();
-                UpdateDeviceNodeData("GrabIsEanble", false);
+                UpdateDeviceNodeData("GrabIsEnable", false);
             }
             catch (Exception)
             {

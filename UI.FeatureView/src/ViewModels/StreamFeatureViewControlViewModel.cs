@@ -173,10 +173,10 @@ namespace UI.FeatureView.ViewModels
 
                 ToolBarIsEnabled = true;
                 SearchBoxIsEnabled = true;
-                // "GrabIsEanble" is the key as stored in the node data; it is false while the
+                // "GrabIsEnable" is the key as stored in the node data; it is false while the
                 // device grabs. The timer starts only if the device is already grabbing. Later
                 // starts and stops arrive through OnRibbonCommand.
-                if (!(bool)_deviceNode.Data["GrabIsEanble"])
+                if (!(bool)_deviceNode.Data["GrabIsEnable"])
                 {
                     _timerRefresh.Start();
                 }
